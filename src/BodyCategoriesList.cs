@@ -1,0 +1,2 @@
+public class BodyCategoriesList : ListView<BodyCategoryItem, UIBodyCategory> {
+}

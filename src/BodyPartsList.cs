@@ -1,0 +1,2 @@
+public class BodyPartsList : ListView<BasePartItem, UIBodyPart> {
+}

@@ -1,0 +1,3 @@
+using RSDesigner.Multiplayer;
+
+public class CreateRoomParamsList : ListView<BaseListSettingsItem, BaseSettingsItemController> { }

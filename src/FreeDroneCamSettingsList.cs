@@ -1,0 +1,3 @@
+public class FreeDroneCamSettingsList : ListView<BaseListSettingsItem, BaseSettingsItemController>
+{
+}

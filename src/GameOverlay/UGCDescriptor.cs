@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GameOverlay
+{
+    public class UGCDescriptor
+    {
+        public string path;
+        public ulong id;
+    }
+}

@@ -1,0 +1,6 @@
+namespace HUD
+{
+	public class UIRaceXDSModeContext : UIRaceModeContext
+	{
+	}
+}

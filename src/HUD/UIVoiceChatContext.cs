@@ -1,0 +1,8 @@
+using Binding.Base;
+
+namespace HUD
+{
+    public class UIVoiceChatContext : BaseBindingBehaviourTarget
+    {
+    }
+}

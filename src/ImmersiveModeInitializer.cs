@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ImmersiveModeInitializer : MonoBehaviour
+{
+    private void Awake()
+    {
+        ImmersiveMode.AddCurrentActivity();
+    }
+}

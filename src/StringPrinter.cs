@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StringPrinter
+{
+    public int lineWidth = 150;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TestListItem : BaseListItem
+{
+    public string title;
+
+    public TestListItem(string title)
+    {
+        this.title = title;
+    }
+}

@@ -1,0 +1,5 @@
+using Binding.Base;
+using UnityEngine;
+
+public class TrackMetaConfigSelectorList : ListView<TrackConfigMetaItem, TrackMetaConfigItemController>
+{ }

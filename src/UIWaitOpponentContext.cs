@@ -1,0 +1,13 @@
+using Binding;
+using Binding.Base;
+using UnityEngine;
+
+public class UIWaitOpponentContext : BaseBindingBehaviourTarget
+{
+    private BoolProperty m_isWaitingOpponent = new BoolProperty(false);
+
+    public void SetNeedWaitOpponent(bool needWait)
+    {
+        m_isWaitingOpponent.value = needWait;
+    }
+}

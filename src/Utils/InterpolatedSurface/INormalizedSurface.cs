@@ -1,0 +1,7 @@
+namespace Utils.InterpolatedSurface
+{
+    public interface INormalizedSurface
+    {
+        float Evaluate(float x, float y);
+    }
+}

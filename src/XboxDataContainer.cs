@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class XboxDataContainer : ScriptableObject
+{
+    public PS4TrophyData trophyData;
+}

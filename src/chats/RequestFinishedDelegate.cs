@@ -1,0 +1,3 @@
+namespace chats {
+public delegate void RequestFinishedDelegate(ChsOutcomingMessageDTO message);
+}

@@ -1,0 +1,8 @@
+namespace chats {
+public enum UserDataOperation
+  {
+    Add,
+    Remove,
+    Replace,
+  }
+}
