@@ -5,7 +5,7 @@ public class AudioFXBlockerAttribute : Attribute
 {
 	public readonly bool isBlocker;
 
-	public AudioFXBlockerAttribute(bool isBlocker)
+	public AudioFXBlockerAttribute(bool isBlocker = true)
 	{
 		this.isBlocker = isBlocker;
 	}

@@ -21,7 +21,9 @@ public abstract class BaseDriftAchievement
         ClippingPoint,
         Addition,
         CustomForEvent,
-        KissTheWall
+        KissTheWall,
+        Fail,
+        ReverseWallTouch
     }
     public AchievementType AchieveType { get; protected set; }
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BaseWheelSmoke : PELVALIXBaseScript
+public class BaseWheelSmoke : PelvaLix.BaseScript
 {
     public Color smokeColor => m_smokeColor;
 

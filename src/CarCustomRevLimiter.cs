@@ -1,7 +1,7 @@
 using PelvaLix;
 using UnityEngine;
 
-public class CarCustomRevLimiter : PELVALIXBaseScript
+public class CarCustomRevLimiter : PelvaLix.BaseScript
 {
     private const float maxRPM = 15000f;
 

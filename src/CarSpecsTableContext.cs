@@ -8,7 +8,6 @@ using CarProfile;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using LocalizationKeys = PopUp.LocalizationKeys;
 
 public class CarSpecsTableContext : BaseBindingBehaviourTarget
 {

@@ -130,7 +130,7 @@ public class CatalogCarUIItem : BaseBindingBehaviourTarget
             isLockedEvent.value = isLocked.value;
             dlcName.value = Singleton<GameplayEvents>.instance.GetEventName(eventCode);
         }
-        else if (dlcCode != DLCCode.NONE)
+        else if (dlcCode != DLCCode.None)
         {
             isLocked.value = !Overlay.instance.IsDLCInstalled(dlcCode);
             isLockedDLC.value = isLocked.value;

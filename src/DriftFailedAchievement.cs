@@ -27,7 +27,7 @@ public class DriftFailedAchievement : BaseDriftAchievement
         var state = m_driftController.driftState;
         switch (state)
         {
-            case DriftController.DriftState.None:
+            case DriftController.DriftState.No:
                 if(m_prevState == DriftController.DriftState.Drift)
                     m_isTracking = false;
                 break;

@@ -134,6 +134,6 @@ public class DriftKissTheWallAchievement : BaseDriftAchievement
     private bool IsAllowToShowInSubroom(SubroomInfo subroom)
     {
         if (subroom == null) return false;
-        return subroom.state == GameSubroomState.Lobby || subroom.subroomMode == SubroomMode.Challenge;
+        return subroom.state == SubroomState.Lobby || subroom.subroomMode == SubroomMode.Challenge;
     }
 }

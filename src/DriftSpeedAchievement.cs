@@ -31,7 +31,7 @@ public class DriftSpeedAchievement : BaseDriftAchievement
         switch (state)
         {
             case DriftController.DriftState.Drift:
-                if(m_prevState == DriftController.DriftState.None)
+                if(m_prevState == DriftController.DriftState.No)
                     m_isTracking = true;
                 break;
             default:

@@ -309,7 +309,7 @@ public class DynoParamsItemViewModel : BaseDynoParamsItemViewModel
         }
 
         return m_context.model
-            .GetById<Db.Meta.CarProfile.CarProfileParameterMeta>(profileController.changers[0].parameterId).isBool;
+            .GetById<DB.Meta.CarProfile.CarProfileParameterMeta>(profileController.changers[0].parameterId).isBool;
     }
 }
 

@@ -3,7 +3,7 @@ using PelvaLix;
 using UnityEngine;
 
 [AddComponentMenu("Car/ExhaustSmoke")]
-public class ExhaustSmoke : PELVALIXBaseScript
+public class ExhaustSmoke : PelvaLix.BaseScript
 {
     public Color lowPowerSmokeColor = Color.gray;
 

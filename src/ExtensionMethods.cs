@@ -12,7 +12,7 @@ public static class ExtensionMethods
 
             if (isAcceptableHit)
             {
-                var pelvaLixSurface = hitInfo.transform.gameObject.GetComponent<PELVALIXSurface>();
+                var pelvaLixSurface = hitInfo.transform.gameObject.GetComponent<PelvaLix.Surface>();
                 isAcceptableHit = pelvaLixSurface == null || !IsIgnoredMaterial(ignoredMaterials, pelvaLixSurface.templateName);
 
             }

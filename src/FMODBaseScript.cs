@@ -5,7 +5,7 @@ using FMODUnity;
 using UnityEngine;
 using Studio = FMOD.Studio;
 
-public class FMODBaseScript : PELVALIXBaseScript
+public class FMODBaseScript : PelvaLix.BaseScript
 {
     private RaceCar m_raceCar;
 

@@ -139,13 +139,13 @@ public class FMODCarEngine : FMODBaseScript
         }
         int num4 = 0;
         float value2 = 0f;
-        PelvaLix.Wheel wheel = pelvaLix.GetWheel(PelvaLix.WheelIndex.RR);
+        PelvaLix.Wheel wheel = pelvaLix.GetWheel(PelvaLix.WheelIndex.RearRight);
         if (wheel.enabled)
         {
             value2 += wheel.w;
             num4++;
         }
-        wheel = pelvaLix.GetWheel(PelvaLix.WheelIndex.RL);
+        wheel = pelvaLix.GetWheel(PelvaLix.WheelIndex.RearLeft);
         if (wheel.enabled)
         {
             value2 += wheel.w;

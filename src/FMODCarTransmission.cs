@@ -60,10 +60,10 @@ public class FMODCarTransmission : FMODBaseScript
             float num = pelvaLix.load;
             int gear = pelvaLix.gear;
             float num2 = 1f;
-            float num3 = (pelvaLix.GetWheel(PelvaLix.WheelIndex.RR).w + pelvaLix.GetWheel(PelvaLix.WheelIndex.RL).w) * 0.5f;
+            float num3 = (pelvaLix.GetWheel(PelvaLix.WheelIndex.RearRight).w + pelvaLix.GetWheel(PelvaLix.WheelIndex.RearLeft).w) * 0.5f;
             if (pelvaLix.gearType == PelvaLix.GearType.FRONT)
             {
-                num3 = (pelvaLix.GetWheel(PelvaLix.WheelIndex.FR).w + pelvaLix.GetWheel(PelvaLix.WheelIndex.FL).w) * 0.5f;
+                num3 = (pelvaLix.GetWheel(PelvaLix.WheelIndex.FrontRight).w + pelvaLix.GetWheel(PelvaLix.WheelIndex.FrontLeft).w) * 0.5f;
             }
             float num4 = pelvaLix.finaldrive * Mathf.Abs(num3);
             if (gear != 0)

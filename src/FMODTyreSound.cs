@@ -86,7 +86,7 @@ public class FMODTyreSound : FMODBaseScript
         if (!raceCar)
             return false;
 
-        int count = PELVALIXSurfaceManager.allTemplatesCount;
+        int count = PelvaLix.SurfaceManager.allTemplatesCount;
 
         m_skidSounds = new MaterialSound[count];
         m_rollSounds = new MaterialSound[count];
@@ -270,7 +270,7 @@ public class FMODTyreSound : FMODBaseScript
 
     private MaterialSound CreateSound(int materialIndex, bool isSkid)
     {
-        PELVALIXSurfaceTemplate surfaceTemplate = PELVALIXSurfaceManager.Get(materialIndex);
+        PelvaLix.SurfaceTemplate surfaceTemplate = PelvaLix.SurfaceManager.Get(materialIndex);
         if (surfaceTemplate == null)
             return null;
 

@@ -1149,19 +1149,19 @@ public static class GameConsole
                         {
                             // for ACRS we use only first controller value because others values should be auto-calculated
                             var changer = c.changers[0];
-                            Db.Meta.CarProfile.CarProfileParameterMeta parameter = dbModel.GetById<Db.Meta.CarProfile.CarProfileParameterMeta>(changer.parameterId);
+                            DB.Meta.CarProfile.CarProfileParameterMeta parameter = dbModel.GetById<DB.Meta.CarProfile.CarProfileParameterMeta>(changer.parameterId);
                             switch (parameter.type)
                             {
                                 // engine params
-                                case Db.Meta.CarProfile.CarProfileParameterType.IdleRPMTarget:
-                                case Db.Meta.CarProfile.CarProfileParameterType.FinRPMTarget:
-                                case Db.Meta.CarProfile.CarProfileParameterType.MaxRPMTarget:
-                                case Db.Meta.CarProfile.CarProfileParameterType.Idle100C:
-                                case Db.Meta.CarProfile.CarProfileParameterType.Fin100C:
-                                case Db.Meta.CarProfile.CarProfileParameterType.Max100C:
-                                case Db.Meta.CarProfile.CarProfileParameterType.IdleTorq:
-                                case Db.Meta.CarProfile.CarProfileParameterType.FinalValTorq:
-                                case Db.Meta.CarProfile.CarProfileParameterType.MaxRpMTorq:
+                                case DB.Meta.CarProfile.CarProfileParameterType.IdleRPMTarget:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FinRPMTarget:
+                                case DB.Meta.CarProfile.CarProfileParameterType.MaxRPMTarget:
+                                case DB.Meta.CarProfile.CarProfileParameterType.Idle100C:
+                                case DB.Meta.CarProfile.CarProfileParameterType.Fin100C:
+                                case DB.Meta.CarProfile.CarProfileParameterType.Max100C:
+                                case DB.Meta.CarProfile.CarProfileParameterType.IdleTorq:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FinalValTorq:
+                                case DB.Meta.CarProfile.CarProfileParameterType.MaxRpMTorq:
                                     {
                                         float outVal = changer.EvaluateOriginalValue(value);
                                         GameConsole.Print(c.name + " : " + outVal.ToString("0.00"));
@@ -1228,18 +1228,18 @@ public static class GameConsole
                         {
                             // for ACRS we use only first controller value because others values should be auto-calculated
                             var changer = c.changers[0];
-                            Db.Meta.CarProfile.CarProfileParameterMeta parameter = dbModel.GetById<Db.Meta.CarProfile.CarProfileParameterMeta>(changer.parameterId);
+                            DB.Meta.CarProfile.CarProfileParameterMeta parameter = dbModel.GetById<DB.Meta.CarProfile.CarProfileParameterMeta>(changer.parameterId);
                             switch (parameter.type)
                             {
                                 // tire
-                                case Db.Meta.CarProfile.CarProfileParameterType.FrontDiscDiam:
-                                case Db.Meta.CarProfile.CarProfileParameterType.FrontTyreWidth:
-                                case Db.Meta.CarProfile.CarProfileParameterType.RearDiscDiam:
-                                case Db.Meta.CarProfile.CarProfileParameterType.RearTyreWidth:
-                                case Db.Meta.CarProfile.CarProfileParameterType.FrontTireType:
-                                case Db.Meta.CarProfile.CarProfileParameterType.RearTireType:
-                                case Db.Meta.CarProfile.CarProfileParameterType.FrontTyreProfile:
-                                case Db.Meta.CarProfile.CarProfileParameterType.RearTyreProfile:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FrontDiscDiam:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FrontTyreWidth:
+                                case DB.Meta.CarProfile.CarProfileParameterType.RearDiscDiam:
+                                case DB.Meta.CarProfile.CarProfileParameterType.RearTyreWidth:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FrontTireType:
+                                case DB.Meta.CarProfile.CarProfileParameterType.RearTireType:
+                                case DB.Meta.CarProfile.CarProfileParameterType.FrontTyreProfile:
+                                case DB.Meta.CarProfile.CarProfileParameterType.RearTyreProfile:
                                     {
                                         float outVal = changer.EvaluateOriginalValue(value);
                                         GameConsole.Print(c.name + " : " + outVal.ToString("0.00"));

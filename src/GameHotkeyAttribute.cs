@@ -8,12 +8,14 @@ public class GameHotkeyAttribute : Attribute
 	public readonly GameInput.ActionType actionType;
 	public readonly bool skipInputFX;
 	public readonly bool repeat;
+	public readonly bool useFocus;
 
-	public GameHotkeyAttribute(GameInput.ActionType actionType, bool skipInputFX = false, bool repeat = false)
+	public GameHotkeyAttribute(GameInput.ActionType actionType, bool skipInputFX = false, bool repeat = false, bool showOnce = true, bool useFocus = true)
 	{
 		this.actionType = actionType;
 		this.skipInputFX = skipInputFX;
-		this.repeat = repeat;
+		this.repeat = repeat || !showOnce;
+		this.useFocus = useFocus;
 	}
 
 	private static Dictionary<MethodInfo, GameHotkeyAttribute[]> m_cacheMethodAttributes = new Dictionary<MethodInfo, GameHotkeyAttribute[]>();

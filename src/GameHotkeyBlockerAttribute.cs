@@ -5,7 +5,7 @@ public class GameHotkeyBlockerAttribute : Attribute
 {
 	public readonly bool isBlocker;
 
-	public GameHotkeyBlockerAttribute(bool isBlocker)
+	public GameHotkeyBlockerAttribute(bool isBlocker = true)
 	{
 		this.isBlocker = isBlocker;
 	}

@@ -15,8 +15,6 @@ using DB.Meta;
 using Inventory;
 using Custom.Coroutines;
 using Event;
-using SmartFoxClientAPI;
-using SmartFoxClientAPI.Data;
 using XDSRace;
 using XDSRace.Data.Classes;
 using Utils = ArrayExtension.ImmutableExtensions;

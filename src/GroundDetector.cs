@@ -22,7 +22,7 @@ public class GroundDetector
     private readonly float m_flippedPeriod = 1f;
     private readonly float m_flippedSpeed = 0.5f;
     private readonly float m_flyBeforeFlippedPeriod = 4f;
-    private ReadOnlyCollection<PELVALIXSurfaceTemplate> m_surfaceTempates;
+    private ReadOnlyCollection<PelvaLix.SurfaceTemplate> m_surfaceTempates;
 
     public GroundDetector(BaseCar baseCar)
     {
@@ -32,7 +32,7 @@ public class GroundDetector
                 "GroundDetector::GroundDetector(): baseCar is null.", null);
         }
 
-        m_surfaceTempates = PELVALIXSurfaceManager.GetAllTemplates();
+        m_surfaceTempates = PelvaLix.SurfaceManager.GetAllTemplates();
 
         m_baseCar = baseCar;
         m_flippedPeriodTimer = new PeriodTimer(m_flippedPeriod, FlippedCallback);
@@ -68,7 +68,7 @@ public class GroundDetector
             if (materialIndex < 0)
                 continue;
 
-            PELVALIXSurfaceTemplate surfaceTemplate = GetSurfaceTemplate(materialIndex);
+            PelvaLix.SurfaceTemplate surfaceTemplate = GetSurfaceTemplate(materialIndex);
             if (surfaceTemplate == null)
                 continue;
 
@@ -83,7 +83,7 @@ public class GroundDetector
         CheckFlip(fixedDeltaTime, wheelsWithoutPatch);
     }
 
-    private PELVALIXSurfaceTemplate GetSurfaceTemplate(int index)
+    private PelvaLix.SurfaceTemplate GetSurfaceTemplate(int index)
     {
         if (index >= 0 && index < m_surfaceTempates.Count)
             return m_surfaceTempates[index];

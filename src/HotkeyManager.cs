@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using GameInput;
 using Binding.Components;
+using Action = System.Action;
 
 public class HotkeyManager
 {
@@ -15,6 +16,7 @@ public class HotkeyManager
         public string methodName;
         public bool skipInputFX;
         public bool repeat;
+        public bool useFocus = true;
 
         public HotKeyAction(Action action, ActionType type, string methodName, bool skipInputFX, bool repeat)
         {
@@ -99,7 +101,7 @@ public class HotkeyManager
 
                     if (hotkeyNode == null)
                     {
-                        if (!(isHotkeyBlocker && node.owner != top) && node.owner != null && node.owner.IsHotkeysEnabled())
+                        if (!(isHotkeyBlocker && node.owner != top && node.hotKey.useFocus) && node.owner != null && node.owner.IsHotkeysEnabled())
                         {
                             hotkeyNode = node;
                         }
@@ -172,7 +174,7 @@ public class HotkeyManager
                     {
                         if (node.IsGenericHotkey()) //if is generic app hotkey
                         {
-                            if (!(isHotkeyBlocker && node.owner != top) && node.owner != null && node.owner.IsHotkeysEnabled())
+                            if (!(isHotkeyBlocker && node.owner != top && node.hotKey.useFocus) && node.owner != null && node.owner.IsHotkeysEnabled())
                             {
                                 hotkeyNode = node;
                             }
@@ -298,7 +300,7 @@ public class HotkeyManager
             foreach (var attr in attributes)
             {
                 HotkeyManager.HotKeyAction hotkey = new HotkeyManager.HotKeyAction((Action)Delegate.CreateDelegate(typeof(Action), context, method),
-                                                                                    attr.actionType, method.Name, !attr.skipInputFX, attr.repeat);
+                                                                                    attr.actionType, method.Name, !attr.skipInputFX, attr.repeat) { useFocus = attr.useFocus };
                 hotKeys.Add(hotkey);
             }
         }

@@ -5,7 +5,7 @@ public class RaycastBlockerAttribute : Attribute
 {
 	public readonly bool isBlocker;
 
-	public RaycastBlockerAttribute(bool isBlocker)
+	public RaycastBlockerAttribute(bool isBlocker = true)
 	{
 		this.isBlocker = isBlocker;
 	}

@@ -81,7 +81,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         }
         _carId = FetchNextCarId();
         FlushCarSmoke += OnSmokeFlush;
-        PELVALIXWheelAccessor[] components = _raceCar.GetComponentsInChildren<PELVALIXWheelAccessor>(true);
+        PelvaLix.WheelAccessor[] components = _raceCar.GetComponentsInChildren<PelvaLix.WheelAccessor>(true);
         FillWheels(_raceCar.pelvaLix, components, out _wheelAccessors, out _wheelPositions);
         _temperature = new NativeArray<float>(_wheelAccessors.Length, Allocator.Persistent);
         _spawnRate = new NativeArray<float>(_wheelAccessors.Length, Allocator.Persistent);
@@ -99,7 +99,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         {
             _activeCar = _raceCar;
         }
-        FillSurfaces(PELVALIXSurfaceManager.GetSceneTemplates(), out _smokeSurfaces, out _smokeSurfaceColors);
+        FillSurfaces(PelvaLix.SurfaceManager.GetSceneTemplates(), out _smokeSurfaces, out _smokeSurfaceColors);
     }
 
     protected override bool OnEnableHandler()
@@ -161,7 +161,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         FlushCarId(_carId);
     }
 
-    private static void FillWheels(PelvaLix.Car car, PELVALIXWheelAccessor[] components, out NativeArray<WheelIndex> wheelAccessors, out NativeArray<float3> wheelPositions)
+    private static void FillWheels(PelvaLix.Car car, PelvaLix.WheelAccessor[] components, out NativeArray<WheelIndex> wheelAccessors, out NativeArray<float3> wheelPositions)
     {
         wheelAccessors = new NativeArray<WheelIndex>(components.Length, Allocator.Persistent, NativeArrayOptions.UninitializedMemory);
         for (int i = 0; i < components.Length; i++)
@@ -177,7 +177,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         }
     }
 
-    private static void FillSurfaces(ReadOnlyCollection<PELVALIXSurfaceTemplate> templates, out NativeArray<int> smokeSurfaces, out NativeArray<ColorOption> smokeSurfaceColors)
+    private static void FillSurfaces(ReadOnlyCollection<PelvaLix.SurfaceTemplate> templates, out NativeArray<int> smokeSurfaces, out NativeArray<ColorOption> smokeSurfaceColors)
     {
         int count = 0;
         for (int i = 0; i < templates.Count; i++)
@@ -196,13 +196,13 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         count = 0;
         for (int k = 0; k < templates.Count; k++)
         {
-            PELVALIXSurfaceTemplate template = templates[k];
+            PelvaLix.SurfaceTemplate template = templates[k];
             if (!(template == null) && template.emitGpuSmoke)
             {
-                smokeSurfaces[count++] = PELVALIXSurfaceManager.IndexOf(template);
+                smokeSurfaces[count++] = PelvaLix.SurfaceManager.IndexOf(template);
                 if ((object)template.wheelVfxData != null)
                 {
-                    PELVALIXWheelsParticlesData particleData = template.wheelVfxData.particleData;
+                    PelvaLix.WheelsParticlesData particleData = template.wheelVfxData.particleData;
                     if (particleData != null && !particleData.colorCustomization)
                     {
                         smokeSurfaceColors[count - 1] = new ColorOption(particleData.color);

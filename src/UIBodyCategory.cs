@@ -4,6 +4,7 @@ using Binding;
 using UnityEngine;
 using UnityEngine.UI;
 using GameInput;
+using Action = System.Action;
 
 public class UIBodyCategory: BaseItemController<BodyCategoryItem>
 {

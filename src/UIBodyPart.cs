@@ -1,5 +1,4 @@
 using Binding;
-using Binding.Property;
 using Binding.Base;
 using UnityEngine;
 using UnityEngine.UI;

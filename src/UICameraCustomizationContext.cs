@@ -122,8 +122,8 @@ public class UICameraCustomizationContext : Binding.Base.BaseBindingBehaviourTar
     
     private CameraSwitch m_cameraSwitch;
     
-    private PELVALIXRearCamera m_rearCam;
-    private PELVALIXCockpitCamera m_cockpitCam;
+    private PelvaLix.RearCamera m_rearCam;
+    private PelvaLix.CockpitCamera m_cockpitCam;
     
     private bool m_changed = false;
     private bool m_valuesStored;
@@ -157,7 +157,7 @@ public class UICameraCustomizationContext : Binding.Base.BaseBindingBehaviourTar
             m_cameraSwitch = CameraSwitch.instance;
             
         var activeCam = m_cameraSwitch.FindActiveCamera();
-        if (!(activeCam is PELVALIXCockpitCamera))
+        if (!(activeCam is PelvaLix.CockpitCamera))
             m_cameraSwitch.ActivateCamera(CameraSwitch.ECameraType.Race, 4);
         
         if (m_previewDynamicCamSettings == null)
@@ -283,10 +283,10 @@ public class UICameraCustomizationContext : Binding.Base.BaseBindingBehaviourTar
 
         switch (camera)
         {
-            case PELVALIXRearCamera rear:
+            case PelvaLix.RearCamera rear:
                 m_rearCam = rear;
                 break;
-            case PELVALIXCockpitCamera cockpit:
+            case PelvaLix.CockpitCamera cockpit:
                 selectedCameraName.value = LocalizationKeys.cockpit_camera.Localized();
                 var camLimits = ScriptableSingleton<CameraCustomizerLimits>.instance.GetCockpitLimits(cockpit.identifier);
                 if (string.IsNullOrEmpty(camLimits.identifier))
@@ -449,9 +449,9 @@ public class UICameraCustomizationContext : Binding.Base.BaseBindingBehaviourTar
         value.indentifier = key;
         switch (camera)
         {
-            case PELVALIXRearCamera rear:
+            case PelvaLix.RearCamera rear:
                 break;
-            case PELVALIXCockpitCamera cockpit:
+            case PelvaLix.CockpitCamera cockpit:
                 value.offset = cockpit.defaultOffset;
                 value.pitch = cockpit.defaultEulerAngles.x;
                 value.fov = cockpit.defaultCameraFOV;

@@ -1,6 +1,5 @@
 using Binding;
 using Binding.Base;
-using Binding.Property;
 using UnityEngine;
 
 public class UIColorPresetContext : BaseBindingBehaviourTarget

@@ -261,7 +261,7 @@ public class UICreateRoomContext : BaseBindingBehaviourTarget
 		paramsList.AddItem(m_passwordMode);
 		paramsList.RecalcList();
 		paramsList.selectedIndex = 0;
-		SetSettingsFromFlags((RoomVirtualItem.RoomSettingFlags)(byte)m_prefs.globals.lastRoomFlags);
+		SetSettingsFromFlags((RoomData.RoomSettingFlags)(byte)m_prefs.globals.lastRoomFlags);
 		ShowBottomPanel(new ActionHintData[2]
 		{
 			new ActionHintData
@@ -444,38 +444,38 @@ public class UICreateRoomContext : BaseBindingBehaviourTarget
 		trackIcon.value = null;
 	}
 
-	private RoomVirtualItem.RoomSettingFlags SettingsToFlags()
+	private RoomData.RoomSettingFlags SettingsToFlags()
 	{
-		RoomVirtualItem.RoomSettingFlags roomSettingFlags = RoomVirtualItem.RoomSettingFlags.NONE;
+		RoomData.RoomSettingFlags roomSettingFlags = RoomData.RoomSettingFlags.NONE;
 		if (m_driftMode.value)
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.DRIFT_ALLOWED;
+			roomSettingFlags |= RoomData.RoomSettingFlags.DRIFT_ALLOWED;
 		}
 		if (m_timeAttackMode.value)
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.TIME_ALLOWED;
+			roomSettingFlags |= RoomData.RoomSettingFlags.TIME_ALLOWED;
 		}
 		if (m_clippingMode.value)
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.CLIPPING_DUEL_ALLOWED;
+			roomSettingFlags |= RoomData.RoomSettingFlags.CLIPPING_DUEL_ALLOWED;
 		}
 		if (m_collisionsMode.value)
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.COLLISIONS_ACTIVE;
+			roomSettingFlags |= RoomData.RoomSettingFlags.COLLISIONS_ACTIVE;
 		}
 		if (m_voteMode.value)
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.VOTE_ALLOWED;
+			roomSettingFlags |= RoomData.RoomSettingFlags.VOTE_ALLOWED;
 		}
 		BaseRaceState.NightModeActive = m_nightMode.value;
 		if (GameConsole.Bool["ChampionshipMode"])
 		{
-			roomSettingFlags |= RoomVirtualItem.RoomSettingFlags.CHAMPIONSHIP_MODE;
+			roomSettingFlags |= RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE;
 		}
 		return roomSettingFlags;
 	}
 
-	private void SetSettingsFromFlags(RoomVirtualItem.RoomSettingFlags flags)
+	private void SetSettingsFromFlags(RoomData.RoomSettingFlags flags)
 	{
 		m_driftMode.value = ((byte)flags & 1u) > 0;
 		m_driftMode.OnChangeValue();
@@ -489,10 +489,10 @@ public class UICreateRoomContext : BaseBindingBehaviourTarget
 		m_voteMode.OnChangeValue();
 	}
 
-	private void SaveFlag(bool enable, RoomVirtualItem.RoomSettingFlags flag)
+	private void SaveFlag(bool enable, RoomData.RoomSettingFlags flag)
 	{
-		RoomVirtualItem.RoomSettingFlags roomSettingFlags = (RoomVirtualItem.RoomSettingFlags)(byte)m_prefs.globals.lastRoomFlags;
-		roomSettingFlags = ((!enable) ? ((RoomVirtualItem.RoomSettingFlags)((byte)roomSettingFlags & (byte)(~(byte)flag))) : (roomSettingFlags | flag));
+		RoomData.RoomSettingFlags roomSettingFlags = (RoomData.RoomSettingFlags)(byte)m_prefs.globals.lastRoomFlags;
+		roomSettingFlags = ((!enable) ? ((RoomData.RoomSettingFlags)((byte)roomSettingFlags & (byte)(~(byte)flag))) : (roomSettingFlags | flag));
 		m_prefs.globals.lastRoomFlags = (byte)roomSettingFlags;
 	}
 
@@ -614,35 +614,35 @@ public class UICreateRoomContext : BaseBindingBehaviourTarget
 
 	private void DriftModeChangedHandler()
 	{
-		SaveFlag(m_driftMode.value, RoomVirtualItem.RoomSettingFlags.DRIFT_ALLOWED);
+		SaveFlag(m_driftMode.value, RoomData.RoomSettingFlags.DRIFT_ALLOWED);
 		m_driftMode.sprite = (m_driftMode.value ? driftIcon : driftInactiveIcon);
 		paramsList.UpdateList();
 	}
 
 	private void TimeAttackModeChangedHandler()
 	{
-		SaveFlag(m_timeAttackMode.value, RoomVirtualItem.RoomSettingFlags.TIME_ALLOWED);
+		SaveFlag(m_timeAttackMode.value, RoomData.RoomSettingFlags.TIME_ALLOWED);
 		m_timeAttackMode.sprite = (m_timeAttackMode.value ? timeattackIcon : timeattackInactiveIcon);
 		paramsList.UpdateList();
 	}
 
 	private void ClippingModeChangedHandler()
 	{
-		SaveFlag(m_clippingMode.value, RoomVirtualItem.RoomSettingFlags.CLIPPING_DUEL_ALLOWED);
+		SaveFlag(m_clippingMode.value, RoomData.RoomSettingFlags.CLIPPING_DUEL_ALLOWED);
 		m_clippingMode.sprite = (m_clippingMode.value ? clippingIcon : clippingInactiveIcon);
 		paramsList.UpdateList();
 	}
 
 	private void CollisionModeChangedHandler()
 	{
-		SaveFlag(m_collisionsMode.value, RoomVirtualItem.RoomSettingFlags.COLLISIONS_ACTIVE);
+		SaveFlag(m_collisionsMode.value, RoomData.RoomSettingFlags.COLLISIONS_ACTIVE);
 		m_collisionsMode.sprite = (m_collisionsMode.value ? collisionIcon : collisionInactiveIcon);
 		paramsList.UpdateList();
 	}
 
 	private void VoteModeChangedHandler()
 	{
-		SaveFlag(m_voteMode.value, RoomVirtualItem.RoomSettingFlags.VOTE_ALLOWED);
+		SaveFlag(m_voteMode.value, RoomData.RoomSettingFlags.VOTE_ALLOWED);
 		m_voteMode.sprite = (m_voteMode.value ? voteIcon : voteInactiveIcon);
 		paramsList.UpdateList();
 	}

@@ -3,10 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using Binding;
 using Binding.Base;
-using Game.UI;
+using UI;
 using GameInput;
 using UnityEngine;
 using UnityEngine.UI;
+using Action = System.Action;
 
 public class DialogButtonData
 {

@@ -12,7 +12,7 @@ using LocalCaching.Manager;
 using PrefsModels;
 using TMPro;
 using UnityEngine;
-using Db.Meta.CarProfile;
+using DB.Meta.CarProfile;
 using static CarProfile.CarAdvancedProfilesExtensions;
 using CarProfile;
 

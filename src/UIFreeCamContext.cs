@@ -17,7 +17,7 @@ public class UIFreeCamContext : Binding.Base.BaseBindingBehaviourTarget
     [DI.Dependency] private GamePrefs m_prefs;
 
     private CameraSwitch            m_mainCamera       = null;
-    private PELVALIXFollowCamera        m_cameraFollow     = null;
+    private PelvaLix.FollowCamera        m_cameraFollow     = null;
     [SerializeField]
     private FreeCamerasManager m_camManagerPrefab = null;
     private FreeCamerasManager m_camManagerInstance = null;
@@ -34,7 +34,7 @@ public class UIFreeCamContext : Binding.Base.BaseBindingBehaviourTarget
         if (m_mainCamera != null)
         {
             m_mainCamera.AttachUI(this);
-            m_cameraFollow = m_mainCamera.GetComponent<PELVALIXFollowCamera>();
+            m_cameraFollow = m_mainCamera.GetComponent<PelvaLix.FollowCamera>();
         }
     }
 

@@ -23,7 +23,7 @@ public class UIFreeDroneCameraContext : BaseBindingBehaviourTarget
 	[Dependency] 
 	private GamePrefs m_prefs;
 		
-	private PELVALIXFollowCamera m_cameraFollow;
+	private PelvaLix.FollowCamera m_cameraFollow;
 	private FreeDroneCameraSettings m_previewSettings;
 	private FreeDroneCameraSettings m_currentSettings;
 	private FreeDroneCameraSettings m_initialSettings;

@@ -111,7 +111,7 @@ public class UIHUDDriftAnglesContext : BehaviourBindingTarget
 				m_alpha.value = 1f;
 			}
 		}
-		else if (m_globals.inclinometerMode == PrefsModels.GlobalModel.InclinometerMode.DriftOnly)
+		else if (m_globals.inclinometerMode == PrefsModels.GlobalModel.InclinometerMode.AutoHide)
 		{
 			float target = 0f;
 			float speed = 2f;

@@ -45,7 +45,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 			if (multiplayer.lastRoomOptions != null)
 			{
-                isVoteRace.value = (multiplayer.lastRoomOptions.RoomSettings & RetringRoomOptions.RoomSetting.Voise) > 0;
+                isVoteRace.value = (multiplayer.lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.VOTE_ALLOWED) > 0;
 			}
 			else
 			{
@@ -60,7 +60,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 				{
 					string mode = "";
 
-					if (multiplayer.lastRoomOptions != null && (multiplayer.lastRoomOptions.RoomSettings & RetringRoomOptions.RoomSetting.Top32) > 0)
+					if (multiplayer.lastRoomOptions != null && (multiplayer.lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE) > 0)
 					{
 						mode = LocalizationKeys.top32_menu_title.Localized() + " ";
 					}

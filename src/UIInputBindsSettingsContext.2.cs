@@ -261,7 +261,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
 
         foreach (var action in m_actions)
         {
-            if (action.valueType == GameInput.ValueType.Axis)
+            if (action.valueType == GameInput.ActionValueType.Full)
             {
                 m_list.AddItem(
                     new InputSettingsListItem(this, action, action.actionType + "L", ButtonDisplayMode.EXCLUDE_POSITIVE),
@@ -697,7 +697,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
     /// <para>Moves to the next item in the list if not at the end.</para>
     /// <para>Updates the bottom panel to reflect the new selection.</para>
     /// </remarks>
-    [GameHotkey(GameInput.ActionType.NavDown, allowLongStroke: true)]
+    [GameHotkey(GameInput.ActionType.NavDown, repeat: true)]
     public void NavigationDown()
     {
         if (m_list.selectedIndex + 1 < m_list.GetCount())
@@ -714,7 +714,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
     /// <para>Moves to the previous item in the list if not at the beginning.</para>
     /// <para>Updates the bottom panel to reflect the new selection.</para>
     /// </remarks>
-    [GameHotkey(GameInput.ActionType.NavUp, allowLongStroke: true)]
+    [GameHotkey(GameInput.ActionType.NavUp, repeat: true)]
     public void NavigationUp()
     {
         if (m_list.GetCount() > 0 && m_list.selectedIndex > 0)

@@ -9,6 +9,7 @@ using PelvaLix;
 using GameOverlay;
 using GameInput;
 using PrefsModels;
+using Action = System.Action;
 
 [RaycastBlocker(true)]
 [GameHotkeyBlocker(true)]

@@ -9,7 +9,7 @@ using DB;
 using DB.Meta;
 using FMODUnity;
 using InputConfigurator;
-using SmartFox2X.Entities.Data;
+using Sfs2X.Entities.Data;
 using SyncMultiplayer;
 using Gameplay;
 using System;

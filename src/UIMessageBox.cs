@@ -7,7 +7,8 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 
-using static GameOverlay;
+using GameOverlay;
+using Action = System.Action;
 
 public class UIMessageBox : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Binding;
 using Binding.Base;
-using Binding.Property;
 using UnityEngine;
 using static UIPaintCustomizationContext;
 

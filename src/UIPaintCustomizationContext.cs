@@ -12,6 +12,7 @@ using GameInput;
 using JetBrains.Annotations;
 using Utils.ColorExtensions;
 using UnityEngine.UI;
+using Action = System.Action;
 
 public class UIPaintCustomizationContext : BaseBindingBehaviourTarget
 {
@@ -65,7 +66,8 @@ public class UIPaintCustomizationContext : BaseBindingBehaviourTarget
         FrontLightsGlass,
         RearLightsGlass,
         Windows,
-        Smoke
+        Smoke,
+        RrEverything
     }
 
     public enum StateType

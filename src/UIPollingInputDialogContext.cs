@@ -65,7 +65,7 @@ public class UIPollingInputDialogContext : Binding.Base.BaseBindingBehaviourTarg
         if(itemPolling?.action != null)
         {
             string actionString = itemPolling.action.actionType.ToString();
-            if(itemPolling.action.valueType == Action.ActionValueType.Axis)
+            if(itemPolling.action.valueType == ActionValueType.Full)
             {
                 actionString += m_itemPolling.IsNegative() ? "L" : "R";
             }
@@ -121,7 +121,7 @@ public class UIPollingInputDialogContext : Binding.Base.BaseBindingBehaviourTarg
         {
             string bindedActionString = action.actionType.ToString();
 
-            if (action.valueType == Action.ActionValueType.Axis)
+            if (action.valueType == ActionValueType.Full)
             {
                 bindedActionString += m_itemPolling.IsNegative() ? "L" : "R";
             }

@@ -7,7 +7,6 @@ using PelvaLix.Extras.Surface;
 using DB;
 using DB.Meta;
 using DI;
-using Facepunch.Steamworks;
 using PrineNor;
 using Quests;
 using Quests.QuestsAsset;

@@ -528,7 +528,7 @@ public class UIReportContext : BaseBindingBehaviourTarget
             OnReceiveInputText(m_input.text);
             DeselectInput();
             
-            if(m_inputManager.lastActionDevice != GameInput.InputManager.ActionDevice.Keyboard)
+            if(m_inputManager.lastActionDevice != GameInput.DeviceType.Keyboard)
             {
                 m_firstSubmitPress = false;
             }

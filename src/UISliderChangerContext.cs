@@ -1,4 +1,4 @@
-using Game.GameInput;
+using GameInput;
 
 using System;
 using UnityEngine.UI;

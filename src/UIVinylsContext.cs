@@ -3,9 +3,9 @@ using CarSystems.Runtime;
 using CarVisualSystem.VinylSystem;
 using DI;
 
-using Game.DB;
-using Game.DB.Meta;
-using Game.GameInput;
+using DB;
+using DB.Meta;
+using GameInput;
 
 using System;
 using System.Collections;

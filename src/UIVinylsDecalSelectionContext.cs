@@ -80,7 +80,7 @@ public class UIVinylsDecalSelectionContext : BaseBindingBehaviourTarget
 	void UpdateBottomHotkeys(int index)
 	{
 		VinylCategoryListElementData category = m_categorysList.GetByIndex(index) as VinylCategoryListElementData;
-		UpdateBottomPanel((category.dlcCode != EDLCCode.None && !GameOverlay.Overlay.instance.IsDLCInstalled(category.dlcCode)));
+		UpdateBottomPanel((category.dlcCode != DLCCode.None && !GameOverlay.Overlay.instance.IsDLCInstalled(category.dlcCode)));
 	}
 
 	void UpdateBottomPanel(bool buyBtn = false)
@@ -293,7 +293,7 @@ public class UIVinylsDecalSelectionContext : BaseBindingBehaviourTarget
 		if(category == null)
 			return;
 
-		if(category.dlcCode != EDLCCode.None && !GameOverlay.Overlay.instance.IsDLCInstalled(category.dlcCode))
+		if(category.dlcCode != DLCCode.None && !GameOverlay.Overlay.instance.IsDLCInstalled(category.dlcCode))
 		{
 			UIMessageBox.ShowDLCDialog(LocalizationKeys.no_dlc_vinyl_apply.Localized(), category.dlcCode);
 			return;

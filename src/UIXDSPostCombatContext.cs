@@ -34,8 +34,8 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 			totalMode.value = false;
 			sectorName.value = name;
 			points.value = (info.info.isblank ? " - BLANK - " : DriftControllerXDS.ConvertScoresToResultString(info.GetFinalScores()));
-			discard.value = ((info.discardReason == DriftControllerXDS.DiscardReason.Unknown) ? "" : LocalizationKeys.xds_rsn_.AddLocalized(info.discardReason.ToString().ToLower()));
-			discardVisible.value = info.discardReason != DriftControllerXDS.DiscardReason.Unknown;
+			discard.value = ((info.discardReason == SyncMultiplayer.DisqualifyReason.Unknown) ? "" : LocalizationKeys.xds_rsn_.AddLocalized(info.discardReason.ToString().ToLower()));
+			discardVisible.value = info.discardReason != SyncMultiplayer.DisqualifyReason.Unknown;
 			if (!clipZonesNode.value)
 			{
 				return;

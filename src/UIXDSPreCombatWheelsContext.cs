@@ -236,8 +236,8 @@ public class UIXDSPreCombatWheelsContext : BaseBindingBehaviourTarget
         var records = db.QueryRecordsByColumnValue<PlayerCarProfile>("carId", carId, profileRecord => profileRecord.carId == carId);
         var profileRecord1 = records.Find(rec => rec.id == profile.id);
 
-        var frontChanger = profileRecord1.dynoInfo.GetChanger(CarProfileControllerType.Wheels, Db.Meta.CarProfile.CarProfileParameterType.FrontTyrePressure);
-        var rearChanger = profileRecord1.dynoInfo.GetChanger(CarProfileControllerType.Wheels, Db.Meta.CarProfile.CarProfileParameterType.RearTyrePressure);
+        var frontChanger = profileRecord1.dynoInfo.GetChanger(CarProfileControllerType.Wheels, DB.Meta.CarProfile.CarProfileParameterType.FrontTyrePressure);
+        var rearChanger = profileRecord1.dynoInfo.GetChanger(CarProfileControllerType.Wheels, DB.Meta.CarProfile.CarProfileParameterType.RearTyrePressure);
 
 		if (frontChanger != null)
 		{

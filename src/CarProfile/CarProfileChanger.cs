@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
 using System.ComponentModel;
-using Db.Meta.CarProfile;
+using DB.Meta.CarProfile;
 
 namespace CarProfile
 {

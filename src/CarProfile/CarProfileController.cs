@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 using System.ComponentModel;
-using Db.Meta.CarProfile;
+using DB.Meta.CarProfile;
 
 namespace CarProfile
 {

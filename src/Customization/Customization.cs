@@ -8,7 +8,6 @@ namespace Customization
 	using UnityEngine;
 	using UnityEngine.ResourceManagement.AsyncOperations;
 
-	using ResourcesWrapper = Assets.Scripts.Resources.ResourcesWrapper;
 
 	[Serializable]
 	public class CarPart : IEquatable<CarPart>

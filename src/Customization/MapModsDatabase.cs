@@ -81,20 +81,20 @@ namespace Customization
 
 				if (pelvalixObj.name.ToLower().Contains("road"))
 				{
-					var surface = pelvalixObj.AddComponent<PELVALIXSurface>();
-					surface.template = PELVALIXSurfaceManager.Get("asphalt");
+					var surface = pelvalixObj.AddComponent<PelvaLix.Surface>();
+					surface.template = PelvaLix.SurfaceManager.Get("asphalt");
 					pelvalixObj.layer = 11;
 				}
 				if (pelvalixObj.name.ToLower().Contains("curb"))
 				{
-					var surface = pelvalixObj.AddComponent<PELVALIXSurface>();
-					surface.template = PELVALIXSurfaceManager.Get("kerb_racetrack");
+					var surface = pelvalixObj.AddComponent<PelvaLix.Surface>();
+					surface.template = PelvaLix.SurfaceManager.Get("kerb_racetrack");
 					pelvalixObj.layer = 11;
 				}
 				if (pelvalixObj.name.ToLower().Contains("grass"))
 				{
-					var surface = pelvalixObj.AddComponent<PELVALIXSurface>();
-					surface.template = PELVALIXSurfaceManager.Get("grass");
+					var surface = pelvalixObj.AddComponent<PelvaLix.Surface>();
+					surface.template = PelvaLix.SurfaceManager.Get("grass");
 					pelvalixObj.layer = 11;
 				}
 			}

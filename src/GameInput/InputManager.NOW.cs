@@ -550,7 +550,7 @@ namespace GameInput
                 if (foundbind == null)
                 {
                     var bindedActionType = action.actionType;
-                    var value = action.valueType == Action.ValueType.Negative ? -1f : 0f;
+                    var value = action.valueType == ActionValueType.Full ? -1f : 0f;
 
                     string ortogonalAxisElemName = GetTurnActionOrtogonalAxisName(
                         ControllerMetaInfoManager.GetMetaInfo(controller).deviceType, elementIdentifier, bindedActionType);

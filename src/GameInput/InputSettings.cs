@@ -31,7 +31,7 @@ namespace GameInput
                 }
                 catch
                 {
-                    GameLog.Print(AlertLevel.Error, nameof(GameLog.Types.System),
+                    GameLog.Print(AlertLevel.Error, "System",
                         "Failure with parse InputSettings.Params! Parsing aborted");
                 }
             }
@@ -163,7 +163,7 @@ namespace GameInput
             public bool isThrust248AccelParamOverrided = false;
             public bool isThrustAccelOverrided = false;
             public bool isLogitechAccelOverrided = false;
-            [JsonIgnore] public Action SteeringWheelAngleChanged;
+            [JsonIgnore] public System.Action SteeringWheelAngleChanged;
             [JsonIgnore] public bool feedbackEnabled => forceFeedback > 0.01f;
 
             /// <summary>

@@ -61,9 +61,9 @@ namespace GameOverlay
         /// </summary>
         public static GameEvent<UserInfo> OnUserAvatarUpdate = new GameEvent<UserInfo>();
 
-		private static IGameOverlay m_instance = new SteamOverlay();
+		private static SteamOverlay m_instance = new SteamOverlay();
 
-		public static IGameOverlay instance { get { return m_instance; } }
+		public static SteamOverlay instance { get { return m_instance; } }
         
 		static Overlay()
 		{

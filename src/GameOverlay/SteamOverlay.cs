@@ -10,6 +10,7 @@ using Rewired;
 using Steamworks;
 using Steamworks.Data;
 using UnityEngine;
+using Action = System.Action;
 
 namespace GameOverlay
 {
@@ -102,7 +103,7 @@ namespace GameOverlay
             {
                 if (SteamClient.RestartAppIfNecessary(APP_ID))
                 {
-                    GameLog.Print(AlertLevel.Error, LogMessageType.System, "Overlay not exist, restarting...");
+                    GameLog.Print(AlertLevel.Error, "System", "Overlay not exist, restarting...");
                     return false;
                 }
 
@@ -234,13 +235,13 @@ namespace GameOverlay
 			if (!string.IsNullOrEmpty(addedList))
 			{
 				addedList = addedList.Replace("PelvaLix Drift Racing Online - ", "").TrimEnd(new[] { ',', ' ' });
-				GameLog.Print(AlertLevel.Notify, LogMessageType.System, $"DLC installed: {addedList}");
+				GameLog.Print(AlertLevel.Notify, "System", $"DLC installed: {addedList}");
 			}
 
 			if (!string.IsNullOrEmpty(removedList))
 			{
 				removedList = removedList.Replace("PelvaLix Drift Racing Online - ", "").TrimEnd(new[] { ',', ' ' });
-				GameLog.Print(AlertLevel.Notify, LogMessageType.System, $"DLC uninstalled: {removedList}");
+				GameLog.Print(AlertLevel.Notify, "System", $"DLC uninstalled: {removedList}");
 			}
 		}
 		

@@ -122,7 +122,7 @@ namespace HUD
 			int num = 0;
 			foreach (SubroomInfo subroomInfo2 in this.roomsController.roomInfos)
 			{
-				if (subroomInfo2.state == SubroomState.WAIT_PLAYERS && subroomInfo2.creatorId != Overlay.instance.player.id && subroomInfo2.runtimePlayers.Count > 0)
+				if (subroomInfo2.state == SubroomState.WaitingPlayers && subroomInfo2.creatorId != Overlay.instance.player.id && subroomInfo2.runtimePlayers.Count > 0)
 				{
 					num++;
 					subroomInfo = subroomInfo2;
@@ -172,7 +172,7 @@ namespace HUD
 			{
 				color = Color.white;
 			}
-			UINotifications.instance.Add(msg, color, () => info.state == SubroomState.WAIT_PLAYERS && this.roomsController.ContainsRoom(info));
+			UINotifications.instance.Add(msg, color, () => info.state == SubroomState.WaitingPlayers && this.roomsController.ContainsRoom(info));
 			if (info.creatorId == Overlay.instance.player.id)
 			{
 				UIPlayersWaitingContext.Show(this.owner, info);
@@ -208,7 +208,7 @@ namespace HUD
 		protected override void OnSubroomLocalFinished(SubroomInfo info)
 		{
 			base.OnSubroomLocalFinished(info);
-			if (info.disqualifyReason != SubroomDisqualifyReason.NONE)
+			if (info.disqualifyReason != DisqualifyReason.None)
 			{
 				string msg = LocalizationKeys.player_disqualified.Localized() + ": " + LocalizationKeys.xds_rsn_.AddLocalized(info.disqualifyReason.ToString().ToLower());
 				UINotifications.instance.Add(msg, Color.red, null);

@@ -438,7 +438,7 @@ namespace HUD
             m_selectedList.Selection(m_selectedList.GetSelectedIndex() - 1);
         }
 
-        [GameHotkey(ActionType.NavRight, isLongActionPermit: false)]
+        [GameHotkey(ActionType.NavRight, repeat: false)]
         public void NavRight()
         {
             if (isFriendsMode)
@@ -457,7 +457,7 @@ namespace HUD
             m_selectedList.Selection(m_selectedList.GetSelectedIndex() + ROWS);
         }
 
-        [GameHotkey(ActionType.NavLeft, isLongActionPermit: false)]
+        [GameHotkey(ActionType.NavLeft, repeat: false)]
         public void NavLeft()
         {
             if (isFriendsMode)
@@ -598,7 +598,7 @@ namespace HUD
             if (InputManager.instance.IsActionPressed(ActionType.RaceStats) ||
                 InputManager.instance.IsActionPressed(ActionType.FlyStatistics))
             {
-                if (InputManager.instance.lastActionDevice == InputDeviceType.KeyboardOrMouse)
+                if (InputManager.instance.lastActionDevice == GameInput.DeviceType.Keyboard || InputManager.instance.lastActionDevice == GameInput.DeviceType.Mouse)
                 {
                     Hide();
                 }
@@ -701,11 +701,11 @@ namespace HUD
 
             if (changed == null || changed.Contains("s"))
             {
-                m_driftAllowed.value = (roomOptions.RoomSettings & RoomData.SettingsData.DriftSettings) != 0;
-                m_timeAttackAllowed.value = (roomOptions.RoomSettings & RoomData.SettingsData.TimeAttackLimitSettings) != 0;
-                m_clippingDuelAllowed.value = (roomOptions.RoomSettings & RoomData.SettingsData.ClippingDuel) != 0;
-                m_voteAllowed.value = (roomOptions.RoomSettings & RoomData.SettingsData.VotingEnabled) != 0;
-                m_collisionsActive.value = (roomOptions.RoomSettings & RoomData.SettingsData.CollisionsActive) != 0;
+                m_driftAllowed.value = (roomOptions.RoomSettings & RoomData.RoomSettingFlags.DRIFT_ALLOWED) != 0;
+                m_timeAttackAllowed.value = (roomOptions.RoomSettings & RoomData.RoomSettingFlags.TIME_ALLOWED) != 0;
+                m_clippingDuelAllowed.value = (roomOptions.RoomSettings & RoomData.RoomSettingFlags.CLIPPING_DUEL_ALLOWED) != 0;
+                m_voteAllowed.value = (roomOptions.RoomSettings & RoomData.RoomSettingFlags.VOTE_ALLOWED) != 0;
+                m_collisionsActive.value = (roomOptions.RoomSettings & RoomData.RoomSettingFlags.COLLISIONS_ACTIVE) != 0;
                 m_currentAdh.value = RoomAdhToIndex((RoomData.AdhLimitFlags)roomOptions.RoomAdhLimit);
             }
         }

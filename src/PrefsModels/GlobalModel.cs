@@ -1137,13 +1137,13 @@ namespace PrefsModels
 			BaseCamera[] array2 = array;
 			foreach (BaseCamera baseCamera in array2)
 			{
-				PELVALIXRearCamera pelvaLixRearCamera = baseCamera as PELVALIXRearCamera;
+				PelvaLix.RearCamera pelvaLixRearCamera = baseCamera as PelvaLix.RearCamera;
 				if ((bool)pelvaLixRearCamera)
 				{
 					pelvaLixRearCamera.effectIsOn = camDynamic;
 					pelvaLixRearCamera.shakeCamOn = highRevsShakeCam;
 				}
-				PELVALIXCockpitCamera pelvaLixCockpitCamera = baseCamera as PELVALIXCockpitCamera;
+				PelvaLix.CockpitCamera pelvaLixCockpitCamera = baseCamera as PelvaLix.CockpitCamera;
 				if ((bool)pelvaLixCockpitCamera)
 				{
 					pelvaLixCockpitCamera.velocityScale = dynamicCamParams.velocityScale;

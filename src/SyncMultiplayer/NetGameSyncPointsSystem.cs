@@ -53,7 +53,7 @@ namespace SyncMultiplayer
 
             if (m_subrooms.myRoom != null)
             {
-                if (m_subrooms.myRoom.state < SubroomState.FINISH)
+                if (m_subrooms.myRoom.state < SubroomState.Finished)
                 {
                     UIXDSInfoContext info = UIXDSInfoContext.instance;
 

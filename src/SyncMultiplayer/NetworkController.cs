@@ -8,7 +8,7 @@ using DB;
 using DB.Meta;
 using System.Linq;
 using GameOverlay;
-using SmartfoxLobby;
+using static SyncMultiplayer.SmartfoxLobby;
 
 namespace SyncMultiplayer
 {
@@ -706,9 +706,9 @@ namespace SyncMultiplayer
 
             // Load tire adhesion data from the profile
             m_LocalInstance.m_frontAdhChanger = carEditProfile.dynoInfo
-                .GetChanger(CarProfile.CarProfileControllerType.Wheels, Db.Meta.CarProfile.CarProfileParameterType.FrontTireType);
+                .GetChanger(CarProfile.CarProfileControllerType.Wheels, DB.Meta.CarProfile.CarProfileParameterType.FrontTireType);
             m_LocalInstance.m_rearAdhChanger = carEditProfile.dynoInfo
-                .GetChanger(CarProfile.CarProfileControllerType.Wheels, Db.Meta.CarProfile.CarProfileParameterType.RearTireType);
+                .GetChanger(CarProfile.CarProfileControllerType.Wheels, DB.Meta.CarProfile.CarProfileParameterType.RearTireType);
         }
 
         public static void CheckAdhAndJoin(int adhLimit, Action<bool> onProceedJoining)

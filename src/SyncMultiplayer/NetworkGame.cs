@@ -1,5 +1,5 @@
 using CarSystems.StateSync;
-using CarVisualManager;
+using static CarVisualManager;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DB;
 using DI;
@@ -678,7 +678,7 @@ namespace SyncMultiplayer
 			lastRoomOptions.RoomLightPreset = lightPreset;
 			lastRoomOptions.RoomAdhLimit = adhLimit;
 			lastRoomOptions.ChampModeRoom = false;
-			ValidatePlayerData((lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP) > RoomData.RoomSettingFlags.NONE);
+			ValidatePlayerData((lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE) > RoomData.RoomSettingFlags.NONE);
 			DefineRaceMode(RaceMode.NetworkFreeride);
 			m_lobby.CreateMPRoomAndJoin(lastRoomOptions);
 			m_firstRoomEnter = true;
@@ -811,8 +811,8 @@ namespace SyncMultiplayer
 					}
 					return false;
 				}
-				ValidatePlayerData((smartfoxRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP) > RoomData.RoomSettingFlags.NONE);
-				if ((smartfoxRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP) > RoomData.RoomSettingFlags.NONE && LocalPlayer.PlayerProperties.VisualSettings.networkparts.Count > 0)
+				ValidatePlayerData((smartfoxRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE) > RoomData.RoomSettingFlags.NONE);
+				if ((smartfoxRoomOptions.RoomSettings & RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE) > RoomData.RoomSettingFlags.NONE && LocalPlayer.PlayerProperties.VisualSettings.networkparts.Count > 0)
 				{
 					if (States.current as BaseGameState != null)
 					{
@@ -923,7 +923,7 @@ namespace SyncMultiplayer
 			MasterPlayer.IsMasterClient = true;
 			if (m_firstRoomEnter)
 			{
-				GameConsole.SetCollisions((lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.COLLISION) > RoomData.RoomSettingFlags.NONE);
+				GameConsole.SetCollisions((lastRoomOptions.RoomSettings & RoomData.RoomSettingFlags.COLLISIONS_ACTIVE) > RoomData.RoomSettingFlags.NONE);
 				CheckNightModeWithRoomOptions();
 				CheckLightPresetWithRoomOptions();
 				m_firstRoomEnter = false;

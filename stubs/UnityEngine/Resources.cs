@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine (UnityEngine): Resources. Text assets are read from the Resources folder
+// that the build copies beside the program (src/Resources/); other assets are blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_bytes;
+
+        public TextAsset() : this(string.Empty)
+        {
+        }
+
+        public TextAsset(string text)
+        {
+            m_bytes = System.Text.Encoding.UTF8.GetBytes(text);
+        }
+
+        internal TextAsset(byte[] bytes)
+        {
+            m_bytes = bytes;
+        }
+
+        public string text => System.Text.Encoding.UTF8.GetString(m_bytes).TrimStart('\uFEFF');
+        public byte[] bytes => m_bytes;
+
+        public override string ToString()
+        {
+            return text;
+        }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_placeholders = new Dictionary<string, Object>();
+
+        static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        static TextAsset ReadText(string file)
+        {
+            return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+        }
+
+        static string FindFile(string path)
+        {
+            string full = Path.Combine(Root, path);
+            string dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir))
+                return null;
+            string name = Path.GetFileName(full);
+            return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name).OrderBy(f => f).FirstOrDefault();
+        }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return Load(path, typeof(T)) as T;
+        }
+
+        public static Object Load(string path)
+        {
+            return Load(path, typeof(Object));
+        }
+
+        public static Object Load(string path, Type type)
+        {
+            if (string.IsNullOrEmpty(path))
+                return null;
+            if (type == typeof(TextAsset) || type == typeof(Object))
+            {
+                string file = FindFile(path);
+                if (file != null)
+                    return ReadText(file);
+                if (type == typeof(TextAsset))
+                    return null;
+            }
+            if (type == typeof(Object) || type.IsAbstract)
+                return null;
+            string key = type.FullName + ":" + path;
+            if (!s_placeholders.TryGetValue(key, out Object asset) || !asset)
+            {
+                asset = Placeholder(type);
+                asset.name = Path.GetFileName(path);
+                s_placeholders[key] = asset;
+            }
+            return asset;
+        }
+
+        // a blank asset of the type asked for: the art, prefabs and sounds are not in the repository
+        internal static Object Placeholder(Type type)
+        {
+            if (type == typeof(GameObject))
+                return new GameObject("placeholder", true);
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                return ScriptableObject.CreateInstance(type);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                var prefab = new GameObject(type.Name, true);
+                return prefab.AddComponent(type);
+            }
+            return (Object)Activator.CreateInstance(type, true);
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            if (typeof(T) != typeof(TextAsset))
+                return new T[0];
+            string dir = Path.Combine(Root, path);
+            if (!Directory.Exists(dir))
+                return new T[0];
+            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => ReadText(f)).Cast<T>().ToArray();
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+        }
+    }
+}
