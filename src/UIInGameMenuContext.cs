@@ -1,7 +1,6 @@
 using UnityEngine;
 using Binding;
 using System.Collections.Generic;
-using States;
 using SyncMultiplayer;
 using Binding.Base;
 using Context;
@@ -28,18 +27,18 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 		if (background)
 			background.Hide();
 
-		m_raceState = States.States.mainCurrent as BaseRaceState;
+		m_raceState = States.mainCurrent as BaseRaceState;
 		isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is NetworkRaceState;
 		exitRace.value = LocalizationKeys.menu_pause_finish_race.Localized();
 		isDynoMode.value = m_raceState is DynoRaceModeState;
-		isDynoMenuMode.value = States.States.current.parent is DynoMenuState;
+		isDynoMenuMode.value = States.current.parent is DynoMenuState;
 		isNoRestartMode.value = (m_raceState is NetworkRaceState ||
 								m_raceState is DynoRaceModeState ||
 								m_raceState is SyncNetFreerideRaceModeState) &&
 								!isDynoMenuMode.value;
 		isCommonMode.value = !isNoRestartMode.value && !isDynoMenuMode.value;
 
-		if (States.States.mainCurrent is SyncNetFreerideRaceModeState)
+		if (States.mainCurrent is SyncNetFreerideRaceModeState)
 		{
 			var multiplayer = NetworkController.InstanceGame;
 
@@ -109,7 +108,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 	private void GoToDroneCamera()
 	{
-		States.States.Pop();
+		States.Pop();
 		FreeDroneState.Show();
 	}
 
@@ -135,13 +134,13 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 	private void PopInGameMenuState()
 	{
-		if (States.States.current is InGameMenuState)
+		if (States.current is InGameMenuState)
 		{
-			States.States.Pop();
+			States.Pop();
 
 			if (isDynoMenuMode.value)
 			{
-				var dynoMenu = States.States.State<DynoMenuState>();
+				var dynoMenu = States.State<DynoMenuState>();
 
 				if (dynoMenu != null && dynoMenu.context != null)
 				{
@@ -174,7 +173,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 	public void OnRestartClick()
 	{
-		var raceState = States.States.mainCurrent as BaseRaceModeState;
+		var raceState = States.mainCurrent as BaseRaceModeState;
 
 		if (raceState)
 		{
@@ -207,7 +206,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 		if (dynoMode != null)
 		{
 			dynoMode.CacheSpawnPoint();
-			States.States.Change<DynoMenuState>();
+			States.Change<DynoMenuState>();
 		}
 		else if (isFinishRace.value)
 		{
@@ -216,7 +215,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 		}
 		else
 		{
-			States.States.Change<GarageGUIState>();
+			States.Change<GarageGUIState>();
 			BaseRaceModeState raceState = m_raceState as BaseRaceModeState;
 			if (raceState != null)
 			{
@@ -227,15 +226,15 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 	public void OnExitToTheGarageClick()
 	{
-		var dynoMenu = States.States.current.parent as DynoMenuState;
+		var dynoMenu = States.current.parent as DynoMenuState;
 		if (dynoMenu != null)
 		{
 			dynoMenu.context.ShowExitDialog(null);
-			States.States.State<DynoRaceModeState>().ResetSpawnPoint();
+			States.State<DynoRaceModeState>().ResetSpawnPoint();
 		}
 		else
 		{
-			var dynoMode = States.States.current.parent as DynoRaceModeState;
+			var dynoMode = States.current.parent as DynoRaceModeState;
 			if (dynoMode != null)
 			{
 				dynoMode.cachedContext.ShowExitDialog(dynoMode.userCar);
@@ -243,7 +242,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 			}
 			else
 			{
-				States.States.Change<GarageGUIState>();
+				States.Change<GarageGUIState>();
 				BaseRaceModeState raceState = m_raceState as BaseRaceModeState;
 				if (raceState != null)
 				{
@@ -255,11 +254,11 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
 	public void OnTestDriveClick()
 	{
-		var dynoMenu = States.States.current.parent as DynoMenuState;
+		var dynoMenu = States.current.parent as DynoMenuState;
 		if (dynoMenu != null)
 		{
-			States.States.State<DynoRaceModeState>().SetPreviewProfile(dynoMenu.context.profileInfoPreview, dynoMenu.context);
-			States.States.Change<DynoRaceModeState>();
+			States.State<DynoRaceModeState>().SetPreviewProfile(dynoMenu.context.profileInfoPreview, dynoMenu.context);
+			States.Change<DynoRaceModeState>();
 		}
 		else
 		{

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Sfs2X.Entities.Data;
-using States;
 
 namespace SyncMultiplayer
 {

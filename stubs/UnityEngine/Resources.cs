@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -99,8 +100,56 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(type))
             {
                 var prefab = new GameObject(type.Name, true);
-                return prefab.AddComponent(type);
+                Component component = prefab.AddComponent(type);
+                FillBlanks(component, prefab.transform, 0);
+                return component;
             }
+            return (Object)Activator.CreateInstance(type, true);
+        }
+
+        // what the prefab would have set: the serialized references left empty get blank objects of their types
+        static void FillBlanks(object target, Transform parent, int depth)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsStatic || field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+                        continue;
+                    Type type = field.FieldType;
+                    object value = field.GetValue(target);
+                    if (value == null && type.IsClass && !type.IsAbstract && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false)
+                        && !typeof(Object).IsAssignableFrom(type) && depth == 0 && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        value = Activator.CreateInstance(type);
+                        field.SetValue(target, value);
+                    }
+                    if (value != null && !(value is Object) && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth == 0)
+                    {
+                        FillBlanks(value, parent, depth + 1);
+                        continue;
+                    }
+                    if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract || (value is Object obj && obj))
+                        continue;
+                    field.SetValue(target, Blank(type, field.Name, parent));
+                }
+            }
+        }
+
+        static Object Blank(Type type, string name, Transform parent)
+        {
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var child = new GameObject(name, true);
+                if (parent is RectTransform || type == typeof(RectTransform))
+                    child.AddComponent<RectTransform>();
+                child.transform.SetParent(parent, false);
+                if (type == typeof(GameObject))
+                    return child;
+                return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+                return ScriptableObject.CreateInstance(type);
             return (Object)Activator.CreateInstance(type, true);
         }
 

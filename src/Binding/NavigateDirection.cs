@@ -1,0 +1,10 @@
+namespace Binding
+{
+	public enum NavigateDirection
+	{
+		Left,
+		Right,
+		Up,
+		Down
+	}
+}
