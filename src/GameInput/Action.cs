@@ -36,7 +36,7 @@ namespace GameInput
 			m_systemActions = new bool[values.Length];
 			int index = 0;
 			foreach (ActionType val in values) {
-				m_systemActions[index] = GetAttributeOfType<SystemActionAttribute>(val) != null;
+				m_systemActions[(byte)val] = GetAttributeOfType<SystemActionAttribute>(val) != null;
 				index++;
 			}
 		}

@@ -50,6 +50,12 @@ namespace UnityEngine
             Values[key] = value;
         }
 
+        public static void DeleteAll()
+        {
+            Values.Clear();
+            Save();
+        }
+
         public static void Save()
         {
             if (s_values != null)
