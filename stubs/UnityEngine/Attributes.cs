@@ -71,6 +71,11 @@ namespace UnityEngine
             componentMenu = menuName;
         }
 
+        public AddComponentMenu(string menuName, int order)
+        {
+            componentMenu = menuName;
+        }
+
         public string componentMenu { get; }
     }
 

@@ -104,6 +104,7 @@ namespace UnityEngine
             quitRequested = false;
             hasQuit = false;
             Time.Reset();
+            Input.ResetInputAxes();
             SceneManagement.SceneManager.Reset();
         }
 
