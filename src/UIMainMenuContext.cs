@@ -1,4 +1,5 @@
 using Binding;
+using Binding.Base;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using DI;

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Binding;
+using Binding.Base;
 using PelvaLix.Settings;
 using GameInput;
 using Rewired;

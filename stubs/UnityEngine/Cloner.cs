@@ -72,8 +72,14 @@ namespace UnityEngine
                 Component copy;
                 if (component is Transform t)
                 {
-                    if (t is RectTransform)
-                        go.AddComponent<RectTransform>();
+                    if (t is RectTransform rect)
+                    {
+                        var copyRect = go.AddComponent<RectTransform>();
+                        copyRect.anchorMin = rect.anchorMin;
+                        copyRect.anchorMax = rect.anchorMax;
+                        copyRect.pivot = rect.pivot;
+                        copyRect.sizeDelta = rect.sizeDelta;
+                    }
                     copy = go.transform;
                     copy.transform.localPosition = t.localPosition;
                     copy.transform.localRotation = t.localRotation;
