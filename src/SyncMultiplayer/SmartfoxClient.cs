@@ -180,7 +180,7 @@ namespace SyncMultiplayer
 			this.Sfs.Disconnect();
 		}
 
-		public void JoinRoom(string roomName, string password)
+		public void JoinRoom(string roomName, string password = null)
 		{
 			JoinRoomRequest request = new JoinRoomRequest(roomName, password);
 			this.Sfs.Send(request);

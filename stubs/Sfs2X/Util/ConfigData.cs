@@ -1,0 +1,27 @@
+// Stand-in for the SmartFoxServer 2X client API (Sfs2X.Util): connection settings and disconnection reasons.
+namespace Sfs2X.Util
+{
+    public class ConfigData
+    {
+        public string Host { get; set; } = "localhost";
+        public int Port { get; set; } = 9933;
+        public string UdpHost { get; set; } = "localhost";
+        public int UdpPort { get; set; } = 9933;
+        public string Zone { get; set; }
+        public bool Debug { get; set; }
+        public int HttpPort { get; set; } = 8080;
+        public int HttpsPort { get; set; } = 8443;
+        public bool TcpNoDelay { get; set; }
+        public bool BlueBoxActive { get; set; }
+        public int BlueBoxPollingRate { get; set; } = 750;
+    }
+
+    public static class ClientDisconnectionReason
+    {
+        public const string IDLE = "idle";
+        public const string KICK = "kick";
+        public const string BAN = "ban";
+        public const string MANUAL = "manual";
+        public const string UNKNOWN = "unknown";
+    }
+}
