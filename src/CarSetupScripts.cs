@@ -10,6 +10,8 @@ public abstract class ShaderParameter
     [XmlAttribute]
     public string name;
 
+    public new object MemberwiseClone() { return base.MemberwiseClone(); }
+
     public static ShaderParameter CreateFromMaterial<T>(Material mat, string paramName)
     {
         ShaderParameter sp = null;

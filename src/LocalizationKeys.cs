@@ -120,6 +120,7 @@ public static class LocalizationKeys
 	public static readonly Key cht_global = new Key("cht_global");
 	public static readonly Key cht_popup_overlayprofile = new Key("cht_popup_overlayprofile");
 	public static readonly Key cht_room = new Key("cht_room");
+	public static readonly Key cht_user_offline = new Key("cht_user_offline");
 	public static readonly Key cockpit_camera = new Key("cockpit_camera");
 	public static readonly Key cockpit_camera_accel_smooth = new Key("cockpit_camera_accel_smooth");
 	public static readonly Key cockpit_camera_accel_toggle = new Key("cockpit_camera_accel_toggle");
@@ -343,6 +344,7 @@ public static class LocalizationKeys
 	public static readonly Key network_race_msg_nowinner = new Key("network_race_msg_nowinner");
 	public static readonly Key network_race_msg_result = new Key("network_race_msg_result");
 	public static readonly Key network_race_msg_winner = new Key("network_race_msg_winner");
+	public static readonly Key network_race_player = new Key("network_race_player");
 	public static readonly Key network_race_player_disqualified = new Key("network_race_player_disqualified");
 	public static readonly Key network_room_change_name_title = new Key("network_room_change_name_title");
 	public static readonly Key network_room_creator = new Key("network_room_creator");
@@ -407,6 +409,7 @@ public static class LocalizationKeys
 	public static readonly Key replay_play = new Key("replay_play");
 	public static readonly Key report_select_player = new Key("report_select_player");
 	public static readonly Key report_select_room = new Key("report_select_room");
+	public static readonly Key report_sended = new Key("report_sended");
 	public static readonly Key reset = new Key("reset");
 	public static readonly Key reset_player_progess = new Key("reset_player_progess");
 	public static readonly Key reward = new Key("reward");
@@ -568,6 +571,11 @@ public static class LocalizationKeys
 	public static readonly Key xds_cant_join_badconnection = new Key("xds_cant_join_badconnection");
 	public static readonly Key xds_initiation = new Key("xds_initiation");
 	public static readonly Key xds_retry_second_race = new Key("xds_retry_second_race");
+	public static readonly Key xds_room_ = new Key("xds_room_");
+	public static readonly Key xds_room_record_off = new Key("xds_room_record_off");
+	public static readonly Key xds_room_record_on = new Key("xds_room_record_on");
+	public static readonly Key xds_room_safemode_off = new Key("xds_room_safemode_off");
+	public static readonly Key xds_room_safemode_on = new Key("xds_room_safemode_on");
 	public static readonly Key xds_rsn_ = new Key("xds_rsn_");
 	public static readonly Key xds_sector = new Key("xds_sector");
 	public static readonly Key xds_total = new Key("xds_total");

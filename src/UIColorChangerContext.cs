@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Binding;
 using Binding.Base;
 
 public class UIColorChangerContext : BaseBindingBehaviourTarget

@@ -25,7 +25,7 @@ public class UISliderChangerContext : Binding.Base.BaseBindingBehaviourTarget
     {
         if (slider == null)
         {
-            GameLog.Print(AlertLevel.Error, module: "UI", "UISliderChangerContext.StartListenKeys - slider == null");
+            GameLog.Print(AlertLevel.Error, groupName: "UI", "UISliderChangerContext.StartListenKeys - slider == null");
             return;
         }
 

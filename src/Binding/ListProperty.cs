@@ -41,6 +41,8 @@ namespace Binding
 			}
 		}
 
+		public BaseListElementData this[int index] => m_items[index];
+
 		public void Add(BaseListElementData item)
 		{
 			m_items.Add(item);
@@ -49,6 +51,15 @@ namespace Binding
 		public void Insert(int index, BaseListElementData item)
 		{
 			m_items.Insert(index, item);
+		}
+
+		public void Remove(BaseListElementData item)
+		{
+			int index = m_items.IndexOf(item);
+			if (index >= 0)
+			{
+				RemoveAt(index);
+			}
 		}
 
 		public void RemoveAt(int index)
@@ -71,9 +82,19 @@ namespace Binding
 			return m_items.IndexOf(item);
 		}
 
+		public int IndexOf<T>(Predicate<T> match) where T : BaseListElementData
+		{
+			return m_items.FindIndex(item => item is T typed && match(typed));
+		}
+
 		public BaseListElementData Find(Predicate<BaseListElementData> match)
 		{
 			return m_items.Find(match);
+		}
+
+		public BaseListElementData GetByIndex(int index)
+		{
+			return GetByIndex<BaseListElementData>(index);
 		}
 
 		public T GetByIndex<T>(int index) where T : BaseListElementData
