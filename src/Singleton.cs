@@ -20,4 +20,12 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
 			return m_instance;
 		}
 	}
+
+	protected virtual void Awake()
+	{
+		if (m_instance == null)
+		{
+			m_instance = (T)this;
+		}
+	}
 }

@@ -578,7 +578,7 @@ public class UIGarageContext : BaseBindingBehaviourTarget {
             return;
         }
         
-        if (car.eventCode != EventCode.None)
+        if (car.eventCode != GameEventCode.None)
         {
             if (!Singleton<GameplayEvents>.instance.IsContentAvailable(car.eventCode))
             {

@@ -9,7 +9,7 @@ using DB.Meta;
 using DI;
 using PrineNor;
 using Quests;
-using Quests.QuestsAsset;
+using static Quests.QuestsAsset;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

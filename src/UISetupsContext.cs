@@ -278,7 +278,7 @@ public class UISetupsContext : BaseBindingBehaviourTarget
 
         SetHoodVisible(true);
 
-        m_car3dView.currentCar.swap.Refresh(selectedEngineId, isNotUpgraded : false);
+        m_car3dView.currentCar.swap.Refresh(selectedEngineId, force : false);
         
         Hide();
         owner.Push<UIGarageContext>();
@@ -478,7 +478,7 @@ public class UISetupsContext : BaseBindingBehaviourTarget
             if (item.selected)
                 item.PlayHover();
         }
-        car.swap.Refresh(engineId, isNotUpgraded: false);
+        car.swap.Refresh(engineId, force: false);
         car.swap.RefreshSound();
         RefreshStats(null, engineId);
         UpdateBottomPanel();

@@ -4,6 +4,7 @@ using UnityEngine;
 using Binding;
 using Binding.Base;
 using DB.Meta;
+using GameOverlay;
 using VinylSystem;
 
 public class UIVinylsDecalSelectionContext : BaseBindingBehaviourTarget

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Binding;
 using DB.Meta;
+using GameOverlay;
 using UnityEngine;
 
 // A category of the decal picker: its icon and name, the DLC that holds it (locked while not installed),

@@ -4,7 +4,7 @@ using Binding;
 using Binding.Base;
 using GameOverlay;
 using Quests;
-using Quests.QuestsAsset;
+using static Quests.QuestsAsset;
 using SyncMultiplayer;
 using UnityEngine;
 

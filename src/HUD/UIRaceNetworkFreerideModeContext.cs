@@ -342,7 +342,7 @@ namespace HUD
 				return;
 			}
 			global::DB.Meta.Track byId = this.m_model.GetById<global::DB.Meta.Track>(this.m_gamePrefs.globals.lastTrackId);
-			if (byId != null && byId.dlcCode != DLCInfo.Code.NONE && !Overlay.instance.IsDLCInstalled(byId.dlcCode))
+			if (byId != null && byId.dlcCode != DLCCode.None && !Overlay.instance.IsDLCInstalled(byId.dlcCode))
 			{
 				GUICommonGodVoice.ShowText(LocalizationKeys.no_dlc_track_goodvoice.LocalizedFormat(new object[]
 				{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DB;
+using DB.Meta;
 using DI;
 using GameInput;
 using UnityEngine;

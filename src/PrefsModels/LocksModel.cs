@@ -254,7 +254,7 @@ namespace PrefsModels
 
             if (carMeta != null)
             {
-                if (carMeta.eventCode != EventCode.Free)
+                if (carMeta.eventCode != GameEventCode.Free)
                 {
                     return !GameplayEvents.instance.IsContentAvailable(carMeta.eventCode);
                 }

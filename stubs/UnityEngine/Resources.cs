@@ -48,7 +48,7 @@ namespace UnityEngine
 
         static string FindFile(string path)
         {
-            string full = Path.Combine(Root, path);
+            string full = Path.Combine(Root, path.Replace('\\', '/'));
             string dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir))
                 return null;
@@ -157,7 +157,7 @@ namespace UnityEngine
         {
             if (typeof(T) != typeof(TextAsset))
                 return new T[0];
-            string dir = Path.Combine(Root, path);
+            string dir = Path.Combine(Root, path.Replace('\\', '/'));
             if (!Directory.Exists(dir))
                 return new T[0];
             return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select(f => ReadText(f)).Cast<T>().ToArray();

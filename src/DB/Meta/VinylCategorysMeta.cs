@@ -1,3 +1,5 @@
+using GameOverlay;
+
 namespace DB.Meta
 {
     // A category of the vinyl editor's decal picker: its name (a localisation key), icon, order, the DLC
