@@ -1,3 +1,4 @@
+using System.Linq;
 using GameLogic;
 using System;
 using System.Collections;

@@ -20,11 +20,29 @@ public class GameEvent<T> where T : GameEvents.EventInfo
 
 	private readonly List<Subscription> m_subscriptions = new List<Subscription>();
 	private uint m_nextId;
+	private bool m_invokeOnSubscribe;
+	private T m_lastInfo;
 
 	public uint Subscribe(GameEventFlag flag, Action<T> handler)
 	{
-		m_subscriptions.Add(new Subscription { id = ++m_nextId, flag = flag, handler = handler });
+		++m_nextId;
+		if (m_invokeOnSubscribe)
+		{
+			handler(m_lastInfo);
+			if (flag == GameEventFlag.OneCall)
+			{
+				return m_nextId;
+			}
+		}
+		m_subscriptions.Add(new Subscription { id = m_nextId, flag = flag, handler = handler });
 		return m_nextId;
+	}
+
+	// from now on a new subscriber is called at once with this info, as if it had been there when it came
+	public void ActivateInvokeOnSubscribeMode(T info)
+	{
+		m_invokeOnSubscribe = true;
+		m_lastInfo = info;
 	}
 
 	public void Unsubscribe(uint id)

@@ -27,14 +27,14 @@ public class PrefsReserveSystem
 			}
 		});
 
-		GameConsole.SetVar<string>("RestoreBackup", string.Empty);
+		GameConsole.SetVar("RestoreBackup", string.Empty);
 		GameConsole.SetCmd("RestoreBackup", () =>
 		{
 			GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
 			prefs.RestoreBackup(GameConsole.String["RestoreBackup"]);
 		});
 
-		GameConsole.SetVar<string>("MakeBackup", string.Empty);
+		GameConsole.SetVar("MakeBackup", string.Empty);
 		GameConsole.SetCmd("MakeBackup", () =>
 		{
 			GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();

@@ -129,7 +129,7 @@ public class StartState : BaseGameState
 
         if (SyncMultiplayer.NetworkController.NeedAutoJoin())
         {
-            SyncMultiplayer.NetworkController.TryEnterToMultiplayer(contextOwner, isShowStateScreen: false);
+            SyncMultiplayer.NetworkController.TryEnterToMultiplayer(contextOwner, needLock: false);
             yield break;
         }
 

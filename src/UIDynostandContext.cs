@@ -1119,7 +1119,7 @@ public class UIDynostandContext : BaseBindingBehaviourTarget
 					SendAnalytics(changedVars);
 					ExitDyno();
 				SoundController.Play2DUISound(SoundSample.ProSetup, 0.1f);
-				BasePrefsModel.SaveAllQueries(force: false);
+				BasePrefsModel.SaveAllQueries(inOneFrame: false);
 
 				if(m_exitDialogOwner != null)
 				{

@@ -212,11 +212,11 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
             }
 
             owner.Hide<UIPollingInputDialogContext>();
-            UIMessageBox.ShowDialog(LocalizationKeys.input_settings_device_disconnect.LocalizedFormat(name), Hide, new DialogButtonData
+            UIMessageBox.ShowDialog(LocalizationKeys.input_settings_device_disconnect.LocalizedFormat(name), Hide, new[] { new DialogButtonData
             {
                 text = LocalizationKeys.Ok.Localized(),
                 action = Hide,
-            });
+            } });
         }
     }
 
