@@ -23,8 +23,13 @@ namespace PelvaLix.Plugins.WorldObjects
 
 namespace PelvaLix.Plugins.Core.UnityLib
 {
-    internal static class NamespaceMarker
+    public static class NumberExtensions
     {
+        // the number with leading zeros to three digits ("007")
+        public static string NumToTreeSignString(this int value)
+        {
+            return value.ToString("000", System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
 

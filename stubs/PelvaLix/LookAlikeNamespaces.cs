@@ -1,10 +1,25 @@
 // Stand-in for namespaces of the PelvaLix family of libraries (PelvaLixCore, PelvaLixPhysics, PelvaLixDriftSpec,
-// MyNet.PelvaLixUnity, CarXDS.Engine) that the game imports but takes no type from; each holds one internal marker
-// so the namespace exists.
+// MyNet.PelvaLixUnity, CarXDS.Engine) that the game imports; the ones it takes nothing from hold one internal
+// marker so the namespace exists.
 namespace PelvaLixCore.ExtraProject
 {
-    internal static class NamespaceMarker
+    using System.Collections.Generic;
+
+    public static class ListExtensions
     {
+        static readonly System.Random s_random = new System.Random();
+
+        // puts the items in a random order (Fisher-Yates)
+        public static void Shuffle<T>(this IList<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = s_random.Next(i + 1);
+                T item = list[i];
+                list[i] = list[j];
+                list[j] = item;
+            }
+        }
     }
 }
 
