@@ -511,7 +511,7 @@ namespace HUD
 						NetworkController.InstanceGame.stats.xp += exp;
 
 						gamePrefs.playerProfile.exp += exp;
-						GameLog.Print(AlertLevel.Notify, nameof(PlayerProfile), $"(exp) net race finished, exp for position ({position}) is {exp}");
+						GameLog.Print(AlertLevel.Notify, "PlayerProfile", $"(exp) net race finished, exp for position ({position}) is {exp}");
 
 						var mode = result.result.asString;
 						var resultText = LocalizationKeys.network_race_msg_result.LocalizedFormat(position, mode);

@@ -129,7 +129,7 @@ namespace SyncMultiplayer
             }
         }
 
-        public void DoPlayerEnter(Models.Player.NetworkPlayer player)
+        public void DoPlayerEnter(NetworkPlayer player)
         {
             if (player.NetworkID == -1)
                 return;
@@ -138,7 +138,7 @@ namespace SyncMultiplayer
                 m_Systems[i].DoPlayerEnter(player);
         }
 
-        public void DoPlayerLeave(Models.Player.NetworkPlayer player)
+        public void DoPlayerLeave(NetworkPlayer player)
         {
             if (player.NetworkID == -1)
                 return;

@@ -615,7 +615,7 @@ namespace SyncMultiplayer
 				if (LobbyState == ClientState.JoinedLobby)
 				{
 					RestoreRoom();
-					NetworkController.TryShowConnectionRestoreMsg(forceShow: true);
+					NetworkController.TryShowConnectionRestoreMsg(showMsg: true);
 				}
 				if (State == ClientState.Joined)
 				{
@@ -1160,7 +1160,7 @@ namespace SyncMultiplayer
 			m_client?.Send(data, reliable);
 		}
 
-		public void SendOthers(SmartfoxDataPackage data, bool reliable, int[] receivers)
+		public void SendOthers(SmartfoxDataPackage data, bool reliable, params int[] receivers)
 		{
 			m_client?.Send(data, reliable, receivers);
 		}
