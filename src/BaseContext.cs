@@ -111,9 +111,9 @@ public class BaseContext : MonoBehaviour
 		}
 	}
 
-	protected UIBottomPanelContext ShowBottomPanel(ActionHintData[] actions, HintOnlyData[] hintOnlies = null)
+	protected UIBottomPanelContext ShowBottomPanel(params ActionHintData[] actions)
 	{
-		m_bottomPanelContext = UIBottomPanelContext.Show(owner, actions, hintOnlies);
+		m_bottomPanelContext = UIBottomPanelContext.Show(owner, actions);
 		return m_bottomPanelContext;
 	}
 

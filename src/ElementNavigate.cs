@@ -14,7 +14,7 @@ public class ElementNavigate : MonoBehaviour
 
 	public bool selected { get; private set; }
 
-	public void Select(bool playSound)
+	public void Select(bool playSound = true)
 	{
 		if (!isActiveAndEnabled)
 		{

@@ -9,6 +9,12 @@ using Binding.Components;
 [Serializable]
 public class SwitcherActions
 {
+    public enum EaseType
+    {
+        Left,
+        Right
+    }
+
     /// <summary>
     /// Prefab 
     /// </summary>

@@ -72,7 +72,7 @@ public class UIMessageBox : MonoBehaviour
         GUICommonGodVoice.ShowText(FormatTitleText(FormatTitleText(title, ": ", text1), "; ", text2));
     }
 
-    public static void ShowHint(string text, string title, string console_dontshow = null, ContextOwner owner = null)
+    public static void ShowHint(string text, string title = null, string console_dontshow = null, ContextOwner owner = null)
     {
         GUICommonGodVoice.ShowText(FormatTitleText(title, ": ", text));
     }

@@ -89,7 +89,7 @@ public class UISelectorTrackMetaConfigContext : BaseBindingBehaviourTarget
 		{
 			tracksList.Clear();
 			tracksList.AddRange(m_trackList);
-			tracksList.RecalcList(0);
+			tracksList.RecalcList();
 		}
 
 		SetTrackInfo(GetSelection());

@@ -180,7 +180,7 @@ public static class UIUtils
 
 	#region UI objects
 
-	public static void DestroyChildren(Transform parent)
+	public static void DestroyChildren(this Transform parent)
 	{
 		if (parent == null)
 			return;

@@ -363,7 +363,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 		HideTopPanel();
 		HideBottomPanel();
 		Hide();
-		(States.mainCurrent as XDSRaceModeState).DoRestart(fresh: true);
+		(States.mainCurrent as XDSRaceModeState).DoRestart(firstRace: true);
 	}
 
 	public void OnReplayClick()

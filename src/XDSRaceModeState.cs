@@ -202,7 +202,7 @@ public class XDSRaceModeState : DriftRaceModeState
         DoRestart(firstRace: true);
     }
 
-    public virtual void DoRestart(bool firstRace)
+    public virtual void DoRestart(bool firstRace = false)
     {
         KeepAliveManager.SetUIVisible(true);
         SoundController.instance.fxAudioPause = false;

@@ -157,12 +157,12 @@ namespace Binding
 			}
 		}
 
-		public void Selection(BaseListElementData item)
+		public void Selection(BaseListElementData item, bool scrollTo = false)
 		{
 			int index = m_items.IndexOf(item);
 			if (index >= 0)
 			{
-				Selection(index);
+				Selection(index, scrollTo);
 			}
 		}
 

@@ -1311,7 +1311,7 @@ namespace GameInput
             return m_blockInputFrame != 0;
         }
 
-        public void PlayClickEffect(Image image, System.Action action, bool skipPauseToAction, bool skipUIHiddenTest = false) {
+        public void PlayClickEffect(Image image, System.Action action, bool skipPauseToAction = false, bool skipUIHiddenTest = false) {
             if (!skipUIHiddenTest && KeepAliveManager.isUIHidden) {
                 return;
             }

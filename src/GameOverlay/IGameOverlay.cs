@@ -14,6 +14,8 @@ namespace GameOverlay
 
         bool IsUserGeneratedContentRestricted { get; }
 
+        bool IsBlockedUser(PlayerId id);
+
         /// <summary>
         /// Use to get text filtered by platform transfers, not be confused with FilterTextRequest.
         /// It's just a request.

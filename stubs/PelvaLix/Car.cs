@@ -242,7 +242,7 @@ namespace PelvaLix
 
         public float finaldrive => m_desc.gearBox.finalDrive;
         public GearType gearType => m_desc.gearType;
-        internal int gearCount => m_desc.gearBox.gears == null ? 0 : m_desc.gearBox.gears.Length;
+        public int gearCount => m_desc.gearBox.gears == null ? 0 : m_desc.gearBox.gears.Length;
 
         public float clutchMaxTorque
         {
