@@ -111,10 +111,15 @@ public class BaseContext : MonoBehaviour
 		}
 	}
 
+	protected UIBottomPanelContext ShowBottomPanel(IReadOnlyList<ActionHintData> actions, IReadOnlyList<HintOnlyData> hintOnlies = null)
+	{
+		m_bottomPanelContext = UIBottomPanelContext.Show(owner, actions, hintOnlies);
+		return m_bottomPanelContext;
+	}
+
 	protected UIBottomPanelContext ShowBottomPanel(params ActionHintData[] actions)
 	{
-		m_bottomPanelContext = UIBottomPanelContext.Show(owner, actions);
-		return m_bottomPanelContext;
+		return ShowBottomPanel(actions, null);
 	}
 
 	protected void HideBottomPanel()

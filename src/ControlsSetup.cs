@@ -72,11 +72,11 @@ public class ControlsSetup : ScriptableSingleton<ControlsSetup>
         if (fromSaves == null)
         {
             TryForceApplyLogitechSpeedModeToAccel(steeringMode);
-            UIInputSettingsContext.TryOverrideAccelThrustT248(null, apply: false);
+            UIInputSettingsContext.TryOverrideAccelThrustT248(null, needCreateSaveData: false);
             return;
         }
         
-        UIInputSettingsContext.TryOverrideAccelThrustT248(null, apply: true);
+        UIInputSettingsContext.TryOverrideAccelThrustT248(null, needCreateSaveData: true);
 
         Setup setup = fromSaves.Find(s => s.steeringMode == steeringMode);
         if ( setup != null )

@@ -26,10 +26,10 @@ public static class LocalizationKeys
 			return LocalizationService.Localize(KeyValue + ending);
 		}
 
-		// the text of the key that this template key makes with the part
-		public string FormatLocalized(string part)
+		// the text of the key that this template key makes with the parts
+		public string FormatLocalized(params object[] parts)
 		{
-			return LocalizationService.Localize(string.Format(KeyValue, part));
+			return LocalizationService.Localize(string.Format(KeyValue, parts));
 		}
 
 		public override string ToString()
@@ -38,7 +38,6 @@ public static class LocalizationKeys
 		}
 	}
 
-	public static readonly Key 1 Key.KeyValue    e.g. UILoadingScreenContext.cs:403  ((LocalizationKeys.Key)item.GetValue(null)).KeyValue = new Key("1 Key.KeyValue    e.g. UILoadingScreenContext.cs:403  ((LocalizationKeys.Key)item.GetValue(null)).KeyValue");
 	public static readonly Key Cancel = new Key("Cancel");
 	public static readonly Key CarProfileParameterCaption = new Key("car_profile_prm_caption_{0}");
 	public static readonly Key Close = new Key("Close");
@@ -67,7 +66,7 @@ public static class LocalizationKeys
 	public static readonly Key No = new Key("No");
 	public static readonly Key Ok = new Key("Ok");
 	public static readonly Key ShopBuy = new Key("ShopBuy");
-	public static readonly Key Time = new Key("Time");
+	public static readonly Key TimeCaption = new Key("Time");
 	public static readonly Key Yes = new Key("Yes");
 	public static readonly Key activity_feed_bought_car = new Key("activity_feed_bought_car");
 	public static readonly Key activity_feed_bought_track = new Key("activity_feed_bought_track");

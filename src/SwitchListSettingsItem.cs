@@ -79,7 +79,7 @@ public class SwitchListSettingsItem : BaseListSettingsItem {
 	}
 
 	//--------------------------------------------
-	public void SetBlockToEditing(bool value) {
+	public void SetBlockToEditing(bool value = true) {
 		isEnableToEditing = !value;
 		if (!isEnableToEditing) {
 			canNext = false;

@@ -69,7 +69,7 @@ public class SwitcherActions
     /// Add actions
     /// </summary>
     /// <param name="headerActions"></param>
-    public void AddActions(HeaderActionData[] headerActions)
+    public void AddActions(params HeaderActionData[] headerActions)
     {
         if (headerActions == null) { return; }
 

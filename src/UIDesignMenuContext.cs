@@ -9,9 +9,9 @@ public class UIDesignMenuContext : BaseBindingBehaviourTarget
 	[ContextDependency]
 	private GarageCar3dViewContext m_car3dView;
 
-	private BoolProperty m_vinylsSupport = new BoolProperty(val: false);
+	private BoolProperty m_vinylsSupport = new BoolProperty(false);
 
-	private BoolProperty m_paintSupport = new BoolProperty(val: false);
+	private BoolProperty m_paintSupport = new BoolProperty(false);
 
 	protected override void OnActivate()
 	{

@@ -637,7 +637,7 @@ public class UIInputSettingsContext : BaseBindingBehaviourTarget
         {
             return;
         }
-        m_devicesList.AddItem(new SettingsDeviceItemViewModel(this, controller), showLoading: false);
+        m_devicesList.AddItem(new SettingsDeviceItemViewModel(this, controller));
     }
 
     private void OnControllerDisconnected(Rewired.Controller controller)
@@ -703,8 +703,8 @@ public class UIInputSettingsContext : BaseBindingBehaviourTarget
     {
         if (!(advancedSettingsList == null))
         {
-            advancedSettingsList.RemoveItem(m_postprocessX, showLoading: false);
-            advancedSettingsList.RemoveItem(m_postprocessY, showLoading: false);
+            advancedSettingsList.RemoveItem(m_postprocessX);
+            advancedSettingsList.RemoveItem(m_postprocessY);
             m_forceUpdatePostProcessItems = true;
             OnPostProcessChange();
             m_forceUpdatePostProcessItems = false;
@@ -1197,7 +1197,7 @@ public class UIInputSettingsContext : BaseBindingBehaviourTarget
         }
         else
         {
-            m_clutchType.SetBlockToEditing(lockX: false);
+            m_clutchType.SetBlockToEditing(value: false);
         }
         GameEvents.GameSettingsInputUpdate();
         advancedSettingsList.UpdateList();
@@ -1360,8 +1360,8 @@ public class UIInputSettingsContext : BaseBindingBehaviourTarget
             }
             else
             {
-                advancedSettingsList.RemoveItem(m_postprocessX, showLoading: false);
-                advancedSettingsList.RemoveItem(m_postprocessY, showLoading: false);
+                advancedSettingsList.RemoveItem(m_postprocessX);
+                advancedSettingsList.RemoveItem(m_postprocessY);
             }
             advancedSettingsList.ApplyChangeList();
             if (!m_forceUpdatePostProcessItems)

@@ -371,7 +371,7 @@ public class UILoadingScreenContext : BaseBindingBehaviourTarget
 
     void FillCupsInfo(int carId, int profileId, int trackId, RaceMode mode)
     {
-        this.pointsTitle.value = (mode == RaceMode.Drift ? LocalizationKeys.drift_points : LocalizationKeys.Time).Localized();
+        this.pointsTitle.value = (mode == RaceMode.Drift ? LocalizationKeys.drift_points : LocalizationKeys.TimeCaption).Localized();
 
         RaceResultNorm norms = m_model.GetNorms(carId, profileId, trackId, mode);
         if (norms != null)

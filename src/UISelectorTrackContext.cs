@@ -126,7 +126,7 @@ public class UISelectorTrackContext : BaseBindingBehaviourTarget
 		{
 			tracksList.Clear();
 			tracksList.AddRange(m_trackItems);
-			tracksList.RecalcList(0);
+			tracksList.RecalcList();
 		}
 
 		LoadingResources();

@@ -223,7 +223,7 @@ public static class UIUtils
 	// what the cups of a race are measured in
 	public static string CupNormToString(bool isTimeAttack)
 	{
-		return isTimeAttack ? LocalizationKeys.Time.Localized() : LocalizationKeys.drift_points.Localized();
+		return isTimeAttack ? LocalizationKeys.TimeCaption.Localized() : LocalizationKeys.drift_points.Localized();
 	}
 
 	public static string GetCupNormAsString(RaceResultNorm norms, ECup cup)

@@ -21,7 +21,7 @@ namespace HUD
 
 		private BoolProperty m_showPlatformIcon = new BoolProperty();
 
-		public BoolProperty m_badConnection = new BoolProperty(value: false);
+		public BoolProperty m_badConnection = new BoolProperty(false);
 
 		private IntProperty m_platform = new IntProperty();
 

@@ -31,19 +31,19 @@ namespace HUD
 			base.FixedUpdate();
 			if (!this.m_showDriftHUD.value && this.canUseHotkey && !KeepAliveManager.isUIHidden && !this.IsRaceContextActive())
 			{
-				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceStats, false))
+				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceStats))
 				{
 					this.ShowStatsPanel();
 				}
-				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.VoteMap, false))
+				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.VoteMap))
 				{
 					this.ShowVotePanel();
 				}
-				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceCreate, false))
+				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceCreate))
 				{
 					this.ShowRaceCreatePanel();
 				}
-				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceJoin, false))
+				if (this.m_inputManager.IsActionPressed(GameInput.ActionType.RaceJoin))
 				{
 					this.ShowRaceJoinPanel();
 				}
@@ -110,7 +110,7 @@ namespace HUD
 		{
 			if (this.roomsController.myRoom != null && (int)this.roomsController.myRoom.state > 1 && !KeepAliveManager.isUIHidden)
 			{
-				UIMessageBox.ShowQuestion(LocalizationKeys.subroom_quit_question.Localized(), null, LocalizationKeys.Cancel.Localized(), new Action(this.roomsController.QuitMyRoom), LocalizationKeys.Yes.Localized(), null, null, null, false, null, null, false, false);
+				UIMessageBox.ShowQuestion(LocalizationKeys.subroom_quit_question.Localized(), null, LocalizationKeys.Cancel.Localized(), new Action(this.roomsController.QuitMyRoom), LocalizationKeys.Yes.Localized());
 				return true;
 			}
 			return false;

@@ -29,7 +29,7 @@ namespace HUD
 
 		public readonly StringProperty hintReceiver = new StringProperty();
 
-		private BoolProperty m_visible = new BoolProperty(value: false);
+		private BoolProperty m_visible = new BoolProperty(false);
 
 		private TextureProperty m_mirror = new TextureProperty();
 

@@ -13,6 +13,12 @@ namespace Binding.Base
 
 		public List<ElementNavigate> navElements { get; } = new List<ElementNavigate>();
 
+		// which of its layouts the screen's view shows
+		public int state { get; set; }
+
+		// whether the screen's view has been built (it is, once the screen has been shown)
+		public bool uiBuilded { get; private set; }
+
 		public ElementNavigate selectedNavigate => m_selectedNavigate;
 
 		public GameObject selectedItem
@@ -42,6 +48,7 @@ namespace Binding.Base
 			base.OnActivate();
 			navElements.Clear();
 			navElements.AddRange(GetComponentsInChildren<ElementNavigate>());
+			uiBuilded = true;
 		}
 
 		public virtual bool IsAllowNavigation()
