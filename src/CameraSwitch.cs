@@ -1,0 +1,425 @@
+using System;
+using System.Collections.Generic;
+using PelvaLix;
+using TrackLayout;
+using UnityEngine;
+
+// The race scene's view: the main camera follows the active one of the car cameras. The race cameras (the
+// chase camera and the cockpit) are cycled by the player; the follow camera (on this object) watches the car
+// from behind or from the player's trackside points (free cam mode); replays cut between trackside views and
+// the chase camera; photo mode orbits the car. All of them look at the watched car (SetCar).
+public class CameraSwitch : MonoBehaviour
+{
+	public enum ECameraType
+	{
+		Race,
+		Follow,
+		Replay,
+		PhotoSession,
+		Free
+	}
+
+	private const float REPLAY_POINT_STEP = 80f;
+	private const float REPLAY_POINT_SIDE = 9f;
+	private const float REPLAY_POINT_HEIGHT = 3f;
+
+	public static CameraSwitch instance { get; private set; }
+
+	public event Action<RaceCar> onSwitchCar;
+	public event Action<ECameraType> onCameraChanged;
+
+	private readonly List<BaseCamera> m_raceCameras = new List<BaseCamera>();
+	private readonly List<Transform> m_replayPoints = new List<Transform>();
+	private FollowCamera m_follow;
+	private CameraPhotoSession m_photoSession;
+	private Transform m_rigs;
+	private RaceCar m_car;
+	private ECameraType m_type = ECameraType.Race;
+	private int m_raceIndex;
+	private int m_replayIndex;
+	private ECameraType m_savedType = ECameraType.Race;
+	private int m_savedIndex;
+	private UIFreeCamContext m_freeCamUI;
+
+	// the player may orbit the car (off while a screen holds the view)
+	public bool rotateMode { get; set; } = true;
+
+	public RaceCar targetRaceCar => m_car;
+
+	public ECameraType cameraType => m_type;
+
+	public int raceCameraIndex => m_raceIndex;
+
+	public bool isThirdPersonCamera => !(FindActiveCamera() is CockpitCamera);
+
+	private void Awake()
+	{
+		instance = this;
+		Camera view = GetComponent<Camera>() ?? gameObject.AddComponent<Camera>();
+		gameObject.tag = "MainCamera";
+		view.fieldOfView = 60f;
+		m_follow = GetComponent<FollowCamera>() ?? gameObject.AddComponent<FollowCamera>();
+
+		var rigs = new GameObject("CameraRigs");
+		rigs.transform.SetParent(transform.parent, false);
+		m_rigs = rigs.transform;
+		m_raceCameras.Add(NewRig<RearCamera>("RearCamera"));
+		m_raceCameras.Add(NewRig<CockpitCamera>("CockpitCamera"));
+		m_photoSession = NewRig<CameraPhotoSession>("PhotoSessionCamera");
+		ApplyActive();
+	}
+
+	private void OnDestroy()
+	{
+		if (instance == this)
+		{
+			instance = null;
+		}
+		if (m_rigs != null)
+		{
+			Destroy(m_rigs.gameObject);
+		}
+	}
+
+	private T NewRig<T>(string rigName) where T : Component
+	{
+		var rig = new GameObject(rigName);
+		rig.transform.SetParent(m_rigs, false);
+		rig.SetActive(false);
+		return rig.AddComponent<T>();
+	}
+
+	// the car the cameras look at; resetInterpolation: they jump to it at once
+	public void SetCar(RaceCar car, bool resetInterpolation)
+	{
+		m_car = car;
+		foreach (BaseCamera camera in m_raceCameras)
+		{
+			camera.SetTarget(car);
+		}
+		m_follow.SetTarget(car);
+		if (car != null && car.driverCamSwitchHandler != null)
+		{
+			CockpitCamera cockpit = FindCamera<CockpitCamera>();
+			if (cockpit != null)
+			{
+				cockpit.SetHeadOnCockpit(car.driverCamSwitchHandler.cameraPlaceObjects);
+			}
+		}
+		if (resetInterpolation)
+		{
+			ResetCamera();
+		}
+		InformActiveView();
+		onSwitchCar?.Invoke(car);
+	}
+
+	public RaceCar GetCar()
+	{
+		return m_car;
+	}
+
+	public BaseCamera FindActiveCamera()
+	{
+		switch (m_type)
+		{
+			case ECameraType.Race:
+				return m_raceCameras.Count > 0 ? m_raceCameras[m_raceIndex] : null;
+			case ECameraType.Replay:
+				return m_replayIndex == 0 ? m_follow : m_raceCameras[0];
+			case ECameraType.Follow:
+			case ECameraType.Free:
+				return m_follow;
+			default:
+				return null;
+		}
+	}
+
+	private T FindCamera<T>() where T : BaseCamera
+	{
+		foreach (BaseCamera camera in m_raceCameras)
+		{
+			if (camera is T found)
+			{
+				return found;
+			}
+		}
+		return null;
+	}
+
+	// a camera of a kind, by its number among the kind's views (clamped to those there are)
+	public void ActivateCamera(ECameraType type, int index)
+	{
+		m_type = type;
+		if (type == ECameraType.Race)
+		{
+			m_raceIndex = Mathf.Clamp(index, 0, m_raceCameras.Count - 1);
+		}
+		else if (type == ECameraType.Replay)
+		{
+			m_replayIndex = Mathf.Clamp(index, 0, 1);
+		}
+		if (type == ECameraType.Replay && m_replayIndex == 0)
+		{
+			UseReplayPoints();
+		}
+		else if (type == ECameraType.Follow)
+		{
+			m_follow.ClearCustomCameraPoints();
+		}
+		ApplyActive();
+		ResetCamera();
+		onCameraChanged?.Invoke(m_type);
+	}
+
+	public void NextCamera()
+	{
+		if (m_type != ECameraType.Race)
+		{
+			ActivateCamera(ECameraType.Race, m_raceIndex);
+			return;
+		}
+		ActivateCamera(ECameraType.Race, (m_raceIndex + 1) % m_raceCameras.Count);
+	}
+
+	public void PrevCamera()
+	{
+		if (m_type != ECameraType.Race)
+		{
+			ActivateCamera(ECameraType.Race, m_raceIndex);
+			return;
+		}
+		ActivateCamera(ECameraType.Race, (m_raceIndex + m_raceCameras.Count - 1) % m_raceCameras.Count);
+	}
+
+	public void ActivateFollowCamera()
+	{
+		ActivateCamera(ECameraType.Follow, 0);
+	}
+
+	public void ActivateReplayCamera()
+	{
+		ActivateCamera(ECameraType.Replay, 0);
+	}
+
+	public void NextReplayCamera()
+	{
+		ActivateCamera(ECameraType.Replay, m_type == ECameraType.Replay ? (m_replayIndex + 1) % 2 : 0);
+	}
+
+	public void ActivatePhotoSessionCamera()
+	{
+		SaveLastActiveCam();
+		ActivateCamera(ECameraType.PhotoSession, 0);
+	}
+
+	public void SaveLastActiveCam()
+	{
+		m_savedType = m_type;
+		m_savedIndex = m_type == ECameraType.Replay ? m_replayIndex : m_raceIndex;
+	}
+
+	public void ActivateLastSavedCam()
+	{
+		ActivateCamera(m_savedType, m_savedIndex);
+	}
+
+	// the active camera jumps to its place instead of easing into it
+	public void ResetCamera()
+	{
+		BaseCamera active = FindActiveCamera();
+		if (active != null)
+		{
+			active.ResetInterpolation();
+		}
+	}
+
+	public string GetCameraLabel()
+	{
+		BaseCamera active = FindActiveCamera();
+		string key;
+		switch (m_type)
+		{
+			case ECameraType.Race:
+				key = active is CockpitCamera ? "cockpit_camera" : "chase_camera";
+				break;
+			case ECameraType.Replay:
+				key = m_replayIndex == 0 ? "replay_camera_tv" : "chase_camera";
+				break;
+			case ECameraType.PhotoSession:
+				key = "photo_session_camera";
+				break;
+			default:
+				key = "follow_camera";
+				break;
+		}
+		string text = LocalizationService.Localize(key);
+		return string.IsNullOrEmpty(text) ? key : text;
+	}
+
+	// the watched car's view is outside it (not its cockpit)
+	public bool CheckForOutsideView(Car car)
+	{
+		return m_car == null || car != m_car.pelvaLix || isThirdPersonCamera;
+	}
+
+	// the view looks at the car from a fixed point in front of it (a trackside view it drives toward)
+	public bool CheckForFrontStaticView(Car car)
+	{
+		if (m_car == null || car != m_car.pelvaLix || FindActiveCamera() != m_follow)
+		{
+			return false;
+		}
+		Vector3 toCamera = transform.position - car.getTransform.position;
+		return m_type != ECameraType.Follow && Vector3.Dot(toCamera, car.getTransform.forward) > 0f;
+	}
+
+	// the car's driver shows or hides for the view (outside: shown); informHandler: tell the car's handler
+	public void InformChangeCameraView(Car car, bool outside, bool informHandler = true)
+	{
+		if (car == null)
+		{
+			return;
+		}
+		RaceCar raceCar = car.GetComponent<RaceCar>();
+		if (informHandler && raceCar != null && raceCar.driverCamSwitchHandler != null)
+		{
+			raceCar.driverCamSwitchHandler.OnChangeCameraView(outside);
+		}
+		onCameraChanged?.Invoke(m_type);
+	}
+
+	// the screen of the free cam mode (the player's trackside points)
+	public void AttachUI(UIFreeCamContext ui)
+	{
+		m_freeCamUI = ui;
+	}
+
+	// free cam mode on: the follow camera watches from the player's points, the screen shows
+	public void DetachCam()
+	{
+		if (m_freeCamUI == null)
+		{
+			return;
+		}
+		SaveLastActiveCam();
+		m_type = ECameraType.Free;
+		ApplyActive();
+		m_freeCamUI.ShowUI();
+		onCameraChanged?.Invoke(m_type);
+	}
+
+	// back from free cam mode to the camera before it
+	public void AttachCam()
+	{
+		if (m_freeCamUI != null)
+		{
+			m_freeCamUI.HideUI();
+		}
+		if (m_type == ECameraType.Free)
+		{
+			ActivateLastSavedCam();
+		}
+	}
+
+	public bool isFreeCamMode => m_type == ECameraType.Free;
+
+	// the watched car's room competition changed the track's configuration: the trackside views follow it
+	public void UpdateNetworkTrack()
+	{
+		BuildReplayPoints();
+		if (m_type == ECameraType.Replay && m_replayIndex == 0)
+		{
+			UseReplayPoints();
+		}
+		ResetCamera();
+	}
+
+	private void UseReplayPoints()
+	{
+		if (m_replayPoints.Count == 0)
+		{
+			BuildReplayPoints();
+		}
+		m_follow.ClearCustomCameraPoints();
+		foreach (Transform point in m_replayPoints)
+		{
+			m_follow.AddCustomCameraPoint(point);
+		}
+	}
+
+	// trackside points beside the centre line, alternating sides
+	private void BuildReplayPoints()
+	{
+		foreach (Transform point in m_replayPoints)
+		{
+			if (point != null)
+			{
+				Destroy(point.gameObject);
+			}
+		}
+		m_replayPoints.Clear();
+		Track track = Track.instance;
+		if (track == null || track.centerLine == null)
+		{
+			return;
+		}
+		float length = track.centerLine.length;
+		int count = Mathf.Max(1, Mathf.FloorToInt(length / REPLAY_POINT_STEP));
+		for (int i = 0; i < count; i++)
+		{
+			track.centerLine.SamplePoint(i * length / count, out Vector3 point, out Vector3 direction);
+			Vector3 side = Vector3.Cross(Vector3.up, direction).normalized * (i % 2 == 0 ? REPLAY_POINT_SIDE : -REPLAY_POINT_SIDE);
+			var go = new GameObject("ReplayPoint" + i);
+			go.transform.SetParent(m_rigs, false);
+			go.transform.position = point + side + Vector3.up * REPLAY_POINT_HEIGHT;
+			m_replayPoints.Add(go.transform);
+		}
+	}
+
+	private void ApplyActive()
+	{
+		BaseCamera active = FindActiveCamera();
+		foreach (BaseCamera camera in m_raceCameras)
+		{
+			camera.gameObject.SetActive(camera == active);
+		}
+		m_follow.enabled = active == m_follow;
+		m_photoSession.gameObject.SetActive(m_type == ECameraType.PhotoSession);
+		if (m_type == ECameraType.Free)
+		{
+			m_follow.ClearCustomCameraPoints();
+		}
+		InformActiveView();
+	}
+
+	private void InformActiveView()
+	{
+		if (m_car != null && m_car.driverCamSwitchHandler != null)
+		{
+			m_car.driverCamSwitchHandler.OnChangeCameraView(isThirdPersonCamera || m_type != ECameraType.Race);
+		}
+	}
+
+	// the main camera takes the pose of the active rig (the follow camera moves this object itself)
+	private void LateUpdate()
+	{
+		Transform rig = null;
+		if (m_type == ECameraType.PhotoSession)
+		{
+			rig = m_photoSession.transform;
+		}
+		else
+		{
+			BaseCamera active = FindActiveCamera();
+			if (active != null && active != m_follow)
+			{
+				rig = active.transform;
+			}
+		}
+		if (rig != null)
+		{
+			transform.SetPositionAndRotation(rig.position, rig.rotation);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace RaceInProgressStates
+{
+	// UIKissTheWallContext.cs imports this namespace but takes no type from it; the marker lets it exist.
+	internal static class NamespaceMarker
+	{
+	}
+}

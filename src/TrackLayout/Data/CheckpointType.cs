@@ -1,0 +1,9 @@
+namespace TrackLayout.Data
+{
+	public enum CheckpointType
+	{
+		Start,
+		Checkpoint,
+		Finish
+	}
+}
