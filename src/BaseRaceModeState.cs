@@ -555,7 +555,7 @@ public class BaseRaceModeState : BaseRaceState
 	private void SendRaceEnd(bool completed)
 	{
 		m_endEventSent = true;
-		GameEvents.OnRaceEnd.Invoke(new GameEvents.RaceEndInfo(completed));
+		GameEvents.OnRaceEnd.Invoke(new GameEvents.RaceEndInfo(completed) { award = m_currentAward });
 	}
 
 	// the replay of the race on the player's car (null: nothing was recorded)

@@ -5,8 +5,8 @@ using UnityEngine;
 public class EventSettings : ScriptableObject
 {
 	public int maxCountPumpkins = 10;
-	public float incTimerX1 = 3f;
-	public float incTimerX2 = 5f;
+	public int incTimerX1 = 3;
+	public int incTimerX2 = 5;
 
 	// the event runs each year from this day to that one (month, day)
 	public int startMonth = 10;

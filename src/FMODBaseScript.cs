@@ -98,7 +98,7 @@ public class FMODBaseScript : PelvaLix.BaseScript
 
     protected virtual void UpdateSound(float dt)
     {
-        GameState current = States.current;
+        BaseState current = States.current;
         float carSpeedMPHValue = raceCar.pelvaLix.speedMPH;
         foreach (FMODEventNode node in m_nodes)
         {

@@ -8,6 +8,7 @@ public static class GameEvents
 	public class RaceEndInfo : EventInfo
 	{
 		public readonly bool isCompleted;
+		public BaseRaceModeState.DetailedRaceAward award;
 
 		public RaceEndInfo(bool isCompleted)
 		{

@@ -1,4 +1,5 @@
 using UnityEngine;
+using TrackLayout;
 
 [AddComponentMenu("Scripts/Track/PositionOnSpline")]
 public class PositionOnSpline : MonoBehaviour

@@ -85,6 +85,12 @@ public class SoundController : MonoBehaviour
 	[EventRef]
 	public string VinylCancel;
 
+	[EventRef]
+	public string UI_3_2_1;
+
+	[EventRef]
+	public string UI_Champ_start;
+
 	public LoopedTripleSound ProSetupSlide;
 
 	public LoopedTripleSound RaceStartSound;

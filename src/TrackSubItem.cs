@@ -9,6 +9,7 @@ using TrackLayout;
 using UnityEngine;
 using GameOverlay;
 using GLib;
+using Track = DB.Meta.Track;
 
 public class TrackSubItem
 {

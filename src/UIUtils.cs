@@ -70,6 +70,12 @@ public static class UIUtils
 		return $"{(int)t.TotalMinutes}:{t.Seconds:00}.{t.Milliseconds:000}";
 	}
 
+	// a time not yet known shows as dashes
+	public static string TimeToMSMString(float? seconds)
+	{
+		return seconds.HasValue ? TimeToMSMString(seconds.Value) : "-:--.---";
+	}
+
 	// "h:mm:ss"
 	public static string TimeToHMSString(long seconds)
 	{
@@ -88,6 +94,11 @@ public static class UIUtils
 		if (t.TotalHours >= 1)
 			return $"{(int)t.TotalHours}:{t.Minutes:00}:{t.Seconds:00}.{t.Milliseconds:000}";
 		return $"{t.Minutes:00}:{t.Seconds:00}.{t.Milliseconds:000}";
+	}
+
+	public static string TimeToHMSMString(float? seconds)
+	{
+		return seconds.HasValue ? TimeToHMSMString(seconds.Value) : "--:--.---";
 	}
 
 	// "hh:mm"

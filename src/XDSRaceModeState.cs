@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using TrackLayout.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using TrackLayout;
 
 [AddComponentMenu("Scripts/States/XDS")]
 public class XDSRaceModeState : DriftRaceModeState

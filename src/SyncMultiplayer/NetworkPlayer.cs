@@ -650,10 +650,10 @@ namespace SyncMultiplayer
             var netDescriptor = nsd == null ? NetworkSubraceDescriptor.GetDefault() : nsd.descriptor;
 
             var sl = data.GetStartLine();
-            if (Track.instance)
+            if (TrackLayout.Track.instance)
             {
                 const float fillDistance = 8f;
-                var spline = Track.instance.centerLine;
+                var spline = TrackLayout.Track.instance.centerLine;
                 spline.ProjectPoint(sl.transform.position, out float distance, out float _);
                 int realPosition = position / 2;
 
