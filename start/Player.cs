@@ -14,6 +14,22 @@ public static class Player
         RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
     }
 
+    static int s_consoleGeneration;
+    static string s_lastConsoleLine;
+
+    // what the game's console shows, as the screen would: the lines added since the last frame
+    public static void PrintConsole()
+    {
+        if (GameConsole.displayGeneration == s_consoleGeneration)
+            return;
+        s_consoleGeneration = GameConsole.displayGeneration;
+        var display = GameConsole.display;
+        int from = s_lastConsoleLine == null ? 0 : display.LastIndexOf(s_lastConsoleLine) + 1;
+        for (int i = from; i < display.Count; i++)
+            Console.Out.WriteLine(display[i]);
+        s_lastConsoleLine = display.Count > 0 ? display[display.Count - 1] : null;
+    }
+
     static void RunInitializers(RuntimeInitializeLoadType loadType)
     {
         Assembly game = typeof(FixCultureRuntime).Assembly;

@@ -26,7 +26,8 @@ static class Program
         for (long frame = 1; !PlayerLoop.hasQuit; frame++)
         {
             while (lines.TryDequeue(out string line))
-                Console.Out.WriteLine("> " + line);
+                GameConsole.UserCommand(line);
+            Player.PrintConsole();
             if (inputEnded && lines.IsEmpty)
                 Application.Quit();
             PlayerLoop.RunFrame();

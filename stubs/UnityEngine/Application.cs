@@ -58,9 +58,13 @@ namespace UnityEngine
             Console.Out.WriteLine($"OpenURL: {url}");
         }
 
-        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        // true when someone took the message
+        internal static bool RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (logMessageReceived == null)
+                return false;
+            logMessageReceived(condition, stackTrace, type);
+            return true;
         }
 
         // the data root; tests point it at a folder of their own

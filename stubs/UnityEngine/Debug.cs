@@ -60,13 +60,16 @@ namespace UnityEngine
             LogException(exception);
         }
 
+        // the player's log: standard output, unless the game takes the messages itself
         static void Write(LogType type, string message, string stackTrace)
         {
-            string prefix = type == LogType.Log ? string.Empty : type + ": ";
-            Console.Out.WriteLine(prefix + message);
-            if (type == LogType.Exception)
-                Console.Out.WriteLine(stackTrace);
-            Application.RaiseLog(message, stackTrace, type);
+            if (!Application.RaiseLog(message, stackTrace, type) || type == LogType.Exception)
+            {
+                string prefix = type == LogType.Log ? string.Empty : type + ": ";
+                Console.Out.WriteLine(prefix + message);
+                if (type == LogType.Exception)
+                    Console.Out.WriteLine(stackTrace);
+            }
         }
     }
 }

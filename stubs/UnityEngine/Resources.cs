@@ -84,6 +84,8 @@ namespace UnityEngine
             if (!s_placeholders.TryGetValue(key, out Object asset) || !asset)
             {
                 asset = Placeholder(type);
+                if (asset == null)
+                    return null;
                 asset.name = Path.GetFileName(path);
                 s_placeholders[key] = asset;
             }
@@ -104,7 +106,7 @@ namespace UnityEngine
                 FillBlanks(component, prefab.transform, 0);
                 return component;
             }
-            return (Object)Activator.CreateInstance(type, true);
+            return BlankAsset(type);
         }
 
         // what the prefab would have set: the serialized references left empty get blank objects of their types
@@ -150,7 +152,16 @@ namespace UnityEngine
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return ScriptableObject.CreateInstance(type);
-            return (Object)Activator.CreateInstance(type, true);
+            return BlankAsset(type);
+        }
+
+        // a blank texture, material, sprite...: made by the type's parameterless constructor (null without one)
+        static Object BlankAsset(Type type)
+        {
+            if (type == typeof(Texture2D) || type == typeof(Texture))
+                return new Texture2D(2, 2);
+            ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            return ctor != null ? (Object)ctor.Invoke(null) : null;
         }
 
         public static T[] LoadAll<T>(string path) where T : Object
