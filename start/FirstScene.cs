@@ -17,8 +17,7 @@ public static class FirstScene
         scene.SetActive(false);
         s_root = scene.transform;
 
-        var camera = Spawn<Camera>();
-        camera.tag = "MainCamera";
+        Spawn<MainMenuCamera>().tag = "MainCamera";
         Spawn<EventSystem>();
         Spawn<UICommon>();
         Spawn<KeepAliveManager>();
@@ -38,7 +37,6 @@ public static class FirstScene
         Spawn<LightVariantController>();
         Spawn<DayNightController>();
         Spawn<PS4PadController>();
-        Spawn<MainMenuCamera>();
         Spawn<GarageCameraManager>();
 
         var states = new GameObject("States").transform;

@@ -283,10 +283,21 @@ namespace UnityEngine
             }
         }
 
+        // children before their parents, the order in which a loading scene's objects awake
+        static IEnumerable<GameObject> ChildrenFirst(GameObject root)
+        {
+            foreach (Transform child in root.transform.m_children.ToArray())
+            {
+                foreach (GameObject go in ChildrenFirst(child.gameObject))
+                    yield return go;
+            }
+            yield return root;
+        }
+
         // applies a change of activeSelf or parent, then wakes or sleeps what it activated or deactivated
         internal static void ChangeActivation(GameObject root, Action change)
         {
-            var before = Tree(root).Select(go => new KeyValuePair<GameObject, bool>(go, go.activeInHierarchy)).ToList();
+            var before = ChildrenFirst(root).Select(go => new KeyValuePair<GameObject, bool>(go, go.activeInHierarchy)).ToList();
             change();
             if (s_suppressMessages > 0)
                 return;

@@ -87,6 +87,8 @@ namespace UnityEngine
                 if (asset == null)
                     return null;
                 asset.name = Path.GetFileName(path);
+                if (asset is GameObject prefab)
+                    AddCompanions(path, prefab);
                 s_placeholders[key] = asset;
             }
             return asset;
@@ -97,22 +99,27 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject))
                 return new GameObject("placeholder", true);
+
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return ScriptableObject.CreateInstance(type);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 var prefab = new GameObject(type.Name, true);
                 Component component = prefab.AddComponent(type);
+                AddCompanions(component);
                 FillBlanks(component, prefab.transform, 0);
                 return component;
             }
             return BlankAsset(type);
         }
 
-        // what the prefab would have set: the serialized references left empty get blank objects of their types
-        static void FillBlanks(object target, Transform parent, int depth)
+        // what the prefab would have set: the serialized references left empty get blank objects of their types;
+        // the game's components among them get theirs too, a few levels down
+        const int MaxNesting = 5;
+
+        static void FillBlanks(object target, Transform parent, int nesting, bool inClass = false)
         {
-            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = target.GetType(); t != null && (t.Assembly != typeof(Object).Assembly || IsWidget(t)); t = t.BaseType)
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -120,21 +127,79 @@ namespace UnityEngine
                         continue;
                     Type type = field.FieldType;
                     object value = field.GetValue(target);
-                    if (value == null && type.IsClass && !type.IsAbstract && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false)
-                        && !typeof(Object).IsAssignableFrom(type) && depth == 0 && type.GetConstructor(Type.EmptyTypes) != null)
+                    if (type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false))
                     {
-                        value = Activator.CreateInstance(type);
-                        field.SetValue(target, value);
-                    }
-                    if (value != null && !(value is Object) && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth == 0)
-                    {
-                        FillBlanks(value, parent, depth + 1);
+                        if (inClass)
+                            continue;
+                        if (value == null && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
+                        {
+                            value = Activator.CreateInstance(type);
+                            field.SetValue(target, value);
+                        }
+                        if (value != null)
+                            FillBlanks(value, parent, nesting, true);
                         continue;
                     }
+                    if (type == typeof(TMPro.TMP_Text))
+                        type = typeof(TMPro.TextMeshProUGUI);
                     if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract || (value is Object obj && obj))
                         continue;
-                    field.SetValue(target, Blank(type, field.Name, parent));
+                    Object blank = Blank(type, field.Name, IsPrefabField(field) ? null : parent);
+                    if (blank is GameObject go)
+                        AddCompanions(field.DeclaringType.FullName + "." + field.Name, go);
+                    field.SetValue(target, blank);
+                    if (blank is Component component && !(component is Transform) && nesting < MaxNesting)
+                        FillBlanks(component, component.transform, nesting + 1);
                 }
+            }
+        }
+
+        // a reference to a prefab (a template to instantiate) is an asset outside the scene, not a child
+        static bool IsPrefabField(FieldInfo field)
+        {
+            string name = field.Name.ToLowerInvariant();
+            return name.Contains("prefab") || name.Contains("template");
+        }
+
+        // the UI controls' own references (a scroll view's content and scrollbars...) are the prefab's too
+        static bool IsWidget(Type type)
+        {
+            return type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
+        }
+
+        static Dictionary<string, string[]> s_companions;
+
+        // the components a prefab holds beside the one asked for: Resources/Prefabs/Components, one line a prefab,
+        // "key = Type, Type", the key being the component's type, "Type.field" of the field that references the
+        // prefab, or the prefab's path in Resources
+        static void AddCompanions(Component component)
+        {
+            AddCompanions(component.GetType().FullName, component.gameObject);
+        }
+
+        static void AddCompanions(string key, GameObject go)
+        {
+            if (s_companions == null)
+            {
+                s_companions = new Dictionary<string, string[]>();
+                string file = FindFile("Prefabs/Components");
+                if (file != null)
+                {
+                    foreach (string line in File.ReadAllLines(file))
+                    {
+                        int separator = line.IndexOf('=');
+                        if (separator > 0 && !line.StartsWith("#"))
+                            s_companions[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Split(',').Select(n => n.Trim()).ToArray();
+                    }
+                }
+            }
+            if (!s_companions.TryGetValue(key, out string[] names))
+                return;
+            foreach (string name in names)
+            {
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+                if (type != null && go.GetComponent(type) == null)
+                    AddCompanions(go.AddComponent(type));
             }
         }
 
@@ -145,10 +210,15 @@ namespace UnityEngine
                 var child = new GameObject(name, true);
                 if (parent is RectTransform || type == typeof(RectTransform))
                     child.AddComponent<RectTransform>();
-                child.transform.SetParent(parent, false);
+                if (parent != null)
+                    child.transform.SetParent(parent, false);
                 if (type == typeof(GameObject))
                     return child;
-                return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
+                if (typeof(Transform).IsAssignableFrom(type))
+                    return child.transform;
+                Component component = child.AddComponent(type);
+                AddCompanions(component);
+                return component;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return ScriptableObject.CreateInstance(type);
