@@ -145,8 +145,9 @@ namespace UnityEngine
                     if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract || (value is Object obj && obj))
                         continue;
                     Object blank = Blank(type, field.Name, IsPrefabField(field) ? null : parent);
-                    if (blank is GameObject go)
-                        AddCompanions(field.DeclaringType.FullName + "." + field.Name, go);
+                    GameObject holder = blank as GameObject ?? (blank as Component)?.gameObject;
+                    if (holder != null)
+                        AddCompanions(field.DeclaringType.FullName + "." + field.Name, holder);
                     field.SetValue(target, blank);
                     if (blank is Component component && !(component is Transform) && nesting < MaxNesting)
                         FillBlanks(component, component.transform, nesting + 1);
@@ -170,7 +171,7 @@ namespace UnityEngine
         static Dictionary<string, string[]> s_companions;
 
         // the components a prefab holds beside the one asked for: Resources/Prefabs/Components, one line a prefab,
-        // "key = Type, Type", the key being the component's type, "Type.field" of the field that references the
+        // "key = Type, Type * N", the key being the component's type, "Type.field" of the field that references the
         // prefab, or the prefab's path in Resources
         static void AddCompanions(Component component)
         {
@@ -195,10 +196,23 @@ namespace UnityEngine
             }
             if (!s_companions.TryGetValue(key, out string[] names))
                 return;
-            foreach (string name in names)
+            foreach (string entry in names)
             {
+                // "Type * N": N children holding that type (a container's items)
+                string[] parts = entry.Split('*');
+                string name = parts[0].Trim();
                 Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
-                if (type != null && go.GetComponent(type) == null)
+                if (type == null)
+                    continue;
+                if (parts.Length > 1)
+                {
+                    for (int i = 0; i < int.Parse(parts[1]); i++)
+                    {
+                        var child = (Component)Blank(type, type.Name + i, go.transform);
+                        FillBlanks(child, child.transform, MaxNesting - 1);
+                    }
+                }
+                else if (go.GetComponent(type) == null)
                     AddCompanions(go.AddComponent(type));
             }
         }
