@@ -1,0 +1,26 @@
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class BootTests
+{
+    // J01: the start-up chain runs in order, in the invariant culture, and ends in the garage's main menu
+    [Fact]
+    public void BootRunsTheStartUpChainToTheMainMenu()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        int from = GameConsole.display.Count;
+
+        GameSession.Boot(GameSession.NewDataFolder());
+
+        Assert.Equal(CultureInfo.InvariantCulture, CultureInfo.CurrentCulture);
+        var log = GameConsole.display.Skip(from).ToList();
+        int fmod = log.FindIndex(l => l.Contains("FMOD init time"));
+        int overlay = log.FindIndex(l => l.Contains("Started: SteamOverlay") && l.Contains(" id: "));
+        Assert.InRange(fmod, 0, overlay - 1);
+        Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+    }
+}
