@@ -58,6 +58,8 @@ public class GarageGUIState : BaseGameState
 		DayNightController.GetOrCreate();
 		SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
 		contextOwner.Add<GarageCar3dViewContext>();
+		// the garage screen finds its catalog ready (XDSRaceModeState preloads it the same way)
+		contextOwner.Preload<UICarsCatalogContext>();
 		contextOwner.Push<UIMainMenuContext>();
 		GameEvents.OnGarageEnter.Invoke(new GameEvents.EventInfo());
 		OpenStartContext();

@@ -72,7 +72,7 @@ public class HotkeyManager
                 m_lastActionCollectionGeneration = m_collectionGeneration;
                 m_nextActionTime = Time.unscaledTime + MIN_DELAY;
 
-                BaseContext top = m_ownerStack.Last(); //top context in stack
+                BaseContext top = m_ownerStack.LastOrDefault(); //top context in stack
                 bool isHotkeyBlocker = top != null && top.IsHotkeyBlocker();
                 bool isRaycastBlocker = top != null && top.IsRaycastBlocker();
                 Node hotkeyNode = null;
@@ -152,7 +152,7 @@ public class HotkeyManager
 
                 m_nextActionTime = Time.unscaledTime + m_delay;
 
-                BaseContext top = m_ownerStack.Last(); //top context in stack
+                BaseContext top = m_ownerStack.LastOrDefault(); //top context in stack
                 bool isHotkeyBlocker = top != null && top.IsHotkeyBlocker();
                 bool isRaycastBlocker = top != null && top.IsRaycastBlocker();
 

@@ -127,6 +127,12 @@ namespace UnityEngine
                         continue;
                     Type type = field.FieldType;
                     object value = field.GetValue(target);
+                    if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+                    {
+                        // Unity serializes an array or list the prefab leaves empty as an empty one, never null
+                        field.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                        continue;
+                    }
                     if (type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false))
                     {
                         if (inClass)
