@@ -1,3 +1,8 @@
+// Stand-in for the game's web backend (web config, login, profile sync, reports), which is a game server and is
+// not rebuilt here. It runs in this process and answers WebApiClient's calls: the web config comes from
+// Resources/WebBackend/config (its multiplayer region is this machine), a login needs a Steam user id and an
+// auth ticket and gives a session token that runs out after the config's tokenLifetime, and what the
+// backend keeps (player profiles, reports) lives in persistentDataPath/WebBackend, so it outlasts a restart.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,11 +11,6 @@ using SimpleJSON;
 using UnityEngine;
 using WebApiModels.Enums;
 
-// Stand-in for the game's web backend (web config, login, profile sync, reports), which is a game server and is
-// not rebuilt here. It runs in this process and answers WebApiClient's calls: the web config comes from
-// Resources/WebBackend/config (its multiplayer region is this machine), a login needs a Steam user id and an
-// auth ticket and gives a session token that runs out after the config's tokenLifetime, and what the
-// backend keeps (player profiles, reports) lives in persistentDataPath/WebBackend, so it outlasts a restart.
 public static class WebBackend
 {
 	public const string METHOD_CONFIG = "config";

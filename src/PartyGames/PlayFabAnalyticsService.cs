@@ -1,10 +1,10 @@
+// Stand-in for the PlayFab analytics service (an outside service, not rebuilt): the title events are
+// written to the game log (group "Analytics") under the player's id, as they would be posted.
 using System.Collections.Generic;
 using System.Text;
 
 namespace PartyGames
 {
-	// PlayFab title events. The PlayFab SDK and its service are not part of this build, so the events are
-	// written to the game log (group "Analytics") under the player's id, as they would be posted.
 	public class PlayFabAnalyticsService : ICommonGameAnalytics
 	{
 		private string m_userId = string.Empty;
