@@ -26,7 +26,17 @@ static class Program
         for (long frame = 1; !PlayerLoop.hasQuit; frame++)
         {
             while (lines.TryDequeue(out string line))
-                GameConsole.UserCommand(line);
+            {
+                // as the in-game console runs a command in a frame: what it throws is logged, the game goes on
+                try
+                {
+                    GameConsole.UserCommand(line);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
             Player.PrintConsole();
             if (inputEnded && lines.IsEmpty)
                 Application.Quit();

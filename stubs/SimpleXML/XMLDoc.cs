@@ -1,5 +1,6 @@
 // Stand-in for the SimpleXML reader (SimpleXML.XMLDoc): an XML element with its name, attributes and child
-// elements, read with System.Xml.Linq; typed attribute reads fall back to a default.
+// elements, read with System.Xml.Linq (a text that is not well-formed reads as empty); typed attribute reads fall
+// back to a default.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +21,16 @@ namespace SimpleXML
             string text = fromFile ? File.ReadAllText(data) : data;
             if (string.IsNullOrWhiteSpace(text))
                 return;
-            XDocument document = XDocument.Parse(text);
+            XDocument document;
+            try
+            {
+                document = XDocument.Parse(text);
+            }
+            catch (System.Xml.XmlException)
+            {
+                // a text that is not well-formed reads as an empty document, not an error
+                return;
+            }
             if (document.Root != null)
                 Read(document.Root);
         }
