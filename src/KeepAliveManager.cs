@@ -2,9 +2,9 @@ using GameOverlay;
 using PrefsModels;
 using UnityEngine;
 
-// The object that lives as long as the game: it starts the platform overlay, runs the overlay callbacks,
-// the deferred saves and the web session every frame, counts the time in game, passes the window focus on,
-// hides the race UI on demand, and at quit tells the game to stop and writes the saves.
+// The object that lives as long as the game: it starts the platform overlay and opens the saves, runs the
+// overlay callbacks, the deferred saves and the web session every frame, counts the time in game, passes the
+// window focus on, hides the race UI on demand, and at quit tells the game to stop and writes the saves.
 public class KeepAliveManager : MonoBehaviour
 {
 	private const float TIME_IN_GAME_SAVE_PERIOD = 60f;
@@ -70,6 +70,7 @@ public class KeepAliveManager : MonoBehaviour
 
 		if (!Overlay.IsReady())
 			Overlay.Create();
+		BasePrefsModel.InitSaveSystem();
 	}
 
 	private void Update()
@@ -116,6 +117,13 @@ public class KeepAliveManager : MonoBehaviour
 				m_prefs = FindObjectOfType<GamePrefs>();
 			return m_prefs != null && m_prefs.ready ? m_prefs : null;
 		}
+	}
+
+	// the game is gone (the player restarts it): what is left to save is written to its own folder
+	private void OnDestroy()
+	{
+		if (m_instance == this)
+			BasePrefsModel.SaveAllQueries(true);
 	}
 
 	private void OnApplicationFocus(bool focus)

@@ -63,7 +63,7 @@ public class PCStorageSystem : IStorageSystem
 
 	public string EncodeName(string name)
 	{
-		var hash = System.BitConverter.GetBytes(name.GetHashCode()).Add(System.BitConverter.GetBytes(Overlay.instance.localUniqId));
+		var hash = System.BitConverter.GetBytes(name.GetStableHashCode()).Add(System.BitConverter.GetBytes(Overlay.instance.localUniqId));
 		string str = "";
 		foreach (var codeByte in hash)
 		{

@@ -12,12 +12,10 @@ public class BootTests
     public void BootRunsTheStartUpChainToTheMainMenu()
     {
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        int from = GameConsole.display.Count;
-
         GameSession.Boot(GameSession.NewDataFolder());
 
         Assert.Equal(CultureInfo.InvariantCulture, CultureInfo.CurrentCulture);
-        var log = GameConsole.display.Skip(from).ToList();
+        var log = GameConsole.display;
         int fmod = log.FindIndex(l => l.Contains("FMOD init time"));
         int overlay = log.FindIndex(l => l.Contains("Started: SteamOverlay") && l.Contains(" id: "));
         Assert.InRange(fmod, 0, overlay - 1);

@@ -11,11 +11,12 @@ public static class GameSession
         return Path.Combine(Path.GetTempPath(), "drift-tests", Guid.NewGuid().ToString("N"));
     }
 
-    // boots (or restarts) the game on a data folder and waits for the main menu over the garage
+    // boots (or restarts) the game on a data folder, with an empty console, and waits for the main menu over the garage
     public static void Boot(string dataFolder)
     {
         Application.SetDataRoot(dataFolder);
         PlayerLoop.Reset();
+        GameConsole.Clear();
         Player.Boot();
         Assert.True(RunUntil(() => States.current is GarageGUIState && owner.topContext is UIMainMenuContext), "the main menu did not open");
     }

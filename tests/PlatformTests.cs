@@ -30,11 +30,11 @@ public class PlatformTests
         File.WriteAllText(Path.Combine(data, "Maps", "Hills", "map.xml"), "<map id=\"77\" files=\"hills.obj\"><cfg name=\"default\" json=\"default.json\"/></map>");
         File.WriteAllText(Path.Combine(data, "Maps", "Hills", "default.json"), "{}");
         GameSession.Boot(data);
-        int from = GameConsole.display.Count;
+        GameConsole.Clear();
 
         GameConsole.UserCommand("net_maplist");
 
-        Assert.Contains(GameConsole.display.Skip(from), line => line.Contains("77 Hills"));
+        Assert.Contains(GameConsole.display, line => line.Contains("77 Hills"));
         Assert.Equal("default", Customization.MapModsDatabase.GetDefaultLayout(77).name);
     }
 }

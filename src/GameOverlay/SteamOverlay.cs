@@ -181,7 +181,7 @@ namespace GameOverlay
 
         public string GetUnicPlayerHashString()
         {
-            return player.id.ToString().GetHashCode().ToString("X");
+            return player.id.ToString().GetStableHashCode().ToString("X");
         }
 
         public string GetInitiateAttachErrorText()

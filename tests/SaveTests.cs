@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using DI;
+using GameOverlay;
+using PrefsModels;
+using UnityEngine;
+using Xunit;
+
+public class SaveTests
+{
+    // the model's save file, in the player's folder of the save cache
+    static string SaveFile(BasePrefsModel model)
+    {
+        return Path.Combine(Application.persistentDataPath, "Cache", Overlay.playerId.uid.ToString(), model.modelName + ".sav");
+    }
+
+    // J44: a changed model is written some frames later, not at once, and loads again after a restart
+    [Fact]
+    public void ChangedModelIsSavedLaterAndLoadedAfterARestart()
+    {
+        string folder = GameSession.NewDataFolder();
+        GameSession.Boot(folder);
+        GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+        string file = SaveFile(prefs.money);
+        int coins = prefs.money.coins + 321;
+
+        prefs.money.coins = coins;
+        PlayerLoop.RunFrames(1);
+        Assert.False(File.Exists(file));
+        Assert.True(GameSession.RunUntil(() => File.Exists(file)));
+
+        GameSession.Boot(folder);
+        Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
+    }
+
+    // J44: an unreadable save file fails the load, which drops the profile and its sync key: the backend's copy comes back
+    [Fact]
+    public void UnreadableSaveFileTakesTheBackendCopy()
+    {
+        string folder = GameSession.NewDataFolder();
+        GameSession.Boot(folder);
+        GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+        int coins = prefs.money.coins + 321;
+        prefs.money.coins = coins;
+        GameSession.Boot(folder);
+        File.WriteAllBytes(SaveFile(prefs.money), new byte[] { 1, 2, 3 });
+        GameSession.Boot(folder);
+
+        Assert.Contains(GameConsole.display, l => l.Contains("GamePrefs load failed"));
+        Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
+    }
+
+    // J45: the backup made from the console is listed, and restoring it brings back the values it holds
+    [Fact]
+    public void ConsoleBackupRestoresItsValues()
+    {
+        GameSession.Boot(GameSession.NewDataFolder());
+        GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+        int coins = prefs.money.coins + 100;
+        prefs.money.coins = coins;
+        GameConsole.UserCommand("MakeBackup before");
+        prefs.money.coins = coins + 400;
+        Assert.True(GameSession.RunUntil(() => File.Exists(SaveFile(prefs.money))));
+        GameConsole.Clear();
+
+        GameConsole.UserCommand("GetBackups");
+        GameConsole.UserCommand("RestoreBackup before");
+
+        Assert.Contains("before", GameConsole.display);
+        Assert.Equal(coins, prefs.money.coins);
+    }
+}
