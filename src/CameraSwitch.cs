@@ -67,6 +67,8 @@ public class CameraSwitch : MonoBehaviour
 		m_raceCameras.Add(NewRig<CockpitCamera>("CockpitCamera"));
 		m_photoSession = NewRig<CameraPhotoSession>("PhotoSessionCamera");
 		ApplyActive();
+		// the sound's camera view follows the cameras
+		FMODPelvaLix.Initialize();
 	}
 
 	private void OnDestroy()

@@ -85,6 +85,17 @@ public class PlayerCarFactory
 		}
 	}
 
+	private const string EFFECT_PREFAB_TEMPLATE = "Prefabs/Cars/Effects/{0}";
+
+	// the sounds and effects of the car's prefab, each on an object of its own under the car: engine, turbo,
+	// gearbox, shifts, exhaust pops with the rev limiter, tyres, crashes, tyre smoke and exhaust smoke
+	private static readonly Type[] s_effects =
+	{
+		typeof(FMODCarEngine), typeof(FMODCarTurbo), typeof(FMODCarTransmission), typeof(FMODGearShifting),
+		typeof(FMODPopExhaust), typeof(CarCustomRevLimiter), typeof(FMODTyreSound), typeof(FMODCarCollideSound),
+		typeof(TireSmokeGpuEmitter), typeof(ExhaustSmoke)
+	};
+
 	private static readonly WheelIndex[] s_wheels =
 	{
 		WheelIndex.FrontLeft, WheelIndex.FrontRight, WheelIndex.RearLeft, WheelIndex.RearRight
@@ -113,6 +124,7 @@ public class PlayerCarFactory
 
 		RaceCar car = BuildCar(meta, profile);
 		car.swap.Initialize(car);
+		AddEffects(car);
 		// the body parts apply the setup (with the player's tuning and the engine) before their own changes
 		CarVisualManager.VisualSettings visual = m_prefs.carSettings.GetVisualForCar(carId) ?? NewVisual(meta);
 		visualManager.ApplyVisual(CarVisualManager.CustomizationFlags.All, car, visual);
@@ -140,6 +152,7 @@ public class PlayerCarFactory
 		RaceCar car = BuildCar(meta, profileMeta);
 		car.networkPlayer = player;
 		car.swap.Initialize(car, Math.Max(swapId, 0));
+		AddEffects(car);
 
 		CarVisualManager.VisualSettings visual = visualSettings != null ? visualSettings.Copy().MutateToLocalParts() : NewVisual(meta);
 		if (!visual.IsCorrectForCar(meta, m_model))
@@ -212,6 +225,19 @@ public class PlayerCarFactory
 		RaceCar car = CreateCarObject(null);
 		car.Init(meta, profile);
 		return car;
+	}
+
+	// the sounds and effects start on a car that knows its record, setup and engine (before its visual gives the
+	// smoke its colour)
+	private static void AddEffects(RaceCar car)
+	{
+		car.gameObject.AddComponent<CarCollideEffects>();
+		foreach (Type type in s_effects)
+		{
+			var prefab = (Component)Resources.Load(string.Format(EFFECT_PREFAB_TEMPLATE, type.Name), type);
+			UnityEngine.Object.Instantiate(prefab, car.transform, false).name = type.Name;
+		}
+		car.GetComponentInChildren<TireSmokeGpuEmitter>().Init(car);
 	}
 
 	// the car's object: physics, model with wheels, engine root, driver, headlights

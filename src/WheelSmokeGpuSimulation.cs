@@ -52,6 +52,9 @@ public class WheelSmokeGpuSimulation : MonoBehaviour
 
 	public static int particleCount => m_instance != null ? m_instance.m_particles.Count : 0;
 
+	// the puffs alive now, oldest first
+	public static IReadOnlyList<Particle> particles => m_instance != null ? m_instance.m_particles : (IReadOnlyList<Particle>)Array.Empty<Particle>();
+
 	private static void EnsureInstance()
 	{
 		if (m_instance == null)

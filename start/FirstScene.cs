@@ -28,6 +28,7 @@ public static class FirstScene
         Spawn<WheelForceFeedbackSupport>();
         Spawn<NavigationInputModule>();
         NameSoundEvents(Spawn<SoundController>());
+        Spawn<CarResourceProvider>();
         Spawn<UIMessageBox>();
         Spawn<GUICommonGodVoice>();
         Spawn<GUICommonNickNames>();
@@ -85,6 +86,9 @@ public static class FirstScene
         {
             if (field.FieldType == typeof(string) && field.IsDefined(typeof(EventRefAttribute)) && string.IsNullOrEmpty((string)field.GetValue(sound)))
                 field.SetValue(sound, "event:/UI/" + field.Name);
+            // the looped effects play through the FX bus
+            if (field.GetValue(sound) is LoopedTripleSound looped && string.IsNullOrEmpty(looped.EventLink))
+                looped.EventLink = "event:/FX/" + field.Name;
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace JukeBox
 {
 	// The game's music: one FMOD music event whose "MusicSignal" parameter picks the piece; the active signal
-	// is applied on the next update (Silence fades the music out).
+	// is applied on the next update (Silence fades the music out). It plays at the music volume of the settings.
 	[Serializable]
 	public class Controller
 	{
@@ -22,6 +22,7 @@ namespace JukeBox
 		private EventInstance m_instance;
 		private Transform m_root;
 		private bool m_playing;
+		private GamePrefs m_prefs;
 
 		public static MusicSignal ActiveSignal
 		{
@@ -47,12 +48,32 @@ namespace JukeBox
 
 		public static void Update()
 		{
-			if (m_current == null || !m_dirty)
+			if (m_current == null)
 			{
 				return;
 			}
-			m_dirty = false;
-			m_current.Apply(m_activeSignal);
+			if (m_dirty)
+			{
+				m_dirty = false;
+				m_current.Apply(m_activeSignal);
+			}
+			m_current.ApplyVolume();
+		}
+
+		private void ApplyVolume()
+		{
+			if (!m_instance.hasHandle())
+			{
+				return;
+			}
+			if (m_prefs == null)
+			{
+				m_prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+			}
+			if (m_prefs != null)
+			{
+				m_instance.setVolume(m_prefs.globals.musicVolume);
+			}
 		}
 
 		private void Apply(MusicSignal signal)
