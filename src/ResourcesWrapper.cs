@@ -77,6 +77,16 @@ public static class ResourcesWrapper
 		try
 		{
 			JSON.Parse(data.text, asset);
+			// the asset's own serialized fields ([SerializeField], not public) are read from the text too
+			JSONNode root = JSON.Parse(data.text);
+			for (Type t = type; t != null && t != typeof(ScriptableObject); t = t.BaseType)
+			{
+				foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (field.IsDefined(typeof(SerializeField), false) && System.Linq.Enumerable.Contains(root.Keys, field.Name))
+						field.SetValue(asset, JSON.Parse(root[field.Name].ToString(), field.FieldType));
+				}
+			}
 		}
 		catch (Exception e)
 		{

@@ -4,11 +4,11 @@ using DI;
 // kept where Steam would keep them for the player: in the player's own save (StatsModel.steamStats).
 public class SteamStatsWorker : IStatsWorker
 {
-	private GamePrefs m_prefs;
+	// the prefs of the game now running (a restart of the game on other saves has other prefs)
+	private GamePrefs m_prefs => DependencyInjector.Resolve<GamePrefs>();
 
 	public void Init()
 	{
-		m_prefs = DependencyInjector.Resolve<GamePrefs>();
 	}
 
 	public void SetStat(string key, int value)

@@ -19,7 +19,8 @@ public class UISetupsItem : BaseBindingBehaviourTarget
 
 	private GamePrefs m_prefs;
 
-	public CarProfileProxy profile { get; private set; }
+	// a slot the car has no such setup for keeps a blank one
+	public CarProfileProxy profile { get; private set; } = new CarProfileProxy(new DB.Meta.PlayerCarProfile { id = -1, carId = -1, name = string.Empty });
 
 	public int priceValue => profile != null ? profile.cost : 0;
 

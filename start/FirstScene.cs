@@ -39,6 +39,7 @@ public static class FirstScene
         Spawn<DayNightController>();
         Spawn<PS4PadController>();
         Spawn<GarageCameraManager>();
+        Spawn<CustomCameraPresets>();
 
         var states = new GameObject("States").transform;
         states.SetParent(s_root, false);

@@ -17,7 +17,7 @@ namespace DI
 
         public static object Resolve(Type type)
         {
-            if (m_services.TryGetValue(type, out object service) && !(service is UnityEngine.Object obj && obj == null))
+            if (m_services.TryGetValue(type, out object service) && !(service is UnityEngine.Object obj && obj == null) && !HoldsDestroyed(service))
             {
                 return service;
             }
@@ -38,6 +38,43 @@ namespace DI
             }
             m_services[type] = service;
             return service;
+        }
+
+        private static readonly Dictionary<Type, List<FieldInfo>> m_sceneFields = new Dictionary<Type, List<FieldInfo>>();
+
+        // a plain service made for a game whose scene is gone (a scene singleton it was given is destroyed) is
+        // made anew for the game now running
+        private static bool HoldsDestroyed(object service)
+        {
+            if (service is UnityEngine.Object)
+            {
+                return false;
+            }
+            Type type = service.GetType();
+            if (!m_sceneFields.TryGetValue(type, out List<FieldInfo> fields))
+            {
+                fields = new List<FieldInfo>();
+                for (Type t = type; t != null; t = t.BaseType)
+                {
+                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (field.IsDefined(typeof(DependencyAttribute), true) && typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType))
+                        {
+                            fields.Add(field);
+                        }
+                    }
+                }
+                m_sceneFields[type] = fields;
+            }
+            foreach (FieldInfo field in fields)
+            {
+                var value = field.GetValue(service) as UnityEngine.Object;
+                if (!ReferenceEquals(value, null) && value == null)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         // fills the [Dependency] fields of an object

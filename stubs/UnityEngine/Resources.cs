@@ -130,7 +130,7 @@ namespace UnityEngine
                     if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
                     {
                         // Unity serializes an array or list the prefab leaves empty as an empty one, never null
-                        field.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                        field.SetValue(target, BlankItems(type, field.DeclaringType.FullName + "." + field.Name, IsPrefabField(field) ? null : parent));
                         continue;
                     }
                     if (type.IsClass && type != typeof(string) && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false))
@@ -184,7 +184,7 @@ namespace UnityEngine
             AddCompanions(component.GetType().FullName, component.gameObject);
         }
 
-        static void AddCompanions(string key, GameObject go)
+        static string[] Companions(string key)
         {
             if (s_companions == null)
             {
@@ -200,7 +200,13 @@ namespace UnityEngine
                     }
                 }
             }
-            if (!s_companions.TryGetValue(key, out string[] names))
+            return s_companions.TryGetValue(key, out string[] names) ? names : null;
+        }
+
+        static void AddCompanions(string key, GameObject go)
+        {
+            string[] names = Companions(key);
+            if (names == null)
                 return;
             foreach (string entry in names)
             {
@@ -221,6 +227,25 @@ namespace UnityEngine
                 else if (go.GetComponent(type) == null)
                     AddCompanions(go.AddComponent(type));
             }
+        }
+
+        // an array or list of the prefab: empty, or N blank items ("Type.field = ElementType * N")
+        static object BlankItems(Type type, string key, Transform parent)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+            string[] names = Companions(key);
+            string[] parts = names != null && names.Length == 1 ? names[0].Split('*') : new string[0];
+            int count = parts.Length == 2 ? int.Parse(parts[1]) : 0;
+            var items = (System.Collections.IList)(type.IsArray ? Array.CreateInstance(element, count) : Activator.CreateInstance(type));
+            for (int i = 0; i < count; i++)
+            {
+                object item = typeof(Object).IsAssignableFrom(element) ? Blank(element, element.Name + i, parent) : element.IsValueType ? Activator.CreateInstance(element) : null;
+                if (type.IsArray)
+                    items[i] = item;
+                else
+                    items.Add(item);
+            }
+            return items;
         }
 
         static Object Blank(Type type, string name, Transform parent)
