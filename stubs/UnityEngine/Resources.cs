@@ -101,7 +101,7 @@ namespace UnityEngine
                 return new GameObject("placeholder", true);
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
-                return ScriptableObject.CreateInstance(type);
+                return BlankScriptableObject(type);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 var prefab = new GameObject(type.Name, true);
@@ -229,6 +229,24 @@ namespace UnityEngine
             }
         }
 
+        // a blank data asset: its serialized arrays and lists are empty (or hold the items listed), not null
+        static ScriptableObject BlankScriptableObject(Type type)
+        {
+            ScriptableObject asset = ScriptableObject.CreateInstance(type);
+            for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)) || field.GetValue(asset) != null)
+                        continue;
+                    if (fieldType.IsArray || fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                        field.SetValue(asset, BlankItems(fieldType, t.FullName + "." + field.Name, null));
+                }
+            }
+            return asset;
+        }
+
         // an array or list of the prefab: empty, or N blank items ("Type.field = ElementType * N")
         static object BlankItems(Type type, string key, Transform parent)
         {
@@ -266,7 +284,7 @@ namespace UnityEngine
                 return component;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
-                return ScriptableObject.CreateInstance(type);
+                return BlankScriptableObject(type);
             return BlankAsset(type);
         }
 
