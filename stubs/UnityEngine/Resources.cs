@@ -155,7 +155,8 @@ namespace UnityEngine
                     if (holder != null)
                         AddCompanions(field.DeclaringType.FullName + "." + field.Name, holder);
                     field.SetValue(target, blank);
-                    if (blank is Component component && !(component is Transform) && nesting < MaxNesting)
+                    // a link to another of its own kind (a neighbour) stays a plain blank: no chain of them
+                    if (blank is Component component && !(component is Transform) && nesting < MaxNesting && !component.GetType().IsInstanceOfType(target))
                         FillBlanks(component, component.transform, nesting + 1);
                 }
             }
