@@ -662,13 +662,14 @@ public class BaseRaceModeState : BaseRaceState
 		userCar.positionOnSpline.SetDirty();
 	}
 
-	// the car goes with the scene's cameras, controls, gates and minimap
+	// the car goes with the scene's cameras, controls, gates and minimap; it is the local car (its layer)
 	protected virtual void SetupCarInScene(RaceCar car)
 	{
 		if (car == null)
 		{
 			return;
 		}
+		car.gameObject.layer = LayerMask.NameToLayer("LocalCar");
 		if (checkpointManager != null)
 		{
 			checkpointManager.AddCar(car);

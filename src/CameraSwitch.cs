@@ -7,7 +7,9 @@ using UnityEngine;
 // The race scene's view: the main camera follows the active one of the car cameras. The race cameras (the
 // chase camera and the cockpit) are cycled by the player; the follow camera (on this object) watches the car
 // from behind or from the player's trackside points (free cam mode); replays cut between trackside views and
-// the chase camera; photo mode orbits the car. All of them look at the watched car (SetCar).
+// the chase camera; photo mode orbits the car. All of them look at the watched car (SetCar). The race camera
+// chosen last is kept in the prefs (globals.lastCameraId), and the cockpit camera takes the placement the player
+// saved for the car (carSettings.camerasSettings).
 public class CameraSwitch : MonoBehaviour
 {
 	public enum ECameraType
@@ -40,6 +42,7 @@ public class CameraSwitch : MonoBehaviour
 	private ECameraType m_savedType = ECameraType.Race;
 	private int m_savedIndex;
 	private UIFreeCamContext m_freeCamUI;
+	private Camera m_restingCamera;
 
 	// the player may orbit the car (off while a screen holds the view)
 	public bool rotateMode { get; set; } = true;
@@ -55,7 +58,19 @@ public class CameraSwitch : MonoBehaviour
 	private void Awake()
 	{
 		instance = this;
+		// the race's view is the main camera while the race scene is there: the menu's camera rests
+		m_restingCamera = Camera.main;
+		if (m_restingCamera != null)
+		{
+			m_restingCamera.enabled = false;
+		}
 		Camera view = GetComponent<Camera>() ?? gameObject.AddComponent<Camera>();
+		if (GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>() == null)
+		{
+			gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>();
+		}
+		// the night quality may turn the volumetric fog off
+		gameObject.AddComponent<QDisableVolumetrics>();
 		gameObject.tag = "MainCamera";
 		view.fieldOfView = 60f;
 		m_follow = GetComponent<FollowCamera>() ?? gameObject.AddComponent<FollowCamera>();
@@ -66,6 +81,11 @@ public class CameraSwitch : MonoBehaviour
 		m_raceCameras.Add(NewRig<RearCamera>("RearCamera"));
 		m_raceCameras.Add(NewRig<CockpitCamera>("CockpitCamera"));
 		m_photoSession = NewRig<CameraPhotoSession>("PhotoSessionCamera");
+		GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+		if (prefs != null)
+		{
+			m_raceIndex = Mathf.Clamp(prefs.globals.lastCameraId, 0, m_raceCameras.Count - 1);
+		}
 		ApplyActive();
 		// the sound's camera view follows the cameras
 		FMODPelvaLix.Initialize();
@@ -76,6 +96,10 @@ public class CameraSwitch : MonoBehaviour
 		if (instance == this)
 		{
 			instance = null;
+		}
+		if (m_restingCamera != null)
+		{
+			m_restingCamera.enabled = true;
 		}
 		if (m_rigs != null)
 		{
@@ -100,6 +124,7 @@ public class CameraSwitch : MonoBehaviour
 			camera.SetTarget(car);
 		}
 		m_follow.SetTarget(car);
+		ApplySavedSettings();
 		if (car != null && car.driverCamSwitchHandler != null)
 		{
 			CockpitCamera cockpit = FindCamera<CockpitCamera>();
@@ -114,6 +139,23 @@ public class CameraSwitch : MonoBehaviour
 		}
 		InformActiveView();
 		onSwitchCar?.Invoke(car);
+	}
+
+	// the cockpit camera's placement that the player saved for the car (the camera customization screen)
+	private void ApplySavedSettings()
+	{
+		GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+		CockpitCamera cockpit = FindCamera<CockpitCamera>();
+		if (prefs == null || cockpit == null)
+		{
+			return;
+		}
+		if (prefs.carSettings.camerasSettings.TryGetValue(prefs.globals.lastCarId + cockpit.identifier, out PrefsModels.CarCameraSettings saved))
+		{
+			cockpit.offset = saved.offset;
+			cockpit.eulerAngles = new Vector3(saved.pitch, cockpit.eulerAngles.y, cockpit.eulerAngles.z);
+			cockpit.SetFOV(saved.fov);
+		}
 	}
 
 	public RaceCar GetCar()
@@ -156,6 +198,12 @@ public class CameraSwitch : MonoBehaviour
 		if (type == ECameraType.Race)
 		{
 			m_raceIndex = Mathf.Clamp(index, 0, m_raceCameras.Count - 1);
+			GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+			if (prefs != null && prefs.globals.lastCameraId != m_raceIndex)
+			{
+				prefs.globals.lastCameraId = m_raceIndex;
+				prefs.globals.Save();
+			}
 		}
 		else if (type == ECameraType.Replay)
 		{
@@ -300,6 +348,11 @@ public class CameraSwitch : MonoBehaviour
 	// free cam mode on: the follow camera watches from the player's points, the screen shows
 	public void DetachCam()
 	{
+		if (m_freeCamUI == null && States.current is BaseGameState state)
+		{
+			// the screen attaches itself when it is first shown
+			m_freeCamUI = state.contextOwner.Preload<UIFreeCamContext>();
+		}
 		if (m_freeCamUI == null)
 		{
 			return;

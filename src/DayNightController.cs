@@ -57,6 +57,12 @@ public class DayNightController : MonoBehaviour
 		}
 	}
 
+	// a new scene's lighting is being set up: what waits for the mode waits until it is set again
+	public void BeginSceneChange()
+	{
+		isReady = false;
+	}
+
 	public void SetDayNightMode(bool isDay)
 	{
 		bool changed = IsDayLight != isDay || !isReady;

@@ -3,7 +3,7 @@ using PrefsModels;
 
 // The player's dynamic cockpit camera: whether and how the camera turns toward where the car goes (by its
 // velocity or by the steering), how far and how fast, its smoothing, and whether it leans with the
-// acceleration.
+// acceleration. Properties: the camera customization screen compares the parameters by their public properties.
 [Serializable]
 public class DynamicCamParameters
 {
@@ -13,15 +13,15 @@ public class DynamicCamParameters
 		Velocity
 	}
 
-	public GlobalModel.DynamicCockpitCamMode cockpitCamMode = GlobalModel.DynamicCockpitCamMode.OFF;
-	public AimMode camAimMode = AimMode.Velocity;
-	public float velocityScale = 0.5f;
-	public float cameraSmooth = 0.2f;
-	public float maxRotAngle = 30f;
-	public float maxRotSpeed = 90f;
-	public bool moveWithAccel;
-	public float accelSmooth = 0.3f;
-	public float dynamicCamDeadZone = 2f;
+	public GlobalModel.DynamicCockpitCamMode cockpitCamMode { get; set; } = GlobalModel.DynamicCockpitCamMode.OFF;
+	public AimMode camAimMode { get; set; } = AimMode.Velocity;
+	public float velocityScale { get; set; } = 0.5f;
+	public float cameraSmooth { get; set; } = 0.2f;
+	public float maxRotAngle { get; set; } = 30f;
+	public float maxRotSpeed { get; set; } = 90f;
+	public bool moveWithAccel { get; set; }
+	public float accelSmooth { get; set; } = 0.3f;
+	public float dynamicCamDeadZone { get; set; } = 2f;
 
 	public DynamicCamParameters Copy()
 	{

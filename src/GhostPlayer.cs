@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Plays recordings (GhostData) on cars: each player moves its car along its recording while the physics of
-// the car is held. Playback runs forward in game time, or backward while rewinding; the end stops it (or
+// the car is held. Playback runs forward in game time, or fast forward or backward while rewinding; the end stops it (or
 // holds the last frame) and raises onPlayEndEvent.
 public class GhostPlayer : MonoBehaviour
 {
@@ -27,7 +27,7 @@ public class GhostPlayer : MonoBehaviour
 
 	public bool isPlaying { get; private set; }
 
-	public bool isRewind => m_rewindStep > 0f;
+	public bool isRewind => m_rewindStep != 0f;
 
 	// at the end the cars stay on their last frame (and the playback is not over until played again)
 	public bool holdLastFrame { get; set; }
@@ -97,10 +97,10 @@ public class GhostPlayer : MonoBehaviour
 		SetPhysicsHeld(false);
 	}
 
-	// plays backward by step seconds each physics step (0: forward again)
+	// moves by step seconds each physics step, forward (step > 0) or backward (step < 0); 0: plays on again
 	public void Rewind(float step)
 	{
-		m_rewindStep = Mathf.Max(0f, step);
+		m_rewindStep = step;
 	}
 
 	public void CurTimeOverride(float time)
@@ -129,7 +129,7 @@ public class GhostPlayer : MonoBehaviour
 		}
 		if (isRewind)
 		{
-			m_time = Mathf.Max(0f, m_time - m_rewindStep);
+			m_time = Mathf.Clamp(m_time + m_rewindStep, 0f, length);
 			ApplyFrame();
 			return;
 		}

@@ -1,16 +1,22 @@
 using PelvaLix;
 using TrackLayout.Data;
 using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 
 // Loads the race scene of a track. The track's scene is loaded next to the game's (additively); what the
 // scene would hold is made under one root here: the ground, the track configurations with their checkpoint
-// manager, the cameras, the player's controls and the minimap. Unloading destroys the root with all of it
-// (and the cars put under it).
+// manager, the cameras, the player's controls and the minimap. The track's light scene (day or night) is loaded
+// beside it with its sky volume, sun and reflection probe, which the light variant controller sets to a light
+// preset. Unloading destroys the root with all of it (and the cars put under it) and the light scene's objects.
 public class SceneLoadController : MonoBehaviour
 {
 	private const float GROUND_SIZE = 4000f;
 	private const int ROAD_LAYER = 11;
+	// a lamp over every this many points of the track's path, this high, m
+	private const int LAMP_POINT_STEP = 3;
+	private const float LAMP_HEIGHT = 6f;
 
 	public static SceneLoadController current { get; private set; }
 
@@ -21,6 +27,11 @@ public class SceneLoadController : MonoBehaviour
 	public ConfigurationManager configurationManager { get; private set; }
 
 	public CheckpointManager checkpointManager { get; private set; }
+
+	// the light scene's objects: its sky volume (with the sun under it) and its reflection probe
+	public Volume lightVolume { get; private set; }
+
+	public HDProbe reflectionProbe { get; private set; }
 
 	public static SceneLoadController LoadRaceScene(string sceneName, TrackLayoutData layout)
 	{
@@ -51,12 +62,74 @@ public class SceneLoadController : MonoBehaviour
 		{
 			current = null;
 		}
+		if (lightVolume != null)
+		{
+			Destroy(lightVolume.gameObject);
+		}
+		if (reflectionProbe != null)
+		{
+			Destroy(reflectionProbe.gameObject);
+		}
+	}
+
+	// the light scene of the track: the light variant controller sets its preset when it has loaded (and the
+	// day or night of the race is set)
+	private void LoadLightScene(string scene, TrackLayoutData trackLayout)
+	{
+		string lightScene = TrackLightVariantsBase.instance.GetLightSceneNameOfScene(scene);
+		if (string.IsNullOrEmpty(lightScene))
+		{
+			return;
+		}
+		lightScene = TrackLightVariantsBase.instance.GetSceneName(scene, BaseRaceState.NightModeActive);
+		SceneManager.LoadScene(lightScene, LoadSceneMode.Additive);
+		Scene loaded = SceneManager.GetSceneByName(lightScene);
+
+		var volume = new GameObject("SkyAndFogVolume");
+		lightVolume = volume.AddComponent<Volume>();
+		var sun = new GameObject("Sun");
+		sun.transform.SetParent(volume.transform, false);
+		sun.AddComponent<Light>().type = LightType.Directional;
+		sun.AddComponent<HDAdditionalLightData>();
+		sun.AddComponent<QDisableDirectionalShadows>();
+		var sky = new GameObject("SkyDome");
+		sky.transform.SetParent(volume.transform, false);
+		sky.AddComponent<SkyDome>();
+		SceneManager.MoveGameObjectToScene(volume, loaded);
+
+		// the spot lights' shadow budget (the night quality caps it); at night the track's lamps light the road
+		var passes = new GameObject("SpotLightSettings");
+		passes.transform.SetParent(volume.transform, false);
+		passes.AddComponent<CustomPassVolume>().customPasses.Add(new SpotLightSettingsPass());
+		passes.AddComponent<QChangeSpotShadows>();
+		Vector3[] points = trackLayout != null && trackLayout.path != null ? trackLayout.path.points : null;
+		if (BaseRaceState.NightModeActive && points != null)
+		{
+			for (int i = 0; i < points.Length; i += LAMP_POINT_STEP)
+			{
+				var lamp = new GameObject("Lamp" + i);
+				lamp.transform.SetParent(volume.transform, false);
+				lamp.transform.SetPositionAndRotation(points[i] + Vector3.up * LAMP_HEIGHT, Quaternion.Euler(90f, 0f, 0f));
+				Light light = lamp.AddComponent<Light>();
+				light.type = LightType.Spot;
+				light.shadows = LightShadows.Hard;
+				lamp.AddComponent<HDAdditionalLightData>();
+			}
+		}
+
+		var probe = new GameObject("ReflectionProbe");
+		probe.transform.position = TrackLightVariantsBase.instance.GetProbePositionOnTrack(scene);
+		reflectionProbe = probe.AddComponent<HDProbe>();
+		SceneManager.MoveGameObjectToScene(probe, loaded);
 	}
 
 	private void Build(string scene, TrackLayoutData trackLayout)
 	{
 		sceneName = scene;
 		layout = trackLayout;
+		DayNightController dayNight = DayNightController.GetOrCreate();
+		dayNight.BeginSceneChange();
+		LoadLightScene(scene, trackLayout);
 
 		var ground = new GameObject("Ground");
 		ground.transform.SetParent(transform, false);
@@ -85,7 +158,6 @@ public class SceneLoadController : MonoBehaviour
 		minimap.transform.SetParent(transform, false);
 		minimap.AddComponent<Minimap>().Setup(trackLayout);
 
-		DayNightController dayNight = DayNightController.GetOrCreate();
 		dayNight.SetDayNightMode(!BaseRaceState.NightModeActive);
 	}
 }

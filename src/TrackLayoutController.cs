@@ -126,7 +126,7 @@ public class TrackLayoutController : Singleton<TrackLayoutController>
 		}
 	}
 
-	// the layout's props (cones): rigid boxes in a placement that the restore manager watches
+	// the layout's props (cones): rigid boxes that are seen, in a placement that the restore manager watches
 	private static void BuildProps(TrackLayoutData data, LegacyTrackContainer container)
 	{
 		if (data.props == null || data.props.Length == 0)
@@ -146,6 +146,7 @@ public class TrackLayoutController : Singleton<TrackLayoutController>
 			var box = go.AddComponent<BoxCollider>();
 			box.size = prop.size.sqrMagnitude > 0f ? prop.size : new Vector3(0.3f, 0.5f, 0.3f);
 			go.AddComponent<Rigidbody>();
+			go.AddComponent<MeshRenderer>();
 			instances.Add(go);
 		}
 		group.SetInstances(instances.ToArray());

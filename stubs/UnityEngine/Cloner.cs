@@ -177,7 +177,13 @@ namespace UnityEngine
             }
             if (type.IsValueType)
                 return true;
-            if (!type.IsDefined(typeof(SerializableAttribute), false) || typeof(Events.UnityEventBase).IsAssignableFrom(type))
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(type))
+            {
+                // the clone has its own event; listeners added at run time are not copied
+                copy = Activator.CreateInstance(type, true);
+                return true;
+            }
+            if (!type.IsDefined(typeof(SerializableAttribute), false))
                 return false;
             object instance = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.Rendering, High Definition Render Pipeline): plain holders of settings; no pipeline or custom pass runs.
+// Stand-in for the Unity engine (UnityEngine.Rendering, High Definition Render Pipeline): plain holders of settings; nothing is
+// rendered, but a custom pass volume runs its passes once a frame for the main camera over the enabled lights (its visible lights).
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -251,11 +252,63 @@ namespace UnityEngine.Rendering.HighDefinition
         protected virtual void Cleanup()
         {
         }
+
+        bool m_isSetup;
+
+        // what the pipeline does with a pass of a volume: sets it up once, then executes it each frame
+        internal void Run(CustomPassContext ctx)
+        {
+            if (!enabled)
+                return;
+            if (!m_isSetup)
+            {
+                m_isSetup = true;
+                Setup(ctx.renderContext, ctx.cmd);
+            }
+            Execute(ctx);
+        }
+
+        internal void Release()
+        {
+            if (m_isSetup)
+            {
+                m_isSetup = false;
+                Cleanup();
+            }
+        }
     }
 
     public class CustomPassVolume : MonoBehaviour
     {
         public bool isGlobal = true;
         public List<CustomPass> customPasses = new List<CustomPass>();
+
+        // the frame's render of the main camera: its position, and the enabled lights as the visible ones
+        void LateUpdate()
+        {
+            Camera camera = Camera.main;
+            if (camera == null)
+                return;
+            var lights = new List<VisibleLight>();
+            foreach (Light light in Object.FindObjectsOfType<Light>())
+            {
+                if (light.isActiveAndEnabled)
+                    lights.Add(new VisibleLight { lightType = light.type, light = light, localToWorldMatrix = light.transform.localToWorldMatrix });
+            }
+            var ctx = new CustomPassContext
+            {
+                cmd = new CommandBuffer(),
+                hdCamera = new HDCamera { camera = camera, mainViewConstants = new ViewConstants { worldSpaceCameraPos = camera.transform.position } },
+                cullingResults = new CullingResults { visibleLights = new NativeArray<VisibleLight>(lights.ToArray(), Allocator.Temp) }
+            };
+            foreach (CustomPass pass in customPasses)
+                pass?.Run(ctx);
+        }
+
+        void OnDestroy()
+        {
+            foreach (CustomPass pass in customPasses)
+                pass?.Release();
+        }
     }
 }

@@ -88,7 +88,10 @@ namespace UnityEngine
                     return null;
                 asset.name = Path.GetFileName(path);
                 if (asset is GameObject prefab)
+                {
                     AddCompanions(path, prefab);
+                    ApplyPrefabData(path, prefab);
+                }
                 s_placeholders[key] = asset;
             }
             return asset;
@@ -175,6 +178,25 @@ namespace UnityEngine
             return type.Namespace == "UnityEngine.UI" || type.Namespace == "TMPro";
         }
 
+        // the values a prefab's components hold, where its data is shipped: a JSON file named after the prefab's
+        // path (path + ".json") whose keys are component type names and whose values are their serialized fields;
+        // each applies to the first such component in the prefab
+        static void ApplyPrefabData(string path, GameObject prefab)
+        {
+            string file = FindFile(path);
+            if (file == null || !file.EndsWith(".json"))
+                return;
+            SimpleJSON.JSONNode root = SimpleJSON.JSON.Parse(File.ReadAllText(file));
+            if (root == null)
+                return;
+            foreach (string typeName in root.Keys)
+            {
+                Component component = prefab.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.GetType().Name == typeName);
+                if (component != null)
+                    JsonUtility.Overwrite(root[typeName], component);
+            }
+        }
+
         static Dictionary<string, string[]> s_companions;
 
         // the components a prefab holds beside the one asked for: Resources/Prefabs/Components, one line a prefab,
@@ -227,6 +249,11 @@ namespace UnityEngine
                 }
                 else if (go.GetComponent(type) == null)
                     AddCompanions(go.AddComponent(type));
+                else
+                {
+                    // a companion that the component requires (added with it) has the prefab's references too
+                    FillBlanks(go.GetComponent(type), go.transform, MaxNesting - 1);
+                }
             }
         }
 

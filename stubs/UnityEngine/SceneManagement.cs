@@ -142,6 +142,14 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(scene, mode);
         }
 
+        // a root object (with its children) goes to a loaded scene
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go == null || !scene.IsValid() || go.transform.parent != null)
+                throw new ArgumentException("MoveGameObjectToScene takes a root object and a valid scene");
+            go.m_scene = scene;
+        }
+
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var operation = new AsyncOperation();

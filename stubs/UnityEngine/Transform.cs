@@ -372,6 +372,10 @@ namespace UnityEngine
             {
                 Rect r = parentRect;
                 Vector2 size = new Vector2(r.width * (anchorMax.x - anchorMin.x) + sizeDelta.x, r.height * (anchorMax.y - anchorMin.y) + sizeDelta.y);
+                // a root canvas on the screen covers the screen (the engine drives its rect)
+                Canvas canvas = GetComponent<Canvas>();
+                if (canvas != null && canvas.rootCanvas == canvas && canvas.renderMode != RenderMode.WorldSpace)
+                    size = new Vector2(Screen.width, Screen.height);
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
