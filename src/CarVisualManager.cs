@@ -435,6 +435,7 @@ public class CarVisualManager {
 			}
 			return (rearWheels == otherSetting.rearWheels && 
 			    frontWheels == otherSetting.frontWheels && 
+			    vinylPresetId == otherSetting.vinylPresetId &&
 			    lockChangeWheels  == otherSetting.lockChangeWheels &&
 			    useKitWheels == otherSetting.useKitWheels && 
 			    winterTires == otherSetting.winterTires &&

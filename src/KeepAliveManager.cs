@@ -1,5 +1,6 @@
 using GameOverlay;
 using PrefsModels;
+using Steamworks;
 using UnityEngine;
 
 // The object that lives as long as the game: it starts the platform overlay and opens the saves, runs the
@@ -68,7 +69,8 @@ public class KeepAliveManager : MonoBehaviour
 		m_instance = this;
 		DontDestroyOnLoad(gameObject);
 
-		if (!Overlay.IsReady())
+		// the overlay starts with the game (again when a quit has shut it down)
+		if (!Overlay.IsReady() || !SteamClient.IsValid)
 			Overlay.Create();
 		BasePrefsModel.InitSaveSystem();
 	}
@@ -79,7 +81,7 @@ public class KeepAliveManager : MonoBehaviour
 			return;
 
 		SteamOverlay overlay = Overlay.instance;
-		if (overlay != null && !overlay.isShut)
+		if (overlay != null && SteamClient.IsValid)
 			overlay.Update();
 
 		BasePrefsModel.UpdateDefferedSaves();
@@ -144,7 +146,7 @@ public class KeepAliveManager : MonoBehaviour
 		BasePrefsModel.SaveAllQueries(true);
 
 		SteamOverlay overlay = Overlay.instance;
-		if (overlay != null && !overlay.isShut)
+		if (overlay != null && SteamClient.IsValid)
 			overlay.Shutdown();
 	}
 }

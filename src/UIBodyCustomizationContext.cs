@@ -1076,7 +1076,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
         bool unlock = part.price == 0
                       || part.id == 0
                       || m_playerCar.defaultWheelId == part.id
-                      || prefs.locks.GetCarPartLockState(m_carId, part.id);
+                      || !prefs.locks.GetCarPartLockState(m_carId, part.id);
         return !unlock;
     }
 

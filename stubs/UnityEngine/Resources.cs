@@ -233,9 +233,12 @@ namespace UnityEngine
                 return;
             foreach (string entry in names)
             {
-                // "Type * N": N children holding that type (a container's items)
+                // "Type * N": N children holding that type (a container's items); "Type!": its own references are
+                // blank objects too (an item prefab's references to its parts)
                 string[] parts = entry.Split('*');
                 string name = parts[0].Trim();
+                bool fill = name.EndsWith("!");
+                name = name.TrimEnd('!');
                 Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
                 if (type == null)
                     continue;
@@ -248,7 +251,12 @@ namespace UnityEngine
                     }
                 }
                 else if (go.GetComponent(type) == null)
-                    AddCompanions(go.AddComponent(type));
+                {
+                    Component companion = go.AddComponent(type);
+                    AddCompanions(companion);
+                    if (fill)
+                        FillBlanks(companion, companion.transform, MaxNesting - 1);
+                }
                 else
                 {
                     // a companion that the component requires (added with it) has the prefab's references too
