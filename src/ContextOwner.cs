@@ -163,14 +163,15 @@ public class ContextOwner
 	public void HideAll()
 	{
 		BaseContext top = topContext;
-		foreach (Layer layer in m_layers)
+		// a screen that closes may close others (a lock, its background): the lists are copied first
+		foreach (Layer layer in m_layers.ToArray())
 		{
-			foreach (BaseContext context in layer.contexts)
+			foreach (BaseContext context in layer.contexts.ToArray())
 			{
 				Conceal(context);
 			}
 		}
-		foreach (BaseContext context in m_overlays)
+		foreach (BaseContext context in m_overlays.ToArray())
 		{
 			Conceal(context);
 		}

@@ -12,6 +12,8 @@ public class MultiplayerPCState : BaseGameState
 	public override void OnEnter()
 	{
 		base.OnEnter();
+		// the room browser shows the background it finds among the state's screens
+		contextOwner.Preload<UIBackgroundContext>();
 		contextOwner.HideStackAndPush<UINetworkRoomsContext>();
 		ChatManager.SetActive(true);
 		NetworkController.StartAutoJoin();

@@ -97,6 +97,18 @@ public class SyncNetFreerideRaceModeState : FreerideRaceModeState
 		IsLoadingScreenHided = true;
 	}
 
+	// the player's car is the local network player's: its pose goes out to the room
+	protected override void SetupCarInScene(RaceCar car)
+	{
+		base.SetupCarInScene(car);
+		var game = NetworkController.InstanceGame;
+		if (game != null && car != null)
+		{
+			game.LocalPlayer.userCar = car;
+			car.networkPlayer = game.LocalPlayer;
+		}
+	}
+
 	// 0: no limit; subrooms set it while their race runs
 	public void SetupTimeLimit(int seconds)
 	{

@@ -1,6 +1,7 @@
 // Boots the game as the start does, on a data folder of the test's own, and runs its frames.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -17,8 +18,28 @@ public static class GameSession
         Application.SetDataRoot(dataFolder);
         PlayerLoop.Reset();
         GameConsole.Clear();
+        EndMultiplayerRun();
         Player.Boot();
         Assert.True(RunUntil(() => States.current is GarageGUIState && owner.topContext is UIMainMenuContext), "the main menu did not open");
+    }
+
+    // a boot after another in the same process starts as a new process would: the multiplayer session of the
+    // earlier one is closed, as at its exit, and the static fields that hold a run's session start empty
+    static void EndMultiplayerRun()
+    {
+        SyncMultiplayer.NetworkGame game = SyncMultiplayer.NetworkController.InstanceGame;
+        if (game == null)
+            return;
+        game.Disconnect();
+        foreach (Type type in new[] { typeof(SyncMultiplayer.NetworkController), typeof(SyncMultiplayer.MasterPacketsHandlerSystem) })
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
+            type.TypeInitializer?.Invoke(null, null);
+        }
     }
 
     public static ContextOwner owner => ((BaseGameState)States.current).contextOwner;

@@ -293,7 +293,8 @@ namespace UnityEngine
             var items = (System.Collections.IList)(type.IsArray ? Array.CreateInstance(element, count) : Activator.CreateInstance(type));
             for (int i = 0; i < count; i++)
             {
-                object item = typeof(Object).IsAssignableFrom(element) ? Blank(element, element.Name + i, parent) : element.IsValueType ? Activator.CreateInstance(element) : null;
+                // a serializable class item has its defaults
+                object item = typeof(Object).IsAssignableFrom(element) ? Blank(element, element.Name + i, parent) : element.IsValueType || element.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(element) : null;
                 if (type.IsArray)
                     items[i] = item;
                 else
