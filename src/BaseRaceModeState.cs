@@ -723,6 +723,14 @@ public class BaseRaceModeState : BaseRaceState
 		{
 			PlayerCarControl.instance.SetControlEnabled(enabled);
 		}
+		// the wheel's force feedback and the pad's vibration run while the player drives
+		if (GameInput.InputManager.instance != null)
+		{
+			if (enabled)
+				GameInput.InputManager.instance.EnableAllInputFX();
+			else
+				GameInput.InputManager.instance.StopAllInputFX();
+		}
 		if (enabled)
 		{
 			m_aiControl = false;

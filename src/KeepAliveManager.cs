@@ -69,6 +69,9 @@ public class KeepAliveManager : MonoBehaviour
 		m_instance = this;
 		DontDestroyOnLoad(gameObject);
 
+		// the console vars kept in game.cfg, before the game reads them (its commands run at the engine start)
+		GameConsole.PreLoad();
+
 		// the overlay starts with the game (again when a quit has shut it down)
 		if (!Overlay.IsReady() || !SteamClient.IsValid)
 			Overlay.Create();
@@ -140,6 +143,7 @@ public class KeepAliveManager : MonoBehaviour
 		m_stopped = true;
 
 		GameEvents.OnGameEngineStop.Invoke(new GameEvents.EventInfo());
+		GameConsole.Save();
 		GamePrefs prefs = readyPrefs;
 		if (prefs != null)
 			prefs.stats.Save();

@@ -10,8 +10,8 @@ public class PlayerCarControl : MonoBehaviour
 {
 	// how fast the filtered steering follows the wheel, per second (fast assistance doubles it)
 	private const float STEER_FILTER_SPEED = 6f;
-	// force feedback from the car's steering align moment
-	private const float FFB_ALIGN_FACTOR = 0.0005f;
+	// force feedback from the car's steering align moment (PelvaLix gives it as -1..1)
+	private const float FFB_ALIGN_FACTOR = 1f;
 
 	public static PlayerCarControl instance { get; private set; }
 

@@ -302,7 +302,7 @@ public class InputSettingsListItem : BaseListItem
             return true;
         }
 
-        if (this.action.valueType == GameInput.ActionValueType.Button)
+        if (this.action.valueType == GameInput.ActionValueType.Full)
         {
             if ((this.m_flags & ButtonDisplayMode.EXCLUDE_NEGATIVE) != 0 && buttonElement.bindType == GameInput.BindButtonType.Negative)
             {
