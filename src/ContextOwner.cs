@@ -76,10 +76,12 @@ public class ContextOwner
 		return (T)Push(context);
 	}
 
+	// hides every pushed screen; the overlays stay: the race HUD goes on handling the panels pushed over it
+	// (its player list, votes and competitions)
 	public T HideAllAndPush<T>() where T : BaseContext
 	{
 		BaseContext context = GetOrCreate(typeof(T));
-		StartLayer(context, true);
+		StartLayer(context, false);
 		return (T)Push(context);
 	}
 

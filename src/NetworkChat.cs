@@ -74,7 +74,8 @@ public static class NetworkChat
 	{
 		if (m_initialized)
 		{
-			return;
+			// the game starts again in this process: what the earlier start had open is closed first
+			Close();
 		}
 		var player = Overlay.instance?.player;
 		if (player == null)
@@ -86,6 +87,19 @@ public static class NetworkChat
 		Connect(ChannelType.Private, player.nickName, Client.PRIVATE_ROOM_PREFIX + player.id);
 		SetMainState(true);
 		States.onStateActivate += OnStateActivate;
+	}
+
+	private static void Close()
+	{
+		States.onStateActivate -= OnStateActivate;
+		foreach (var channel in new List<ChannelType>(m_nodes.Keys))
+		{
+			Disconnect(channel);
+		}
+		ChatClientEndpointManager.DisconnectAll();
+		m_history.Clear();
+		m_roomName = string.Empty;
+		m_initialized = false;
 	}
 
 	// the global channel is on everywhere but in the races where the player turned it off

@@ -68,6 +68,10 @@ public class SyncNetFreerideRaceModeState : FreerideRaceModeState
 			NetworkController.LobbyEnter();
 		}
 		ChatManager.SetActive(true);
+		// the room's panels that the HUD looks up when it shows: the players, the reports, the competitions to join
+		contextOwner.Preload<HUD.UIRaceStatsContext>();
+		contextOwner.Preload<UIReportContext>();
+		contextOwner.Preload<HUD.UIJoinCompetitionContext>();
 		if (m_penaltyRoutine != null)
 		{
 			StopCoroutine(m_penaltyRoutine);

@@ -33,7 +33,8 @@ public static class UIUtils
 	// NGUI tags: [rrggbb], [rrggbbaa], [-], [b] [/b], [i] [/i], [u] [/u], [s] [/s], [sub] [/sub], [sup] [/sup], [url=..] [/url], [c] [/c]
 	private static readonly Regex m_nguiColor = new Regex(@"\[([0-9a-fA-F]{6}(?:[0-9a-fA-F]{2})?)\]");
 	private static readonly Regex m_nguiTag = new Regex(@"\[(?:-|/?(?:b|i|u|s|c|sub|sup|url(?:=[^\]]*)?)|[0-9a-fA-F]{6}(?:[0-9a-fA-F]{2})?)\]");
-	private static readonly Regex m_richTag = new Regex(@"<\/?[a-zA-Z#][^<>]*>");
+	// the rich-text tags but the colours and links the game's own texts carry (names, chat lines)
+	private static readonly Regex m_richTag = new Regex(@"<\/?(?!(?:color|link)\b)[a-zA-Z#][^<>]*>");
 
 	#region Numbers and times
 
@@ -142,8 +143,8 @@ public static class UIUtils
 		return "<color=#FFFFFF>$</color>" + text;
 	}
 
-	// Removes the rich-text tags a player could type (<color>, <size>, ...) and, unless they are kept for
-	// conversion, the NGUI tags too.
+	// Removes the rich-text tags a player could type (<size>, <sprite>, ...) but colours and links and, unless
+	// they are kept for conversion, the NGUI tags too.
 	public static string FilterInvalidTags(string text, bool keepNGUIColorTags = false)
 	{
 		if (string.IsNullOrEmpty(text))

@@ -18,6 +18,9 @@ public static class GameSession
         Application.SetDataRoot(dataFolder);
         PlayerLoop.Reset();
         GameConsole.Clear();
+        // what a new process starts without: a hotkey pause of the earlier run's clock, its input binds
+        HotkeyManager.Sleep(0f);
+        GameInput.InputManager.settings = new GameInput.InputSettings();
         EndMultiplayerRun();
         Player.Boot();
         Assert.True(RunUntil(() => States.current is GarageGUIState && owner.topContext is UIMainMenuContext), "the main menu did not open");

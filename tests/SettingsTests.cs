@@ -117,13 +117,9 @@ public class SettingsTests
 
         binds.NavCancel();
         ((UIInputSettingsContext)GameSession.owner.topContext).NavCancel();
-        InputManager.settings = new InputSettings(); // a new process starts from the defaults
         GameSession.Boot(folder);
         Assert.Equal("P", InputManager.instance.GetActionBinds(ActionType.PrevCamera));
         Assert.Equal("C", InputManager.instance.GetActionBinds(ActionType.HideUI));
-        // the polling put the hotkeys to sleep till a time of the last session, and the restart began the clock again
-        HotkeyManager.Sleep(0f);
-        InputManager.settings = new InputSettings(); // the next tests start from the default binds
     }
 
     // J41: keys and a pad's stick drive actions through their binds: press, hold, release and value; the pad becomes the steering device

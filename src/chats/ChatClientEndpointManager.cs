@@ -27,6 +27,16 @@ namespace chats
             return endpoint;
         }
 
+        // closes every connection, whoever holds it (the game starting again)
+        public static void DisconnectAll()
+        {
+            foreach (ChatClientEndpoint endpoint in m_endpoints.Values)
+            {
+                endpoint.Disconnect();
+            }
+            m_endpoints.Clear();
+        }
+
         // gives the connection back and clears the caller's reference
         public static void Release(ref ChatClientEndpoint endpoint)
         {
