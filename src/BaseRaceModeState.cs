@@ -38,6 +38,7 @@ public class BaseRaceModeState : BaseRaceState
 	private const float AI_THROTTLE = 0.3f;
 	private const float AI_LOOK_AHEAD = 12f;
 	private const string BEST_GHOST_KEY = "best_{0}_{1}";
+	private const int CAR_PHYSICS_LAYER = 29;
 
 	protected float m_totalTimeLimitSeconds;
 	protected StatsCachedUpdater m_driftDistanceUpdater = new StatsCachedUpdater(StatsManager.EStats.DriftDistance, 1000);
@@ -431,14 +432,16 @@ public class BaseRaceModeState : BaseRaceState
 			SetPlayerControlState(false);
 			SetAiControlState(true);
 		}
+		// the results follow the finish banner, however the mode plays it (a disqualification's own text too)
+		UIFinishContext finish = contextOwner.Preload<UIFinishContext>();
+		finish.onFinishedEvent -= ShowPostCombat;
+		finish.onFinishedEvent += ShowPostCombat;
 		ShowFinish();
 	}
 
 	protected virtual void ShowFinish()
 	{
-		UIFinishContext finish = contextOwner.Push<UIFinishContext>();
-		finish.onFinishedEvent += ShowPostCombat;
-		finish.Play(m_outOfTime);
+		contextOwner.Push<UIFinishContext>().Play(m_outOfTime);
 	}
 
 	protected virtual void ShowPostCombat()
@@ -670,6 +673,11 @@ public class BaseRaceModeState : BaseRaceState
 			return;
 		}
 		car.gameObject.layer = LayerMask.NameToLayer("LocalCar");
+		// its physics collider is on the car physics layer, which the track's triggers (clipping zones) look for
+		if (car.bodyCollider != null)
+		{
+			car.bodyCollider.gameObject.layer = CAR_PHYSICS_LAYER;
+		}
 		if (checkpointManager != null)
 		{
 			checkpointManager.AddCar(car);

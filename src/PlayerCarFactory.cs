@@ -249,8 +249,10 @@ public class PlayerCarFactory
 			go.transform.SetParent(parent, false);
 		}
 		go.AddComponent<Car>();
-		go.AddComponent<BoxCollider>();
 		RaceCar car = go.AddComponent<RaceCar>();
+		var body = new GameObject("Body");
+		body.transform.SetParent(go.transform, false);
+		car.bodyCollider = body.AddComponent<BoxCollider>();
 
 		var engineRoot = new GameObject("EngineRoot");
 		engineRoot.tag = ENGINE_ROOT_TAG;

@@ -111,6 +111,9 @@ public class RaceCar : BaseCar
 
 	public DriftController attachedDriftController { get; set; }
 
+	// the car's physics collider (on an object of its own, whose layer the race sets)
+	public BoxCollider bodyCollider { get; set; }
+
 	// the room player whose car this is (null outside a room)
 	public NetworkPlayer networkPlayer { get; set; }
 
@@ -234,7 +237,7 @@ public class RaceCar : BaseCar
 		base.SetDesc(desc, keepState);
 
 		// the body's collider covers the body
-		var body = GetComponent<BoxCollider>();
+		BoxCollider body = bodyCollider;
 		if (body != null && desc.pelvaLixDesc != null && desc.pelvaLixDesc.weight != null)
 		{
 			body.center = desc.pelvaLixDesc.weight.bounds.center;

@@ -23,8 +23,9 @@ public static class FirstScene
         Spawn<KeepAliveManager>();
         Spawn<GamePrefs>();
         Spawn<GraphicsQuality>();
-        Spawn<GameManager>();
+        // the input reads the devices before the game manager runs the hotkeys on them (paused, both in Update)
         Spawn<GameInput.InputManager>();
+        Spawn<GameManager>();
         Spawn<WheelForceFeedbackSupport>();
         Spawn<NavigationInputModule>();
         NameSoundEvents(Spawn<SoundController>());

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using UnityEngine;
 
 namespace SyncMultiplayer
@@ -18,15 +17,14 @@ namespace SyncMultiplayer
             PostLateUpdate
         }
 
-        private static readonly Stopwatch m_realTime = Stopwatch.StartNew();
         private static double m_fixedUnscaledTime;
         private static bool m_tracking;
 
         // Update until the phase trackers run: without them every event is handled at once
         public static PlayerLoopPhase loopPhase { get; private set; } = PlayerLoopPhase.Update;
 
-        // wall-clock time since start (requests sent to the server and their answers)
-        public static long realTimeMs => m_realTime.ElapsedMilliseconds;
+        // real time since start (requests sent to the server and their answers), on the clock of unscaledTimeMs
+        public static long realTimeMs => (long)(Time.realtimeSinceStartupAsDouble * 1000.0);
 
         public static long unscaledTimeMs => (long)(Time.unscaledTimeAsDouble * 1000.0);
 

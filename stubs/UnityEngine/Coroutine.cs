@@ -131,6 +131,7 @@ namespace UnityEngine
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_waitingOn;
         float m_waitUntil;
+        int m_frame = -1;
         internal bool m_done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -157,7 +158,8 @@ namespace UnityEngine
                 case WaitForEndOfFrame _:
                     return phase == typeof(WaitForEndOfFrame);
                 default:
-                    if (phase != null)
+                    // what waits after Update goes on in a later frame than the one it yielded in
+                    if (phase != null || m_frame == Time.frameCount)
                         return false;
                     break;
             }
@@ -204,6 +206,7 @@ namespace UnityEngine
                     continue;
                 }
                 m_waitingOn = current;
+                m_frame = Time.frameCount;
                 if (current is WaitForSeconds wait)
                     m_waitUntil = Time.time + wait.m_seconds;
                 return;

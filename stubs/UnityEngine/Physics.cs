@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): physics queries against the colliders that exist; rigidbodies keep their values; no solver.
+// Stand-in for the Unity engine (UnityEngine): physics queries against the colliders that exist, trigger messages where a trigger and a rigidbody's collider overlap; rigidbodies keep their values; no solver.
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -578,6 +578,58 @@ namespace UnityEngine
             List<RaycastHit> hits = Cast(origin, direction, 0f, maxDistance, layerMask, triggers);
             return hits.Count > 0 ? hits[0] : default;
         }
+
+        // the trigger pairs that overlapped at the last physics step: (trigger, other collider)
+        static HashSet<(Collider, Collider)> s_triggerPairs = new HashSet<(Collider, Collider)>();
+
+        // after each physics step: a trigger collider and a collider with a rigidbody (of another body) that overlap
+        // get OnTriggerEnter when they begin to, OnTriggerStay while they do and OnTriggerExit when they stop (or one
+        // of them goes), on the scripts of both objects and of the rigidbody's object
+        internal static void UpdateTriggers()
+        {
+            List<Collider> active = Collider.Active();
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (Collider body in active)
+            {
+                Rigidbody rigidbody = body.attachedRigidbody;
+                if (rigidbody == null)
+                    continue;
+                foreach (Collider trigger in active)
+                {
+                    if (!trigger.isTrigger || trigger == body || trigger.attachedRigidbody == rigidbody || now.Contains((body, trigger))
+                        || s_ignoredLayers[trigger.gameObject.layer, body.gameObject.layer] || s_ignoredPairs.Contains((trigger, body)))
+                        continue;
+                    if (Geometry.Overlap(trigger, body))
+                        now.Add((trigger, body));
+                }
+            }
+            HashSet<(Collider, Collider)> before = s_triggerPairs;
+            s_triggerPairs = now;
+            foreach ((Collider, Collider) pair in before)
+            {
+                if (!now.Contains(pair))
+                    SendTrigger(pair.Item1, pair.Item2, "OnTriggerExit");
+            }
+            foreach ((Collider, Collider) pair in now)
+                SendTrigger(pair.Item1, pair.Item2, before.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+        }
+
+        static void SendTrigger(Collider trigger, Collider other, string message)
+        {
+            SendTrigger(trigger.m_gameObject, message, other);
+            SendTrigger(other.m_gameObject, message, trigger);
+            Rigidbody rigidbody = other.attachedRigidbody;
+            if (rigidbody != null && rigidbody.m_gameObject != other.m_gameObject)
+                SendTrigger(rigidbody.m_gameObject, message, trigger);
+        }
+
+        static void SendTrigger(GameObject target, string message, Collider other)
+        {
+            if (target == null)
+                return;
+            foreach (MonoBehaviour script in target.GetComponents<MonoBehaviour>())
+                PlayerLoop.CallByName(script, message, other);
+        }
     }
 
     // a batch of raycasts; ScheduleBatch runs them at once and hands back a finished job
@@ -613,6 +665,48 @@ namespace UnityEngine
     // ray tests for the shapes; directions are unit length, distances along the ray
     internal static class Geometry
     {
+        // whether two colliders overlap: boxes by their oriented shapes, other shapes by their world boxes
+        internal static bool Overlap(Collider a, Collider b)
+        {
+            if (!a.bounds.Intersects(b.bounds))
+                return false;
+            if (!(a is BoxCollider boxA) || !(b is BoxCollider boxB))
+                return true;
+            BoxAxes(boxA, out Vector3 centerA, out Vector3[] axesA);
+            BoxAxes(boxB, out Vector3 centerB, out Vector3[] axesB);
+            var tests = new List<Vector3>(axesA);
+            tests.AddRange(axesB);
+            foreach (Vector3 u in axesA)
+            {
+                foreach (Vector3 v in axesB)
+                    tests.Add(Vector3.Cross(u, v));
+            }
+            Vector3 d = centerB - centerA;
+            foreach (Vector3 axis in tests)
+            {
+                if (axis.sqrMagnitude < 1e-8f)
+                    continue;
+                Vector3 n = axis.normalized;
+                float ra = 0f, rb = 0f;
+                foreach (Vector3 u in axesA)
+                    ra += Mathf.Abs(Vector3.Dot(u, n));
+                foreach (Vector3 v in axesB)
+                    rb += Mathf.Abs(Vector3.Dot(v, n));
+                if (Mathf.Abs(Vector3.Dot(d, n)) > ra + rb)
+                    return false;
+            }
+            return true;
+        }
+
+        // a box's world centre and its three half-size axes
+        static void BoxAxes(BoxCollider box, out Vector3 center, out Vector3[] axes)
+        {
+            Matrix4x4 m = box.transform.localToWorldMatrix;
+            center = m.MultiplyPoint3x4(box.center);
+            Vector3 half = box.size * 0.5f;
+            axes = new[] { m.MultiplyVector(new Vector3(half.x, 0f, 0f)), m.MultiplyVector(new Vector3(0f, half.y, 0f)), m.MultiplyVector(new Vector3(0f, 0f, half.z)) };
+        }
+
         internal static float MaxAbs(Vector3 v)
         {
             return Mathf.Max(Mathf.Abs(v.x), Mathf.Max(Mathf.Abs(v.y), Mathf.Abs(v.z)));

@@ -56,6 +56,7 @@ namespace UnityEngine
                 s_fixedAccumulator -= Time.fixedDeltaTime;
                 Time.BeginFixedStep();
                 Broadcast(m => m.fixedUpdate, true);
+                Physics.UpdateTriggers();
                 ResumeCoroutines(typeof(WaitForFixedUpdate));
                 Time.EndFixedStep();
             }
@@ -434,6 +435,24 @@ namespace UnityEngine
                 default:
                     obj.m_destroyed = true;
                     break;
+            }
+        }
+
+        // a message with one argument (trigger and collision messages), on any access level
+        internal static void CallByName(MonoBehaviour target, string name, object argument)
+        {
+            if (!target)
+                return;
+            MethodInfo method = Find(target.GetType(), name, 1);
+            if (method == null)
+                return;
+            try
+            {
+                method.Invoke(target, new[] { argument });
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
             }
         }
 

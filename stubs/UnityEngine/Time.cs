@@ -20,6 +20,7 @@ namespace UnityEngine
         public static float fixedUnscaledDeltaTime => timeScale > 0f ? fixedDeltaTime / timeScale : fixedDeltaTime;
         // game time is simulated: real time since start is the unscaled time of the frames run
         public static float realtimeSinceStartup => (float)s_unscaledTime;
+        public static double realtimeSinceStartupAsDouble => s_unscaledTime;
 
         internal static void BeginFrame(float frameTime)
         {

@@ -3,7 +3,6 @@
 // variables, and puts what each client must see into that client's queue (serialised, so no object is ever shared between clients).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
@@ -64,7 +63,8 @@ namespace Sfs2X.StandIn
         private readonly Dictionary<int, ServerUser> m_users = new Dictionary<int, ServerUser>();
         private readonly Dictionary<int, ServerRoom> m_rooms = new Dictionary<int, ServerRoom>();
         private readonly List<ServerRoom> m_roomOrder = new List<ServerRoom>();
-        private readonly Stopwatch m_clock = Stopwatch.StartNew();
+        private long m_clockBaseMs;
+        private long m_lastNowMs;
         private readonly GameExtension m_extension;
         private int m_nextUserId = 1;
         private int m_nextRoomId = 1;
@@ -149,7 +149,21 @@ namespace Sfs2X.StandIn
             }
         }
 
-        internal long NowMs => m_clock.ElapsedMilliseconds;
+        // the server's clock runs with the game's real time (its frames), on from where it was when a new start resets that
+        internal long NowMs
+        {
+            get
+            {
+                long now = m_clockBaseMs + (long)(UnityEngine.Time.realtimeSinceStartupAsDouble * 1000.0);
+                if (now < m_lastNowMs)
+                {
+                    m_clockBaseMs += m_lastNowMs - now;
+                    now = m_lastNowMs;
+                }
+                m_lastNowMs = now;
+                return now;
+            }
+        }
 
         #region Data
 
