@@ -99,6 +99,28 @@ public class GarageTests
         Assert.Equal(1, Prefs.globals.lastCarId);
     }
 
+    // J22: the Halloween event's car comes with the event: picking it says so until the event is complete (the
+    // WinHalloween console command: all the pumpkins, every event track), and ResetHalloween takes that back
+    [Fact]
+    public void EventCarOpensOnlyOnceTheHalloweenEventIsComplete()
+    {
+        var garage = OpenGarage(GameSession.NewDataFolder());
+        PickInCatalog(garage, 6);
+        var hint = Object.FindObjectOfType<GUICommonGodVoice>();
+        Assert.StartsWith(GameplayEvents.instance.GetEventName(GameEventCode.Halloween), hint.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.NotEqual(6, View.selectedCarData.id);
+        Assert.False(DependencyInjector.Resolve<TransactionManager>().TryToPerformUnlockTransaction(TransactionManager.UnlockType.Car, 6, 0, ECurrencyType.Coins));
+
+        GameConsole.UserCommand("WinHalloween");
+        Assert.True(Prefs.eventsData.halloweenComplete);
+        Assert.NotEmpty(Prefs.eventsData.halloweenLocksTracks);
+        PickInCatalog(garage, 6);
+        Assert.Equal(6, View.selectedCarData.id);
+
+        GameConsole.UserCommand("ResetHalloween");
+        Assert.False(GameplayEvents.instance.IsContentAvailable(GameEventCode.Halloween));
+    }
+
     static Color HoodPaint(RaceCar car)
     {
         return car.carModel.GetPart(CarVisualManager.BonnetId).GetComponent<MeshRenderer>().sharedMaterials[0].color;
