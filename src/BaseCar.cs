@@ -105,6 +105,4 @@ public class BaseCar : MonoBehaviour
 		m_desc = desc.Clone();
 		pelvaLix.SetCarDesc(m_desc.pelvaLixDesc, keepState);
 	}
-
-	protected Desc currentDesc => m_desc;
 }

@@ -24,8 +24,6 @@ public class CarCameraSwitchHandler : MonoBehaviour
 		}
 	}
 
-	public bool isOutsideView => m_outside;
-
 	// the camera moved outside the car (the head shows) or into the cockpit (it is hidden)
 	public void OnChangeCameraView(bool outside)
 	{
@@ -38,12 +36,6 @@ public class CarCameraSwitchHandler : MonoBehaviour
 	public void ForcedChangeDriverHead(bool visible)
 	{
 		m_forcedHead = visible;
-		UpdateHead();
-	}
-
-	public void ReleaseDriverHead()
-	{
-		m_forcedHead = null;
 		UpdateHead();
 	}
 

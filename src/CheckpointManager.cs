@@ -79,12 +79,6 @@ public class CheckpointManager : MonoBehaviour
 		m_cars.Add(new CarProgress { car = car });
 	}
 
-	public void RemoveCar(RaceCar car)
-	{
-		m_cars.RemoveAll(p => p.car == car);
-		m_classification.Remove(car);
-	}
-
 	// every car back before the start line, its times cleared
 	public void ResetAll()
 	{
@@ -94,16 +88,6 @@ public class CheckpointManager : MonoBehaviour
 		foreach (CarProgress progress in m_cars)
 		{
 			ResetProgress(progress);
-		}
-	}
-
-	public void ResetCar(RaceCar car)
-	{
-		CarProgress progress = Find(car);
-		if (progress != null)
-		{
-			ResetProgress(progress);
-			m_classification.Remove(car);
 		}
 	}
 
@@ -127,18 +111,6 @@ public class CheckpointManager : MonoBehaviour
 			return null;
 		}
 		return (progress.finished ? progress.finishTime : Time.time) - progress.lapStartTime;
-	}
-
-	public int GetLap(RaceCar car)
-	{
-		CarProgress progress = Find(car);
-		return progress != null ? progress.lap : 0;
-	}
-
-	public bool IsFinished(RaceCar car)
-	{
-		CarProgress progress = Find(car);
-		return progress != null && progress.finished;
 	}
 
 	public float GetStartLineDistance()

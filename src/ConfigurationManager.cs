@@ -23,8 +23,6 @@ public class ConfigurationManager : MonoBehaviour
 
 	public string activeConfigName { get; private set; }
 
-	public TrackLayoutData activeData => activeConfigName != null && m_configs.TryGetValue(activeConfigName, out TrackLayoutData data) ? data : null;
-
 	public LegacyTrackContainer activeContainer => m_active;
 
 	// the node of the network configuration activated last
@@ -91,11 +89,6 @@ public class ConfigurationManager : MonoBehaviour
 	public List<string> GetAllNetworkNodes()
 	{
 		return new List<string>(m_networkNodes);
-	}
-
-	public bool HasConfiguration(string name)
-	{
-		return !string.IsNullOrEmpty(name) && m_configs.ContainsKey(name);
 	}
 
 	// switches to a custom configuration (the default stays when the track has no such one)

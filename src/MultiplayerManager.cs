@@ -56,23 +56,6 @@ public class MultiplayerManager
 
 	public UserInfo currentOpponent { get; private set; }
 
-	// a battle of a league against an opponent (and the opponent's ghost)
-	public void StartBattle(EMultiplayerState state, League league, UserInfo user, UserInfo opponent, OpponentGhost ghost)
-	{
-		currentState = state;
-		currentLeague = league ?? new League();
-		currentUser = user ?? new UserInfo();
-		currentOpponent = opponent;
-		m_opponentGhost = ghost;
-		m_topReplay = null;
-	}
-
-	public void StartTopReplay(TopReplay replay)
-	{
-		currentState = EMultiplayerState.TopReplay;
-		m_topReplay = replay;
-	}
-
 	public void Finish()
 	{
 		currentState = EMultiplayerState.None;

@@ -16,8 +16,6 @@ public class PeriodTimer
 		m_callback = callback;
 	}
 
-	public bool isRunning => !m_fired;
-
 	public void Reset()
 	{
 		Reset(m_defaultPeriod);

@@ -14,8 +14,6 @@ public class UICountDownContext : BaseBindingBehaviourTarget
 
 	public event Action onFinishedEvent;
 
-	public bool isCounting => m_countdown != null;
-
 	public float GetCountdownTime()
 	{
 		return COUNTDOWN_SECONDS;

@@ -7,7 +7,6 @@ using UnityEngine;
 public class VinylMetaProvider : Singleton<VinylMetaProvider>
 {
     public const string META_PATH = "DB/Vinyls";
-    public const string TEXTURES_PATH = "Vinyls/Textures/";
     public const string PREVIEWS_PATH = "Vinyls/Previews/";
     public const string CATEGORY_ICONS_PATH = "Vinyls/Categories/";
 

@@ -39,6 +39,4 @@ public class WheelGpuEmissionState
 		CarId = 0;
 		ActiveId = 0;
 	}
-
-	public bool hasRoom => ActiveId < SpawnData.Length - 16;
 }

@@ -42,15 +42,8 @@ namespace VinylSystem
 
         public IReadOnlyList<VinylLayer> layers => m_layers;
 
-        public Texture2D wrapTexture => m_bodyTexture;
-
-        public Texture2D glassWrapTexture => m_glassTexture;
-
         // the vinyl materials of the body wrap: smoothness in red, metallic in green, coverage in alpha
         public Texture2D materialTexture => m_materialTexture;
-
-        // a bake is waiting or running
-        public bool isBaking => m_baking || m_dirty;
 
         // every layer is baked
         public bool isReady

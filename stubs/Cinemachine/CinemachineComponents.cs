@@ -140,7 +140,6 @@ namespace Cinemachine
 
     public class CinemachineBasicMultiChannelPerlin : CinemachineComponentBase
     {
-        public Vector3 m_PivotOffset = Vector3.zero;
         public float m_AmplitudeGain = 1f;
         public float m_FrequencyGain = 1f;
 

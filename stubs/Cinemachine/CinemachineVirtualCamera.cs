@@ -8,13 +8,6 @@ namespace Cinemachine
 {
     public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
-        public int m_Priority = 10;
-
-        public int Priority
-        {
-            get => m_Priority;
-            set => m_Priority = value;
-        }
 
         public abstract Transform LookAt { get; set; }
         public abstract Transform Follow { get; set; }

@@ -114,19 +114,6 @@ namespace DG.Tweening
             return tweens.Count;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            int count = 0;
-            foreach (Tween tween in TweenManager.activeTweens)
-            {
-                if (tween.isSequenced)
-                    continue;
-                tween.Kill(complete);
-                count++;
-            }
-            return count;
-        }
-
         public static int Complete(object targetOrId)
         {
             List<Tween> tweens = Find(targetOrId);
@@ -165,27 +152,6 @@ namespace DG.Tweening
             foreach (Tween tween in tweens)
                 tween.RewindNow(includeDelay, false);
             return tweens.Count;
-        }
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (Tween tween in Find(targetOrId))
-            {
-                if (!alsoCheckIfIsPlaying || tween.m_isPlaying)
-                    return true;
-            }
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int count = 0;
-            foreach (Tween tween in TweenManager.activeTweens)
-            {
-                if (tween.m_isPlaying && !tween.isSequenced)
-                    count++;
-            }
-            return count;
         }
     }
 }

@@ -22,11 +22,6 @@ namespace DG.Tweening
             return ShortcutExtensions.Shortcut(tween, target, false);
         }
 
-        public static TweenerCore<Color> DOColor(this Graphic target, Color endValue, float duration)
-        {
-            return ShortcutExtensions.Shortcut(DOTween.To(() => target.color, x => target.color = x, endValue, duration), target, false);
-        }
-
         public static TweenerCore<float> DOFade(this CanvasGroup target, float endValue, float duration)
         {
             return ShortcutExtensions.Shortcut(DOTween.To(() => target.alpha, x => target.alpha = x, endValue, duration), target, false);
@@ -35,11 +30,6 @@ namespace DG.Tweening
         public static TweenerCore<float> DOValue(this Slider target, float endValue, float duration, bool snapping = false)
         {
             return ShortcutExtensions.Shortcut(DOTween.To(() => target.value, x => target.value = x, endValue, duration), target, snapping);
-        }
-
-        public static TweenerCore<Vector2> DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
-        {
-            return ShortcutExtensions.Shortcut(DOTween.To(() => target.anchoredPosition, x => target.anchoredPosition = x, endValue, duration), target, snapping);
         }
     }
 }

@@ -71,16 +71,6 @@ namespace DG.Tweening
             m_duration = Math.Max(m_duration, atPosition);
         }
 
-        internal void AddIntervalAtStart(float interval)
-        {
-            Shift(Math.Max(0f, interval));
-        }
-
-        internal void AddIntervalAtEnd(float interval)
-        {
-            m_duration += Math.Max(0f, interval);
-        }
-
         void Shift(float amount)
         {
             foreach (Item item in m_items)

@@ -22,24 +22,9 @@ namespace DG.Tweening
             return MoveAxis(target, 1, false, endValue, duration, snapping);
         }
 
-        public static TweenerCore<float> DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return MoveAxis(target, 2, false, endValue, duration, snapping);
-        }
-
-        public static TweenerCore<Vector3> DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-        {
-            return Shortcut(DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration), target, snapping);
-        }
-
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             return Rotate(target, false, endValue, duration, mode);
-        }
-
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            return Rotate(target, true, endValue, duration, mode);
         }
 
         public static TweenerCore<Vector3> DOScale(this Transform target, Vector3 endValue, float duration)
@@ -52,29 +37,14 @@ namespace DG.Tweening
             return DOScale(target, new Vector3(endValue, endValue, endValue), duration);
         }
 
-        public static TweenerCore<float> DOScaleX(this Transform target, float endValue, float duration)
-        {
-            return ScaleAxis(target, 0, endValue, duration);
-        }
-
         public static TweenerCore<float> DOScaleY(this Transform target, float endValue, float duration)
         {
             return ScaleAxis(target, 1, endValue, duration);
         }
 
-        public static TweenerCore<float> DOScaleZ(this Transform target, float endValue, float duration)
-        {
-            return ScaleAxis(target, 2, endValue, duration);
-        }
-
         public static int DOKill(this Component target, bool complete = false)
         {
             return DOTween.Kill(target, complete);
-        }
-
-        public static int DOComplete(this Component target)
-        {
-            return DOTween.Complete(target);
         }
 
         internal static T Shortcut<T>(T tween, object target, bool snapping) where T : Tweener

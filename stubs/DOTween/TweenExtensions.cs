@@ -56,11 +56,6 @@ namespace DG.Tweening
             return t != null && t.m_isActive && t.m_isPlaying;
         }
 
-        public static bool IsComplete(this Tween t)
-        {
-            return t != null && t.m_isComplete;
-        }
-
         public static float Duration(this Tween t, bool includeLoops = true)
         {
             if (t == null)
@@ -75,11 +70,6 @@ namespace DG.Tweening
             if (includeLoops || t.m_duration <= 0f)
                 return t.m_elapsed;
             return t.m_isComplete ? t.m_duration : t.m_elapsed - t.m_completedLoops * t.m_duration;
-        }
-
-        public static int CompletedLoops(this Tween t)
-        {
-            return t != null ? t.m_completedLoops : 0;
         }
 
         public static float Delay(this Tween t)

@@ -155,34 +155,6 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence AppendInterval(this Sequence s, float interval)
-        {
-            if (CanBuild(s))
-                s.AddIntervalAtEnd(interval);
-            return s;
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (CanBuild(s))
-                s.AddIntervalAtStart(interval);
-            return s;
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            if (CanBuild(s))
-                s.AddCallback(s.m_duration, callback);
-            return s;
-        }
-
-        public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback)
-        {
-            if (CanBuild(s))
-                s.AddCallback(atPosition, callback);
-            return s;
-        }
-
         // a sequence can only be built until it starts playing
         static bool CanBuild(Sequence s)
         {

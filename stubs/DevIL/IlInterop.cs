@@ -70,13 +70,6 @@ namespace DevIL
             return true;
         }
 
-        public static bool ilDisable(int mode)
-        {
-            lock (s_lock)
-                s_enabled.Remove(mode);
-            return true;
-        }
-
         public static bool ilOriginFunc(int mode)
         {
             if (mode != IL_ORIGIN_LOWER_LEFT && mode != IL_ORIGIN_UPPER_LEFT)

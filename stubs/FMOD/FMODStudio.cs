@@ -102,16 +102,6 @@ namespace FMOD.Studio
             return m_state.LookupId(path, out id) ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
         }
 
-        public RESULT lookupPath(global::System.Guid id, out string path)
-        {
-            path = null;
-            if (m_state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-            return m_state.LookupPath(id, out path) ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
-        }
-
         public RESULT getEvent(string path, out EventDescription _event)
         {
             _event = default(EventDescription);
@@ -155,22 +145,6 @@ namespace FMOD.Studio
                 return RESULT.ERR_EVENT_NOTFOUND;
             }
             bus = new Bus(state);
-            return RESULT.OK;
-        }
-
-        public RESULT getVCA(string path, out VCA vca)
-        {
-            vca = default(VCA);
-            if (m_state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-            VcaState state = m_state.GetVca(path);
-            if (state == null)
-            {
-                return RESULT.ERR_EVENT_NOTFOUND;
-            }
-            vca = new VCA(state);
             return RESULT.OK;
         }
 
@@ -290,28 +264,10 @@ namespace FMOD.Studio
             m_state = null;
         }
 
-        public RESULT getID(out global::System.Guid id)
-        {
-            id = m_state == null ? global::System.Guid.Empty : m_state.id;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getPath(out string path)
-        {
-            path = m_state?.path;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         // Length of the timeline in milliseconds: the stand-in has no timelines, so 0 (like an event that only loops).
         public RESULT getLength(out int length)
         {
             length = m_state == null ? 0 : m_state.lengthMs;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getParameterDescriptionCount(out int count)
-        {
-            count = m_state == null ? 0 : m_state.parameters.count;
             return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
@@ -331,21 +287,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getParameterDescriptionByID(PARAMETER_ID id, out PARAMETER_DESCRIPTION parameter)
-        {
-            parameter = default(PARAMETER_DESCRIPTION);
-            if (m_state == null)
-            {
-                return RESULT.ERR_INVALID_HANDLE;
-            }
-            if (!m_state.parameters.TryGetName(id, out string name))
-            {
-                return RESULT.ERR_INVALID_PARAM;
-            }
-            m_state.parameters.TryGet(name, out parameter);
-            return RESULT.OK;
-        }
-
         public RESULT createInstance(out EventInstance instance)
         {
             instance = default(EventInstance);
@@ -357,12 +298,6 @@ namespace FMOD.Studio
             m_state.instances.Add(state);
             instance = new EventInstance(state);
             return RESULT.OK;
-        }
-
-        public RESULT getInstanceCount(out int count)
-        {
-            count = m_state == null ? 0 : m_state.instances.Count;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
     }
 
@@ -636,18 +571,6 @@ namespace FMOD.Studio
             m_state = null;
         }
 
-        public RESULT getID(out global::System.Guid id)
-        {
-            id = m_state == null ? global::System.Guid.Empty : m_state.id;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getPath(out string path)
-        {
-            path = m_state?.path;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT setVolume(float volume)
         {
             if (m_state == null)
@@ -701,12 +624,6 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getMute(out bool mute)
-        {
-            mute = m_state != null && m_state.mute;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
         public RESULT getChannelGroup(out ChannelGroup group)
         {
             group = default(ChannelGroup);
@@ -742,18 +659,6 @@ namespace FMOD.Studio
         public void clearHandle()
         {
             m_state = null;
-        }
-
-        public RESULT getID(out global::System.Guid id)
-        {
-            id = m_state == null ? global::System.Guid.Empty : m_state.id;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-        }
-
-        public RESULT getPath(out string path)
-        {
-            path = m_state?.path;
-            return m_state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT setVolume(float volume)

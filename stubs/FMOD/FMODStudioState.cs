@@ -184,7 +184,6 @@ namespace FMOD.Studio
 
         private readonly Dictionary<string, EventDescriptionState> m_events = new Dictionary<string, EventDescriptionState>(global::System.StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, BusState> m_buses = new Dictionary<string, BusState>(global::System.StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, VcaState> m_vcas = new Dictionary<string, VcaState>(global::System.StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<global::System.Guid, string> m_pathsById = new Dictionary<global::System.Guid, string>();
         private readonly Dictionary<string, string> m_routes = new Dictionary<string, string>(global::System.StringComparer.OrdinalIgnoreCase);
         private HashSet<string> m_knownEvents;
@@ -193,7 +192,6 @@ namespace FMOD.Studio
         public readonly ParameterTable globalParameters;
         public readonly Dictionary<string, float> globalValues = new Dictionary<string, float>(global::System.StringComparer.OrdinalIgnoreCase);
         public readonly List<FMODUnity.StartedEvent> startedEvents = new List<FMODUnity.StartedEvent>();
-        public readonly HashSet<string> loadedBanks = new HashSet<string>(global::System.StringComparer.OrdinalIgnoreCase);
         public int startedEventCount;
 
         public StudioState()
@@ -300,33 +298,6 @@ namespace FMOD.Studio
             bus = new BusState(path, id, parent);
             m_buses.Add(path, bus);
             return bus;
-        }
-
-        public VcaState GetVca(string path)
-        {
-            if (path == null || !HasName(path, VCA_PREFIX))
-            {
-                return null;
-            }
-            if (!m_vcas.TryGetValue(path, out VcaState vca))
-            {
-                LookupId(path, out global::System.Guid id);
-                vca = new VcaState(path, id);
-                m_vcas.Add(path, vca);
-            }
-            return vca;
-        }
-
-        public void Route(string eventPathPrefix, string busPath)
-        {
-            if (busPath == null)
-            {
-                m_routes.Remove(eventPathPrefix);
-            }
-            else
-            {
-                m_routes[eventPathPrefix] = NormalizeBusPath(busPath);
-            }
         }
 
         public void RestrictEvents(IEnumerable<string> eventPaths)

@@ -121,38 +121,12 @@ namespace FMODUnity
 
         public static FMOD.Studio.System StudioSystem => new FMOD.Studio.System(state);
 
-        public static bool IsInitialized => s_state != null;
-
         public static bool IsMuted { get; private set; }
-
-        // Every bank load completes at once, so no load is ever pending.
-        public static bool HaveAllBanksLoaded => true;
 
         public static void MuteAllEvents(bool muted)
         {
             IsMuted = muted;
             GetBus(StudioState.MASTER_BUS).setMute(muted);
-        }
-
-        public static void LoadBank(string bankName, bool loadSamples = false)
-        {
-            if (!string.IsNullOrEmpty(bankName))
-            {
-                state.loadedBanks.Add(bankName);
-            }
-        }
-
-        public static void UnloadBank(string bankName)
-        {
-            if (bankName != null)
-            {
-                state.loadedBanks.Remove(bankName);
-            }
-        }
-
-        public static bool HasBankLoaded(string bankName)
-        {
-            return bankName != null && state.loadedBanks.Contains(bankName);
         }
 
         public static Guid PathToGUID(string path)
@@ -233,15 +207,6 @@ namespace FMODUnity
             return bus;
         }
 
-        public static VCA GetVCA(string path)
-        {
-            if (StudioSystem.getVCA(path, out VCA vca) != RESULT.OK)
-            {
-                throw new VCANotFoundException(path);
-            }
-            return vca;
-        }
-
         // ---- stand-in only: what a test can look at or set ----
 
         // The latest event starts (at most the last 1024), oldest first.
@@ -254,18 +219,6 @@ namespace FMODUnity
         {
             state.startedEvents.Clear();
             state.startedEventCount = 0;
-        }
-
-        // Routes the events whose path starts with eventPathPrefix through busPath (null removes the route).
-        // Without a route an event plays through the bus named like its folder, if the game has that bus, or master.
-        public static void RouteEvents(string eventPathPrefix, string busPath)
-        {
-            state.Route(eventPathPrefix, busPath);
-        }
-
-        public static string GetEventBusPath(string eventPath)
-        {
-            return state.BusOf(eventPath ?? "").path;
         }
 
         // Only these event paths exist from now on (null: every "event:/..." path exists again).

@@ -51,15 +51,8 @@ namespace Rewired
         public IList<ControllerElementIdentifier> ElementIdentifiers { get; }
 
         public bool GetButton(int index) => m_buttons[index].value;
-        public bool GetButtonPrev(int index) => m_buttons[index].valuePrev;
         public bool GetButtonDown(int index) => m_buttons[index].justPressed;
         public bool GetButtonUp(int index) => m_buttons[index].justReleased;
-
-        public bool GetButtonById(int elementIdentifierId)
-        {
-            Button button = FindButtonById(elementIdentifierId);
-            return button != null && button.value;
-        }
 
         public bool GetAnyButton()
         {
@@ -76,16 +69,6 @@ namespace Rewired
             foreach (Button button in m_buttons)
             {
                 if (button.justPressed)
-                    return true;
-            }
-            return false;
-        }
-
-        public bool GetAnyButtonUp()
-        {
-            foreach (Button button in m_buttons)
-            {
-                if (button.justReleased)
                     return true;
             }
             return false;
@@ -121,19 +104,6 @@ namespace Rewired
             SetButton(index, pressed);
         }
 
-        public int GetButtonIndex(string elementName)
-        {
-            return m_buttonByName.TryGetValue(elementName, out int index) ? index : -1;
-        }
-
-        // gives the controller an extension (DualShock 4 light bar and touch pad, Xbox One motors, ...)
-        public void AddExtension(IControllerExtension extension)
-        {
-            if (extension is ControllerExtensions.ControllerExtension owned)
-                owned.controller = this;
-            m_extensions.Add(extension);
-        }
-
         // releases every button and centres every axis
         public virtual void ClearState()
         {
@@ -157,16 +127,6 @@ namespace Rewired
         internal void AddElementIdentifier(ControllerElementIdentifier identifier)
         {
             m_elementIdentifiers.Add(identifier);
-        }
-
-        internal Button FindButtonById(int elementIdentifierId)
-        {
-            foreach (Button button in m_buttons)
-            {
-                if (button.id == elementIdentifierId)
-                    return button;
-            }
-            return null;
         }
 
         internal bool isLive => m_connected && enabled;
@@ -278,7 +238,6 @@ namespace Rewired
                     return state.value == 0f && state.prev != 0f;
                 }
             }
-            public bool justChangedState => justPressed || justReleased;
             public double lastTimeStateChanged => current.lastTimeChanged;
         }
 
@@ -294,14 +253,6 @@ namespace Rewired
             public float value => current.value;
             public float valuePrev => current.prev;
             public float valueRaw => current.value;
-            public float valueDelta
-            {
-                get
-                {
-                    ElementState state = current;
-                    return state.value - state.prev;
-                }
-            }
             public double lastTimeValueChanged => current.lastTimeChanged;
 
             internal override float Filter(float raw)
@@ -333,18 +284,6 @@ namespace Rewired
 
         public float GetAxis(int index) => m_axes[index].value;
         public float GetAxisRaw(int index) => m_axes[index].valueRaw;
-        public float GetAxisPrev(int index) => m_axes[index].valuePrev;
-        public float GetAxisDelta(int index) => m_axes[index].valueDelta;
-
-        public float GetAxisById(int elementIdentifierId)
-        {
-            foreach (Axis axis in m_axes)
-            {
-                if (axis.id == elementIdentifierId)
-                    return axis.value;
-            }
-            return 0f;
-        }
 
         // 2D axis n is the pair of axes 2n (x) and 2n+1 (y): left stick, right stick, ...
         public UnityEngine.Vector2 GetAxis2D(int index)
@@ -353,14 +292,6 @@ namespace Rewired
             if (index < 0 || x + 1 >= m_axes.Count)
                 return UnityEngine.Vector2.zero;
             return new UnityEngine.Vector2(m_axes[x].value, m_axes[x + 1].value);
-        }
-
-        public UnityEngine.Vector2 GetAxis2DPrev(int index)
-        {
-            int x = index * 2;
-            if (index < 0 || x + 1 >= m_axes.Count)
-                return UnityEngine.Vector2.zero;
-            return new UnityEngine.Vector2(m_axes[x].valuePrev, m_axes[x + 1].valuePrev);
         }
 
         // --- stand-in controls ---
@@ -376,11 +307,6 @@ namespace Rewired
             if (!m_axisByName.TryGetValue(elementName, out int index))
                 throw new ArgumentException($"'{name}' has no axis named '{elementName}'", nameof(elementName));
             SetAxis(index, value);
-        }
-
-        public int GetAxisIndex(string elementName)
-        {
-            return m_axisByName.TryGetValue(elementName, out int index) ? index : -1;
         }
 
         public override void ClearState()

@@ -1,5 +1,5 @@
 // Stand-in for the Rewired input plug-in (Rewired): the kinds of controller (keyboard, mouse, joystick, custom).
-// Key, button and axis states come from the stand-in setters; vibration levels are kept for tests to read.
+// Key, button and axis states come from the stand-in setters; vibration levels are kept.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,20 +24,6 @@ namespace Rewired
         public bool GetKey(KeyboardKeyCode key) => m_indexByKey.TryGetValue(key, out int index) && GetButton(index);
         public bool GetKeyDown(KeyboardKeyCode key) => m_indexByKey.TryGetValue(key, out int index) && GetButtonDown(index);
         public bool GetKeyUp(KeyboardKeyCode key) => m_indexByKey.TryGetValue(key, out int index) && GetButtonUp(index);
-        public bool GetAnyKey() => GetAnyButton();
-        public bool GetAnyKeyDown() => GetAnyButtonDown();
-
-        public KeyboardKeyCode GetKeyCodeByElementIdentifierId(int elementIdentifierId)
-        {
-            return Enum.IsDefined(typeof(KeyboardKeyCode), elementIdentifierId) ? (KeyboardKeyCode)elementIdentifierId : KeyboardKeyCode.None;
-        }
-
-        public string GetKeyName(KeyboardKeyCode key)
-        {
-            return m_indexByKey.TryGetValue(key, out int index) ? ButtonElementIdentifiers[index].name : string.Empty;
-        }
-
-        internal KeyboardKeyCode KeyAt(int index) => m_keyByIndex[index];
 
         // --- stand-in control: presses or releases a key; seen at Rewired's next update ---
         public void SetKey(KeyboardKeyCode key, bool pressed)
@@ -78,15 +64,6 @@ namespace Rewired
             }
         }
 
-        public Vector2 screenPositionPrev
-        {
-            get
-            {
-                InputClock.Sync();
-                return m_positionPrev[InputClock.view];
-            }
-        }
-
         public Vector2 screenPositionDelta
         {
             get
@@ -94,16 +71,6 @@ namespace Rewired
                 InputClock.Sync();
                 return m_position[InputClock.view] - m_positionPrev[InputClock.view];
             }
-        }
-
-        public Button leftButton => Buttons[0];
-        public Button rightButton => Buttons[1];
-        public Button middleButton => Buttons[2];
-
-        // --- stand-in control: moves the pointer; seen at Rewired's next update ---
-        public void SetScreenPosition(Vector2 position)
-        {
-            m_rawPosition = position;
         }
 
         internal override bool Sample(int view, double time)
@@ -141,7 +108,6 @@ namespace Rewired
         }
 
         public bool supportsVibration { get; }
-        public int vibrationMotorCount => supportsVibration ? 2 : 0;
         public float vibrationLeftMotor
         {
             get => m_leftMotor;
@@ -167,11 +133,6 @@ namespace Rewired
                 vibrationRightMotor = motorLevel;
         }
 
-        public float GetVibration(int motorIndex)
-        {
-            return motorIndex == 0 ? m_leftMotor : motorIndex == 1 ? m_rightMotor : 0f;
-        }
-
         public void StopVibration()
         {
             m_leftMotor = 0f;
@@ -194,10 +155,5 @@ namespace Rewired
 
         // the id of the custom controller definition it was made from
         public int sourceControllerId { get; }
-
-        public void SetAxisValue(int index, float value) => SetAxis(index, value);
-        public void SetAxisValue(string name, float value) => SetAxis(name, value);
-        public void SetButtonValue(int index, bool value) => SetButton(index, value);
-        public void SetButtonValue(string name, bool value) => SetButton(name, value);
     }
 }

@@ -45,11 +45,8 @@ namespace Rewired
         public ControllerElementType elementType => elementIdentifier != null ? elementIdentifier.elementType : ControllerElementType.Axis;
         public int elementIndex { get; }
         public ControllerElementIdentifier elementIdentifier { get; }
-        public int elementIdentifierId => elementIdentifier != null ? elementIdentifier.id : -1;
         public string elementIdentifierName => elementIdentifier != null ? elementIdentifier.name : string.Empty;
         public Pole axisPole { get; }
-        // the key, when the element is a keyboard key
-        public KeyboardKeyCode keyboardKey => controller is Keyboard keyboard && success ? keyboard.KeyAt(elementIndex) : KeyboardKeyCode.None;
     }
 
     public static class ReInput
@@ -103,12 +100,6 @@ namespace Rewired
         public static void RemoveJoystick(Joystick joystick)
         {
             s_controllers.RemoveJoystick(joystick);
-        }
-
-        // makes a custom controller source that CreateCustomController(definition.id) builds from
-        public static void AddCustomControllerDefinition(CustomControllerDefinition definition)
-        {
-            s_controllers.m_definitions[definition.id] = definition;
         }
 
         // back to a fresh plug-in: keyboard and mouse only, no state, no event handlers (between tests)
@@ -183,9 +174,6 @@ namespace Rewired
             public IList<Controller> Controllers { get; }
             public IList<Joystick> Joysticks { get; }
             public IList<CustomController> CustomControllers { get; }
-            public int controllerCount => m_all.Count;
-            public int joystickCount => m_joysticks.Count;
-            public int customControllerCount => m_customControllers.Count;
             public PollingHelper polling { get; }
 
             public Controller GetController(ControllerType controllerType, int controllerId)
@@ -196,16 +184,6 @@ namespace Rewired
                         return controller;
                 }
                 return null;
-            }
-
-            public Joystick GetJoystick(int joystickId)
-            {
-                return GetController(ControllerType.Joystick, joystickId) as Joystick;
-            }
-
-            public CustomController GetCustomController(int customControllerId)
-            {
-                return GetController(ControllerType.Custom, customControllerId) as CustomController;
             }
 
             // the controller that last had a button pressed or an axis moved (the keyboard until then)
@@ -235,11 +213,6 @@ namespace Rewired
             public void RemoveLastActiveControllerChangedDelegate(ActiveControllerChangedDelegate callback)
             {
                 m_lastActiveChanged.Remove(callback);
-            }
-
-            public void ClearLastActiveControllerChangedDelegates()
-            {
-                m_lastActiveChanged.Clear();
             }
 
             // builds a custom controller from the definition with that id; null if there is none
@@ -334,34 +307,9 @@ namespace Rewired
                     return Collect(m_owner.m_all.ToArray(), false);
                 }
 
-                public IEnumerable<ControllerPollingInfo> PollAllControllersForAllButtonsDown()
-                {
-                    return Collect(m_owner.m_all.ToArray(), true);
-                }
-
-                public ControllerPollingInfo PollAllControllersForFirstElementDown()
-                {
-                    return First(PollAllControllersForAllElementsDown());
-                }
-
-                public ControllerPollingInfo PollAllControllersForFirstButtonDown()
-                {
-                    return First(PollAllControllersForAllButtonsDown());
-                }
-
-                public IEnumerable<ControllerPollingInfo> PollControllerForAllElementsDown(ControllerType controllerType, int controllerId)
-                {
-                    return Collect(new[] { m_owner.GetController(controllerType, controllerId) }, false);
-                }
-
                 public IEnumerable<ControllerPollingInfo> PollControllerForAllButtonsDown(ControllerType controllerType, int controllerId)
                 {
                     return Collect(new[] { m_owner.GetController(controllerType, controllerId) }, true);
-                }
-
-                public ControllerPollingInfo PollControllerForFirstElementDown(ControllerType controllerType, int controllerId)
-                {
-                    return First(PollControllerForAllElementsDown(controllerType, controllerId));
                 }
 
                 public ControllerPollingInfo PollControllerForFirstButtonDown(ControllerType controllerType, int controllerId)

@@ -32,7 +32,6 @@ namespace Sfs2X
 
         private ConfigData m_config;
         private bool m_debug;
-        private bool m_useWebSocket;
         private bool m_threadSafeMode = true;
         private bool m_connected;
         private bool m_connecting;
@@ -72,8 +71,6 @@ namespace Sfs2X
             set { m_debug = value; }
         }
 
-        public bool UseWebSocket => m_useWebSocket;
-
         public bool ThreadSafeMode
         {
             get { return m_threadSafeMode; }
@@ -83,20 +80,6 @@ namespace Sfs2X
         public bool IsConnected => m_connected;
 
         public bool IsConnecting => m_connecting;
-
-        public string ConnectionMode => "socket";
-
-        public bool UdpAvailable => true;
-
-        public bool UdpInited => m_udpInited;
-
-        public string CurrentIp => m_currentIp;
-
-        public int CurrentPort => m_currentPort;
-
-        public string CurrentZone => m_currentZone;
-
-        public string SessionToken => m_mySelf == null ? null : "standin-" + m_mySelf.Id;
 
         public User MySelf
         {
@@ -140,15 +123,6 @@ namespace Sfs2X
         }
 
         public List<User> UserList => new List<User>(m_users.Values);
-
-        public List<string> SubscribedGroups => new List<string>(m_groups);
-
-        public Room GetRoomById(int id)
-        {
-            SFSRoom room;
-            m_rooms.TryGetValue(id, out room);
-            return room;
-        }
 
         public Room GetRoomByName(string name)
         {
@@ -374,15 +348,6 @@ namespace Sfs2X
             }
         }
 
-        public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-        {
-            List<EventListenerDelegate> list;
-            if (eventType != null && m_listeners.TryGetValue(eventType, out list))
-            {
-                list.Remove(listener);
-            }
-        }
-
         public void RemoveAllEventListeners()
         {
             m_listeners.Clear();
@@ -404,15 +369,6 @@ namespace Sfs2X
             if (!list.Contains(eventListener))
             {
                 list.Add(eventListener);
-            }
-        }
-
-        public void RemoveLogListener(LogLevel logLevel, EventListenerDelegate eventListener)
-        {
-            List<EventListenerDelegate> list;
-            if (m_logListeners.TryGetValue(logLevel, out list))
-            {
-                list.Remove(eventListener);
             }
         }
 

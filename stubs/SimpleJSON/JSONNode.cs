@@ -24,10 +24,6 @@ namespace SimpleJSON
         public abstract JSONNodeType Tag { get; }
 
         public bool IsArray => Tag == JSONNodeType.Array;
-        public bool IsObject => Tag == JSONNodeType.Object;
-        public bool IsString => Tag == JSONNodeType.String;
-        public bool IsNumber => Tag == JSONNodeType.Number;
-        public bool IsBoolean => Tag == JSONNodeType.Boolean;
         public bool IsNull => Tag == JSONNodeType.NullValue;
 
         public virtual int Count => 0;
@@ -110,10 +106,6 @@ namespace SimpleJSON
                 return !string.IsNullOrEmpty(Value) && AsDouble != 0.0;
             }
         }
-
-        public JSONArray AsArray => this as JSONArray;
-
-        public JSONObject AsObject => this as JSONObject;
 
         // Compact JSON text.
         public override string ToString()

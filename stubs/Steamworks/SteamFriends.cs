@@ -1,4 +1,4 @@
-// Stand-in for Facepunch.Steamworks (Steamworks.SteamFriends): the friends list is empty, avatars are absent (callers fall back to their default), overlay requests are logged. Events fire only when a stand-in Raise method is called (delivered through SteamClient.RunCallbacks like real Steam callbacks).
+// Stand-in for Facepunch.Steamworks (Steamworks.SteamFriends): the friends list is empty, avatars are absent (callers fall back to their default), overlay requests are logged. Its events never fire.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -57,22 +57,6 @@ namespace Steamworks
         public static void SetPlayedWith(SteamId steamid)
         {
             Debug.Log($"[Steamworks] SetPlayedWith({steamid})");
-        }
-
-        // stand-in calls: what Steam would report, delivered like a Steam callback
-        public static void RaisePersonaStateChange(Friend friend)
-        {
-            SteamClient.Post(() => OnPersonaStateChange?.Invoke(friend));
-        }
-
-        public static void RaiseGameRichPresenceJoinRequested(Friend friend, string connect)
-        {
-            SteamClient.Post(() => OnGameRichPresenceJoinRequested?.Invoke(friend, connect));
-        }
-
-        public static void RaiseGameOverlayActivated(bool active)
-        {
-            SteamClient.Post(() => OnGameOverlayActivated?.Invoke(active));
         }
     }
 }

@@ -7,9 +7,6 @@ namespace Steamworks
     {
         public ulong Value;
 
-        // low 32 bits of the 64-bit id
-        public uint AccountId => (uint)(Value & 0xFFFFFFFFul);
-
         public bool IsValid => Value != 0;
 
         public static implicit operator SteamId(ulong value)

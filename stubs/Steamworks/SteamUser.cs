@@ -35,13 +35,6 @@ namespace Steamworks
         static readonly HashSet<uint> s_activeTickets = new HashSet<uint>();
         static uint s_nextHandle = 1;
 
-        // stand-in: whether a ticket handle is issued and not cancelled
-        public static bool IsAuthTicketActive(uint handle)
-        {
-            lock (s_lock)
-                return s_activeTickets.Contains(handle);
-        }
-
         public static Task<AuthTicket> GetAuthSessionTicketAsync(double timeoutSeconds = 10.0)
         {
             if (!SteamClient.IsValid)

@@ -55,12 +55,6 @@ namespace TMPro
 
         GameObject m_list;
 
-        public TMP_Text captionText
-        {
-            get => m_captionText;
-            set => m_captionText = value;
-        }
-
         public List<OptionData> options
         {
             get => m_options;
@@ -81,11 +75,6 @@ namespace TMPro
         {
             get => m_value;
             set => Set(value, true);
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
         }
 
         void Set(int input, bool sendCallback)

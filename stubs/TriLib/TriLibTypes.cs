@@ -13,11 +13,8 @@ namespace TriLib
     public class EmbeddedTextureData
     {
         public byte[] Data;
-        public int DataLength;
         public int Width;
         public int Height;
-        public int NumChannels;
-        public bool IsRawData;
     }
 
     public enum AssimpMetadataType

@@ -34,15 +34,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             completed = null;
             handlers?.Invoke(this);
         }
-
-        // a handler added after completion runs at once
-        public void OnCompleted(Action<Operation> handler)
-        {
-            if (done)
-                handler(this);
-            else
-                completed += handler;
-        }
     }
 
     public struct AsyncOperationHandle : IEnumerator
@@ -72,20 +63,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => IsValid() && m_operation.done;
         public AsyncOperationStatus Status => Checked.status;
         public object Result => Checked.result;
-        public Exception OperationException => Checked.exception;
-        public float PercentComplete => Checked.done ? 1f : 0f;
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                Operation operation = Checked;
-                operation.OnCompleted(o => value(new AsyncOperationHandle(o)));
-            }
-            remove
-            {
-            }
-        }
 
         public object WaitForCompletion()
         {
@@ -136,20 +113,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => IsValid() && m_operation.done;
         public AsyncOperationStatus Status => Checked.status;
         public TObject Result => Checked.result is TObject value ? value : default;
-        public Exception OperationException => Checked.exception;
-        public float PercentComplete => Checked.done ? 1f : 0f;
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add
-            {
-                Operation operation = Checked;
-                operation.OnCompleted(o => value(new AsyncOperationHandle<TObject>(o)));
-            }
-            remove
-            {
-            }
-        }
 
         public TObject WaitForCompletion()
         {
@@ -246,14 +209,6 @@ namespace UnityEngine.AddressableAssets
 
         public static void Release<TObject>(TObject obj)
         {
-        }
-
-        public static bool ReleaseInstance(GameObject instance)
-        {
-            if (instance == null)
-                return false;
-            Object.Destroy(instance);
-            return true;
         }
     }
 }

@@ -22,15 +22,9 @@ namespace UnityEngine
         internal float m_length;
 
         public int shortNameHash => m_hash;
-        public int fullPathHash => m_hash;
         public float normalizedTime => m_normalizedTime;
         public float length => m_length;
         public float speed => m_speed;
-
-        public bool IsName(string name)
-        {
-            return Animator.StringToHash(name) == m_hash;
-        }
     }
 
     public class Animator : Behaviour
@@ -44,7 +38,6 @@ namespace UnityEngine
         [SerializeField] RuntimeAnimatorController m_controller;
 
         public float speed { get => m_speed; set => m_speed = value; }
-        public RuntimeAnimatorController runtimeAnimatorController { get => m_controller; set => m_controller = value; }
 
         // a CRC-32 of the name: stable, and equal for equal names
         public static int StringToHash(string name)
@@ -127,12 +120,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] => m_states.Find(s => s.name == name);
         public bool isPlaying => m_states.Exists(s => s.enabled);
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            m_states.RemoveAll(s => s.name == newName);
-            m_states.Add(new AnimationState { name = newName, clip = clip });
-        }
 
         public bool Play()
         {

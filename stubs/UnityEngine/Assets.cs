@@ -314,7 +314,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
 
@@ -452,18 +451,6 @@ namespace UnityEngine
             set => SetTexture(s_mainTex, value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset(s_mainTex);
-            set => SetTextureOffset(s_mainTex, value);
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get => GetTextureScale(s_mainTex);
-            set => SetTextureScale(s_mainTex, value);
-        }
-
         // -1 means "from the shader", as in Unity; the shader's queue is taken as Geometry (2000)
         public int renderQueue
         {
@@ -546,7 +533,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) { props.keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { props.keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return props.keywords.Contains(keyword); }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {

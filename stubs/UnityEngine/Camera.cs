@@ -56,12 +56,9 @@ namespace UnityEngine
             get => m_fieldOfView;
             set => m_fieldOfView = Mathf.Clamp(value, 1e-5f, 179f);
         }
-
-        public float nearClipPlane { get => m_nearClipPlane; set => m_nearClipPlane = value; }
         public float farClipPlane { get => m_farClipPlane; set => m_farClipPlane = value; }
         public bool orthographic { get => m_orthographic; set => m_orthographic = value; }
         public float orthographicSize { get => m_orthographicSize; set => m_orthographicSize = value; }
-        public int cullingMask { get => m_cullingMask; set => m_cullingMask = value; }
         public RenderTexture targetTexture { get => m_targetTexture; set => m_targetTexture = value; }
 
         // the viewport, normalised to the render target
@@ -124,11 +121,6 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             return ViewportToScreenPoint(WorldToViewportPoint(position));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
         }
 
         public Ray ViewportPointToRay(Vector3 position)

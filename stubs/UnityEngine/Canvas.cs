@@ -51,18 +51,6 @@ namespace UnityEngine
             set => m_worldCamera = value;
         }
 
-        public int sortingOrder
-        {
-            get => m_sortingOrder;
-            set => m_sortingOrder = value;
-        }
-
-        public bool overrideSorting
-        {
-            get => m_overrideSorting;
-            set => m_overrideSorting = value;
-        }
-
         // the outermost canvas above this one (itself when it is the root)
         public Canvas rootCanvas
         {
@@ -114,12 +102,6 @@ namespace UnityEngine
         {
             get => m_interactable;
             set => m_interactable = value;
-        }
-
-        public bool blocksRaycasts
-        {
-            get => m_blocksRaycasts;
-            set => m_blocksRaycasts = value;
         }
 
         public bool ignoreParentGroups

@@ -105,15 +105,6 @@ namespace Unity.Jobs
         public void Complete()
         {
         }
-
-        public static void ScheduleBatchedJobs()
-        {
-        }
-
-        public static JobHandle CombineDependencies(JobHandle job0, JobHandle job1)
-        {
-            return default;
-        }
     }
 
     public interface IJob

@@ -169,10 +169,5 @@ namespace UnityEngine
         {
             m_invokes.RemoveAll(i => i.method == methodName);
         }
-
-        public bool IsInvoking(string methodName)
-        {
-            return m_invokes.Exists(i => i.method == methodName);
-        }
     }
 }

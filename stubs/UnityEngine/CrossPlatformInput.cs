@@ -1,4 +1,4 @@
-// Stand-in for Unity's Standard Assets (UnityStandardAssets.CrossPlatformInput): axes and buttons come from a table that a test or the start sets.
+// Stand-in for Unity's Standard Assets (UnityStandardAssets.CrossPlatformInput): axes come from a table that SetAxis fills; no virtual button is ever pressed.
 using System.Collections.Generic;
 
 namespace UnityStandardAssets.CrossPlatformInput
@@ -6,7 +6,6 @@ namespace UnityStandardAssets.CrossPlatformInput
     public static class CrossPlatformInputManager
     {
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
-        static readonly Dictionary<string, bool> s_buttons = new Dictionary<string, bool>();
 
         public static float GetAxis(string name)
         {
@@ -15,22 +14,12 @@ namespace UnityStandardAssets.CrossPlatformInput
 
         public static bool GetButton(string name)
         {
-            return s_buttons.TryGetValue(name, out bool pressed) && pressed;
+            return false;
         }
 
         public static void SetAxis(string name, float value)
         {
             s_axes[name] = value;
-        }
-
-        public static void SetButtonDown(string name)
-        {
-            s_buttons[name] = true;
-        }
-
-        public static void SetButtonUp(string name)
-        {
-            s_buttons[name] = false;
         }
     }
 }

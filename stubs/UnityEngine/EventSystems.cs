@@ -106,12 +106,6 @@ namespace UnityEngine.EventSystems
         {
             m_eventSystem = eventSystem;
         }
-
-        public GameObject selectedObject
-        {
-            get => m_eventSystem != null ? m_eventSystem.currentSelectedGameObject : null;
-            set => m_eventSystem?.SetSelectedGameObject(value, this);
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -131,7 +125,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public GameObject pointerPress { get; set; }
         public Camera pressEventCamera { get; set; }
     }
 

@@ -46,7 +46,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public Scene scene => m_transform.root.gameObject.m_scene;
         public bool activeSelf => m_activeSelf;
 

@@ -12,14 +12,6 @@ namespace UnityEngine
         public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color, Material mat = null, int pass = -1)
         {
         }
-
-        public static void Blit(Texture source, RenderTexture dest)
-        {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
-        {
-        }
     }
 
     public static class GL
@@ -66,10 +58,6 @@ namespace UnityEngine
         }
 
         public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
 

@@ -93,11 +93,9 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -111,31 +109,14 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<KeyCode, Button> s_keys = new Dictionary<KeyCode, Button>();
-        static readonly Touch[] s_noTouches = new Touch[0];
-        static Touch[] s_touches = s_noTouches;
-        static Vector2 s_scrollDelta;
-        static int s_scrollFrame = -1;
 
         public static Vector3 mousePosition { get; private set; }
 
-        // the scroll of the frame it was set for only
-        public static Vector2 mouseScrollDelta => s_scrollFrame == Time.frameCount ? s_scrollDelta : Vector2.zero;
+        // no wheel and no touch screen
+        public static Vector2 mouseScrollDelta => Vector2.zero;
 
-        public static int touchCount => s_touches.Length;
-        public static Touch[] touches => (Touch[])s_touches.Clone();
-
-        public static bool anyKey
-        {
-            get
-            {
-                foreach (KeyCode key in s_keys.Keys)
-                {
-                    if (GetKey(key))
-                        return true;
-                }
-                return false;
-            }
-        }
+        public static int touchCount => 0;
+        public static Touch[] touches => new Touch[0];
 
         static Button State(KeyCode key)
         {
@@ -182,7 +163,7 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index)
         {
-            return s_touches[index];
+            return touches[index];
         }
 
         // stand-in: presses or releases a key from the next frame on
@@ -206,24 +187,9 @@ namespace UnityEngine
             mousePosition = position;
         }
 
-        // stand-in: the scroll of the next frame
-        public static void SetMouseScrollDelta(Vector2 delta)
-        {
-            s_scrollDelta = delta;
-            s_scrollFrame = Time.frameCount + 1;
-        }
-
-        // stand-in: the touches on the screen until changed
-        public static void SetTouches(params Touch[] touches)
-        {
-            s_touches = touches == null ? s_noTouches : (Touch[])touches.Clone();
-        }
-
         public static void ResetInputAxes()
         {
             s_keys.Clear();
-            s_touches = s_noTouches;
-            s_scrollFrame = -1;
         }
     }
 

@@ -107,8 +107,6 @@ namespace Unity.Mathematics
         public static float3 lerp(float3 x, float3 y, float s) { return x + s * (y - x); }
         public static float select(float a, float b, bool c) { return c ? b : a; }
         public static float3 select(float3 a, float3 b, bool c) { return c ? b : a; }
-
-        public static float sqrt(float x) { return MathF.Sqrt(x); }
         public static float rsqrt(float x) { return 1f / MathF.Sqrt(x); }
 
         public static float dot(float3 x, float3 y) { return x.x * y.x + x.y * y.y + x.z * y.z; }

@@ -144,9 +144,6 @@ namespace UnityEngine
         public CollisionModule collision => new CollisionModule(m_settings);
 
         public bool isPlaying => m_playing && !m_paused;
-        public bool isEmitting => m_emitting && !m_paused;
-        public bool isStopped => !m_playing && m_particleCount == 0;
-        public bool isPaused => m_paused;
         public int particleCount => m_particleCount;
 
         // the old shortcuts to the modules
@@ -209,11 +206,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren))
                 ps.m_particleCount = 0;
-        }
-
-        public void Emit(int count)
-        {
-            m_particleCount = Mathf.Clamp(m_particleCount + Mathf.Max(0, count), 0, m_settings.maxParticles);
         }
     }
 }

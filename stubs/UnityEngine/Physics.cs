@@ -286,7 +286,6 @@ namespace UnityEngine
         public CollisionDetectionMode collisionDetectionMode { get => m_collisionDetectionMode; set => m_collisionDetectionMode = value; }
         public RigidbodyInterpolation interpolation { get => m_interpolation; set => m_interpolation = value; }
         public Vector3 centerOfMass { get => m_centerOfMass; set => m_centerOfMass = value; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(m_centerOfMass);
         public float maxAngularVelocity { get => m_maxAngularVelocity; set => m_maxAngularVelocity = value; }
 
         public Vector3 position
@@ -311,43 +310,11 @@ namespace UnityEngine
             transform.rotation = rot;
         }
 
-        // a force changes the velocity at once by what one fixed step would give it
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (m_isKinematic)
-                return;
-            switch (mode)
-            {
-                case ForceMode.Force:
-                    velocity += force / m_mass * Time.fixedDeltaTime;
-                    break;
-                case ForceMode.Acceleration:
-                    velocity += force * Time.fixedDeltaTime;
-                    break;
-                case ForceMode.Impulse:
-                    velocity += force / m_mass;
-                    break;
-                case ForceMode.VelocityChange:
-                    velocity += force;
-                    break;
-            }
-        }
-
-        public Vector3 GetPointVelocity(Vector3 worldPoint)
-        {
-            return m_velocity + Vector3.Cross(m_angularVelocity, worldPoint - worldCenterOfMass);
-        }
-
         public void Sleep()
         {
             m_sleeping = true;
             m_velocity = Vector3.zero;
             m_angularVelocity = Vector3.zero;
-        }
-
-        public void WakeUp()
-        {
-            m_sleeping = false;
         }
 
         public bool IsSleeping()
@@ -407,13 +374,6 @@ namespace UnityEngine
         {
             return m_contacts[index];
         }
-
-        public int GetContacts(ContactPoint[] contacts)
-        {
-            int count = Math.Min(contacts.Length, m_contacts.Length);
-            Array.Copy(m_contacts, contacts, count);
-            return count;
-        }
     }
 
     public struct RaycastHit
@@ -440,14 +400,10 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         static readonly bool[,] s_ignoredLayers = new bool[32, 32];
         static readonly HashSet<(Collider, Collider)> s_ignoredPairs = new HashSet<(Collider, Collider)>();
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
@@ -476,11 +432,6 @@ namespace UnityEngine
                 s_ignoredPairs.Remove((collider1, collider2));
                 s_ignoredPairs.Remove((collider2, collider1));
             }
-        }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            return s_ignoredPairs.Contains((collider1, collider2));
         }
 
         // transforms are read directly by every query, so there is nothing to sync

@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public bool isVisible => m_enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get => m_shadowCastingMode; set => m_shadowCastingMode = value; }
-        public bool receiveShadows { get => m_receiveShadows; set => m_receiveShadows = value; }
 
         public Material sharedMaterial
         {
@@ -191,7 +190,6 @@ namespace UnityEngine
         public float colorTemperature { get => m_colorTemperature; set => m_colorTemperature = value; }
         public float intensity { get => m_intensity; set => m_intensity = value; }
         public float range { get => m_range; set => m_range = value; }
-        public float spotAngle { get => m_spotAngle; set => m_spotAngle = value; }
         public LightShadows shadows { get => m_shadows; set => m_shadows = value; }
     }
 }

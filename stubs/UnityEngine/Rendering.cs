@@ -43,7 +43,6 @@ namespace UnityEngine.Rendering
 
     public class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
         public VolumeProfile sharedProfile;
         VolumeProfile m_profile;
 
@@ -280,7 +279,6 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public class CustomPassVolume : MonoBehaviour
     {
-        public bool isGlobal = true;
         public List<CustomPass> customPasses = new List<CustomPass>();
 
         // the frame's render of the main camera: its position, and the enabled lights as the visible ones

@@ -40,7 +40,6 @@ namespace UnityEngine
 
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static Resolution[] resolutions => (Resolution[])s_resolutions.Clone();
         public static Resolution currentResolution => s_resolutions[s_resolutions.Length - 1];
@@ -49,12 +48,6 @@ namespace UnityEngine
         {
             get => s_mode != FullScreenMode.Windowed;
             set => s_mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
-        public static FullScreenMode fullScreenMode
-        {
-            get => s_mode;
-            set => s_mode = value;
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)
@@ -78,7 +71,5 @@ namespace UnityEngine
 
         public int systemWidth => Screen.currentResolution.width;
         public int systemHeight => Screen.currentResolution.height;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
     }
 }

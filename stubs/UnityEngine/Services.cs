@@ -19,18 +19,6 @@ namespace UnityEngine.Assertions
             throw new AssertionException(message, userMessage);
         }
 
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition)
-                Fail("Value was False", message);
-        }
-
-        public static void IsFalse(bool condition, string message = null)
-        {
-            if (condition)
-                Fail("Value was True", message);
-        }
-
         // a destroyed Unity object counts as null, as in Unity
         static bool IsNullValue(object value)
         {
@@ -41,12 +29,6 @@ namespace UnityEngine.Assertions
         {
             if (!IsNullValue(value))
                 Fail($"{value} Expected: null", message);
-        }
-
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (IsNullValue(value))
-                Fail("Value was Null", message);
         }
 
         public static void AreEqual<T>(T expected, T actual, string message = null)
@@ -67,17 +49,6 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static void BeginSample(string name)
-        {
-        }
-
-        public static void BeginSample(string name, Object targetObject)
-        {
-        }
-
-        public static void EndSample()
-        {
-        }
     }
 }
 
@@ -105,22 +76,11 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
 
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, "GET");
-        }
-
-        public AsyncOperation SendWebRequest()
-        {
-            result = Result.ConnectionError;
-            error = "Cannot connect to destination host";
-            isDone = true;
-            var operation = new AsyncOperation();
-            operation.isDone = true;
-            return operation;
         }
 
         public void Dispose()

@@ -38,54 +38,6 @@ namespace UnityEngine
             ("magenta", new Color32(255, 0, 255, 255))
         };
 
-        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name; hex without "#" is refused, as in Unity
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(1f, 1f, 1f, 1f);
-            if (string.IsNullOrEmpty(htmlString))
-                return false;
-            if (htmlString[0] != '#')
-            {
-                foreach ((string name, Color32 value) in s_names)
-                {
-                    if (string.Equals(name, htmlString, System.StringComparison.OrdinalIgnoreCase))
-                    {
-                        color = value;
-                        return true;
-                    }
-                }
-                return false;
-            }
-            string hex = htmlString.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                var expanded = new System.Text.StringBuilder();
-                foreach (char c in hex)
-                    expanded.Append(c).Append(c);
-                hex = expanded.ToString();
-            }
-            if (hex.Length != 6 && hex.Length != 8)
-                return false;
-            if (!uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint value32))
-                return false;
-            if (hex.Length == 6)
-                value32 = (value32 << 8) | 0xFF;
-            color = new Color32((byte)(value32 >> 24), (byte)(value32 >> 16), (byte)(value32 >> 8), (byte)value32);
-            return true;
-        }
-
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = Clamped(color);
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = Clamped(color);
-            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
-        }
-
         static Color32 Clamped(Color color)
         {
             return new Color32(

@@ -17,13 +17,6 @@ namespace FMODSctipts.Utils
 			m_acceleratingInertia = Mathf.Max(0.0001f, acceleratingInertia);
 		}
 
-		public float UpdateValueLinear(float target, float dt)
-		{
-			float time = target > value ? m_acceleratingInertia : m_brakingInertia;
-			value = Mathf.MoveTowards(value, target, dt / time);
-			return value;
-		}
-
 		// the step grows with the square of the distance to the target (scaled by factor), so the value closes in
 		// fast from far and settles softly
 		public float UpdateValueQuadratic(float target, float dt, float factor)

@@ -42,24 +42,6 @@ namespace Sfs2X.Logging
             m_smartFox = smartFox;
         }
 
-        public bool EnableConsoleTrace
-        {
-            get { return m_enableConsoleTrace; }
-            set { m_enableConsoleTrace = value; }
-        }
-
-        public bool EnableEventDispatching
-        {
-            get { return m_enableEventDispatching; }
-            set { m_enableEventDispatching = value; }
-        }
-
-        public LogLevel LoggingLevel
-        {
-            get { return m_loggingLevel; }
-            set { m_loggingLevel = value; }
-        }
-
         public void Debug(params string[] messages)
         {
             Log(LogLevel.DEBUG, string.Join(" ", messages));

@@ -81,8 +81,6 @@ namespace Sfs2X.Requests
         public string Id => m_id;
 
         public string ClassName => m_className;
-
-        public string PropertiesFile { get; set; } = string.Empty;
     }
 
     public class RoomSettings
@@ -121,8 +119,6 @@ namespace Sfs2X.Requests
         public List<RoomVariable> Variables { get; set; }
 
         public RoomExtension Extension { get; set; }
-
-        public bool AllowOwnerOnlyInvitation { get; set; } = true;
     }
 
     public class CreateRoomRequest : BaseRequest

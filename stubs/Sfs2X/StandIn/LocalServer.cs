@@ -116,17 +116,6 @@ namespace Sfs2X.StandIn
             return IPAddress.TryParse(host.Trim('[', ']'), out address) && IPAddress.IsLoopback(address);
         }
 
-        public static int ConnectedClientCount
-        {
-            get
-            {
-                lock (s_sync)
-                {
-                    return s_instance.m_sessions.Count;
-                }
-            }
-        }
-
         public static int UserCount
         {
             get
@@ -134,17 +123,6 @@ namespace Sfs2X.StandIn
                 lock (s_sync)
                 {
                     return s_instance.m_users.Count;
-                }
-            }
-        }
-
-        public static int RoomCount
-        {
-            get
-            {
-                lock (s_sync)
-                {
-                    return s_instance.m_rooms.Count;
                 }
             }
         }

@@ -51,14 +51,6 @@ namespace Sfs2X.Util
             set { m_position = value; }
         }
 
-        public int BytesAvailable => Math.Max(0, m_length - m_position);
-
-        public bool Compressed
-        {
-            get { return m_compressed; }
-            set { m_compressed = value; }
-        }
-
         private void Ensure(int extra)
         {
             int needed = m_position + extra;

@@ -9,16 +9,11 @@ namespace Sfs2X.Util
         public int UdpPort { get; set; } = 9933;
         public string Zone { get; set; }
         public bool Debug { get; set; }
-        public int HttpPort { get; set; } = 8080;
         public int HttpsPort { get; set; } = 8443;
-        public bool TcpNoDelay { get; set; }
-        public bool BlueBoxActive { get; set; }
-        public int BlueBoxPollingRate { get; set; } = 750;
     }
 
     public static class ClientDisconnectionReason
     {
-        public const string IDLE = "idle";
         public const string KICK = "kick";
         public const string BAN = "ban";
         public const string MANUAL = "manual";

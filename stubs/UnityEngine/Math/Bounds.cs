@@ -90,20 +90,6 @@ namespace UnityEngine
                 && point.z >= aMin.z && point.z <= aMax.z;
         }
 
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 aMin = min, aMax = max;
-            return new Vector3(
-                Mathf.Clamp(point.x, aMin.x, aMax.x),
-                Mathf.Clamp(point.y, aMin.y, aMax.y),
-                Mathf.Clamp(point.z, aMin.z, aMax.z));
-        }
-
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
         public bool IntersectRay(Ray ray)
         {
             return IntersectRay(ray, out float distance);

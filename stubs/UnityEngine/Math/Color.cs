@@ -66,11 +66,7 @@ namespace UnityEngine
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-        public float maxColorComponent => Math.Max(Math.Max(r, g), b);
-
         public Color linear => new Color(GammaToLinear(r), GammaToLinear(g), GammaToLinear(b), a);
-        public Color gamma => new Color(LinearToGamma(r), LinearToGamma(g), LinearToGamma(b), a);
 
         // sRGB transfer functions.
         private static float GammaToLinear(float c)
@@ -82,19 +78,6 @@ namespace UnityEngine
             return MathF.Pow((c + 0.055f) / 1.055f, 2.4f);
         }
 
-        private static float LinearToGamma(float c)
-        {
-            if (c <= 0f)
-            {
-                return 0f;
-            }
-            if (c <= 0.0031308f)
-            {
-                return c * 12.92f;
-            }
-            return 1.055f * MathF.Pow(c, 1f / 2.4f) - 0.055f;
-        }
-
         public static Color Lerp(Color a, Color b, float t)
         {
             return LerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -103,40 +86,6 @@ namespace UnityEngine
         public static Color LerpUnclamped(Color a, Color b, float t)
         {
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        // Hue, saturation and value all in [0, 1].
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Math.Max(rgbColor.r, Math.Max(rgbColor.g, rgbColor.b));
-            float min = Math.Min(rgbColor.r, Math.Min(rgbColor.g, rgbColor.b));
-            float delta = max - min;
-            V = max;
-            S = max > 0f ? delta / max : 0f;
-            if (delta <= 0f)
-            {
-                H = 0f;
-                return;
-            }
-            float h;
-            if (max == rgbColor.r)
-            {
-                h = (rgbColor.g - rgbColor.b) / delta;
-            }
-            else if (max == rgbColor.g)
-            {
-                h = 2f + (rgbColor.b - rgbColor.r) / delta;
-            }
-            else
-            {
-                h = 4f + (rgbColor.r - rgbColor.g) / delta;
-            }
-            h /= 6f;
-            if (h < 0f)
-            {
-                h += 1f;
-            }
-            H = h;
         }
 
         public static Color HSVToRGB(float H, float S, float V)

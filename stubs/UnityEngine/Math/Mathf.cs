@@ -27,7 +27,6 @@ namespace UnityEngine
         public static float Log(float f) { return MathF.Log(f); }
         public static float Log(float f, float p) { return MathF.Log(f, p); }
         public static float Log10(float f) { return MathF.Log10(f); }
-        public static float Ceil(float f) { return MathF.Ceiling(f); }
         public static float Floor(float f) { return MathF.Floor(f); }
         public static float Round(float f) { return MathF.Round(f); }
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
@@ -143,13 +142,6 @@ namespace UnityEngine
             return a != b ? Clamp01((value - a) / (b - a)) : 0f;
         }
 
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = t * t * (3f - 2f * t);
-            return from + (to - from) * t;
-        }
-
         public static float Repeat(float t, float length)
         {
             return Clamp(t - MathF.Floor(t / length) * length, 0f, length);
@@ -184,16 +176,6 @@ namespace UnityEngine
                 return target;
             }
             return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
         }
 
         public static bool Approximately(float a, float b)
@@ -247,37 +229,6 @@ namespace UnityEngine
         {
             target = current + DeltaAngle(current, target);
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, deltaTime);
-        }
-
-        public static bool IsPowerOfTwo(int value)
-        {
-            return value > 0 && (value & (value - 1)) == 0;
-        }
-
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 0)
-            {
-                return 0;
-            }
-            value--;
-            value |= value >> 1;
-            value |= value >> 2;
-            value |= value >> 4;
-            value |= value >> 8;
-            value |= value >> 16;
-            return value + 1;
-        }
-
-        public static int ClosestPowerOfTwo(int value)
-        {
-            if (value <= 0)
-            {
-                return 0;
-            }
-            int next = NextPowerOfTwo(value);
-            int prev = next >> 1;
-            return next - value <= value - prev ? next : prev;
         }
     }
 }

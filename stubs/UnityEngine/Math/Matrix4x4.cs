@@ -93,8 +93,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity => this == identity;
-
         public Matrix4x4 transpose
         {
             get
@@ -191,27 +189,6 @@ namespace UnityEngine
             return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         }
 
-        public Vector4 GetRow(int index)
-        {
-            return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
-
         public Vector3 GetPosition()
         {
             return new Vector3(m03, m13, m23);
@@ -241,11 +218,6 @@ namespace UnityEngine
                 m00 * vector.x + m01 * vector.y + m02 * vector.z,
                 m10 * vector.x + m11 * vector.y + m12 * vector.z,
                 m20 * vector.x + m21 * vector.y + m22 * vector.z);
-        }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            this = TRS(pos, q, s);
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -291,11 +263,6 @@ namespace UnityEngine
             m.m20 = xz - wy; m.m21 = yz + wx; m.m22 = 1f - (xx + yy);
             m.m33 = 1f;
             return m;
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            return m.transpose;
         }
 
         // Gauss-Jordan elimination with partial pivoting; a singular matrix gives the zero matrix.

@@ -60,8 +60,6 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
@@ -91,8 +89,6 @@ namespace UnityEngine
             float mag = value.magnitude;
             return mag > kEpsilon ? value / mag : zero;
         }
-
-        public static float Magnitude(Vector3 v) { return v.magnitude; }
         public static float SqrMagnitude(Vector3 v) { return v.x * v.x + v.y * v.y + v.z * v.z; }
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
@@ -103,11 +99,6 @@ namespace UnityEngine
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
-
-        public static Vector3 Reflect(Vector3 direction, Vector3 normal)
-        {
-            return direction - 2f * Dot(normal, direction) * normal;
         }
 
         public static Vector3 Project(Vector3 vector, Vector3 onNormal)
@@ -186,20 +177,6 @@ namespace UnityEngine
             ortho = Normalize(ortho);
             Vector3 dir = na * MathF.Cos(theta) + ortho * MathF.Sin(theta);
             return dir * (magA + (magB - magA) * t);
-        }
-
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float magA = current.magnitude;
-            float magB = target.magnitude;
-            float angle = Angle(current, target) * Mathf.Deg2Rad;
-            float newMag = Mathf.MoveTowards(magA, magB, maxMagnitudeDelta);
-            if (magA < kEpsilon || magB < kEpsilon || angle < kEpsilon)
-            {
-                return MoveTowards(current, target, maxMagnitudeDelta);
-            }
-            float t = Math.Min(1f, maxRadiansDelta / angle);
-            return Normalize(SlerpUnclamped(current / magA, target / magB, t)) * newMag;
         }
 
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)

@@ -53,12 +53,6 @@ namespace UnityEngine.UI
 
         GameObject m_list;
 
-        public Text captionText
-        {
-            get => m_captionText;
-            set => m_captionText = value;
-        }
-
         public List<OptionData> options
         {
             get => m_options;
@@ -79,11 +73,6 @@ namespace UnityEngine.UI
         {
             get => m_value;
             set => Set(value, true);
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
         }
 
         void Set(int input, bool sendCallback)

@@ -88,18 +88,6 @@ namespace UnityEngine.UI
             }
         }
 
-        // the material after every IMaterialModifier on the object has had its say
-        public virtual Material materialForRendering
-        {
-            get
-            {
-                Material current = material;
-                foreach (IMaterialModifier modifier in GetComponents<IMaterialModifier>())
-                    current = modifier.GetModifiedMaterial(current);
-                return current;
-            }
-        }
-
         public virtual Texture mainTexture => s_WhiteTexture;
 
         public RectTransform rectTransform => transform as RectTransform;
@@ -206,16 +194,6 @@ namespace UnityEngine.UI
                 m_texture = value;
                 SetVerticesDirty();
                 SetMaterialDirty();
-            }
-        }
-
-        public Rect uvRect
-        {
-            get => m_uvRect;
-            set
-            {
-                m_uvRect = value;
-                SetVerticesDirty();
             }
         }
 

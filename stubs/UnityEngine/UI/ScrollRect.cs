@@ -130,11 +130,6 @@ namespace UnityEngine.UI
             set => SetNormalizedPosition(value, 1);
         }
 
-        public void StopMovement()
-        {
-            m_velocity = Vector2.zero;
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -46,12 +46,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Graphic targetGraphic
-        {
-            get => m_targetGraphic;
-            set => m_targetGraphic = value;
-        }
-
         public Image image
         {
             get => m_targetGraphic as Image;
@@ -326,11 +320,6 @@ namespace UnityEngine.UI
             set => m_onValueChanged = value;
         }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
         protected virtual void Set(float input, bool sendCallback)
         {
             float newValue = Mathf.Clamp(input, m_minValue, m_maxValue);
@@ -373,11 +362,6 @@ namespace UnityEngine.UI
         {
             get => m_onValueChanged;
             set => m_onValueChanged = value;
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         void Set(float input, bool sendCallback)

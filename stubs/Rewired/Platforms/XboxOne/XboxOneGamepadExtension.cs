@@ -1,5 +1,5 @@
 // Stand-in for the Rewired input plug-in (Rewired.Platforms.XboxOne): the Xbox One gamepad's motors; the levels set
-// are kept for tests to read, no hardware is driven.
+// are kept, no hardware is driven.
 using UnityEngine;
 using Rewired.ControllerExtensions;
 
@@ -20,11 +20,6 @@ namespace Rewired.Platforms.XboxOne
         public void SetVibration(XboxOneGamepadMotorType motor, float motorLevel)
         {
             m_levels[(int)motor] = Mathf.Clamp01(motorLevel);
-        }
-
-        public float GetVibration(XboxOneGamepadMotorType motor)
-        {
-            return m_levels[(int)motor];
         }
 
         public void StopVibration()

@@ -14,11 +14,6 @@ namespace Sfs2X.Entities.Data
         {
         }
 
-        public static SFSArray NewInstance()
-        {
-            return new SFSArray();
-        }
-
         public static ISFSArray NewFromBinaryData(ByteArray ba)
         {
             return SFSDataSerializer.ArrayFromBinary(ba);

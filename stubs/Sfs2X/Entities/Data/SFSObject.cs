@@ -13,11 +13,6 @@ namespace Sfs2X.Entities.Data
         {
         }
 
-        public static SFSObject NewInstance()
-        {
-            return new SFSObject();
-        }
-
         public static ISFSObject NewFromBinaryData(ByteArray ba)
         {
             return SFSDataSerializer.ObjectFromBinary(ba);

@@ -188,21 +188,6 @@ namespace Sfs2X.Entities.Variables
             set { m_isPrivate = value; }
         }
 
-        public static UserVariable NewPrivateVariable(string name, object val)
-        {
-            return new SFSUserVariable(name, val) { IsPrivate = true };
-        }
-
-        public static UserVariable FromSFSArray(ISFSArray sfsa)
-        {
-            SFSUserVariable variable = new SFSUserVariable(sfsa.GetUtfString(0), sfsa.GetElementAt(2), sfsa.GetByte(1));
-            if (sfsa.Size() > 3)
-            {
-                variable.IsPrivate = sfsa.GetBool(3);
-            }
-            return variable;
-        }
-
         public override ISFSArray ToSFSArray()
         {
             ISFSArray arr = base.ToSFSArray();
@@ -234,17 +219,6 @@ namespace Sfs2X.Entities.Variables
         {
             get { return m_isPersistent; }
             set { m_isPersistent = value; }
-        }
-
-        public static RoomVariable FromSFSArray(ISFSArray sfsa)
-        {
-            SFSRoomVariable variable = new SFSRoomVariable(sfsa.GetUtfString(0), sfsa.GetElementAt(2), sfsa.GetByte(1));
-            if (sfsa.Size() > 4)
-            {
-                variable.IsPrivate = sfsa.GetBool(3);
-                variable.IsPersistent = sfsa.GetBool(4);
-            }
-            return variable;
         }
 
         public override ISFSArray ToSFSArray()
