@@ -79,7 +79,7 @@ public class CheckpointManager : MonoBehaviour
 		m_cars.Add(new CarProgress { car = car });
 	}
 
-	// every car back before the start line, its times cleared
+	// every car back before the start line, its times cleared; the clipping zones pay again
 	public void ResetAll()
 	{
 		m_classification.Clear();
@@ -88,6 +88,15 @@ public class CheckpointManager : MonoBehaviour
 		foreach (CarProgress progress in m_cars)
 		{
 			ResetProgress(progress);
+		}
+		ResetClippingObjects();
+	}
+
+	private void ResetClippingObjects()
+	{
+		foreach (BaseClipping clipping in m_clippingObjects)
+		{
+			clipping.Reset();
 		}
 	}
 
@@ -280,11 +289,16 @@ public class CheckpointManager : MonoBehaviour
 				OnRaceEnd?.Invoke(m_classification.ToArray());
 			}
 		}
-		else if (!closedTrack)
+		else
 		{
-			// an open track: the next lap starts from the start line again
-			progress.started = false;
-			progress.hasLast = false;
+			// the next lap: the clipping zones pay again
+			ResetClippingObjects();
+			if (!closedTrack)
+			{
+				// an open track: the next lap starts from the start line again
+				progress.started = false;
+				progress.hasLast = false;
+			}
 		}
 	}
 }

@@ -143,7 +143,7 @@ public class RaceTests
     }
 
     // J19: in training, a car sliding out of a clipping zone activates it and earns the zone's bonus; the zone it
-    // does not reach stays idle
+    // does not reach stays idle; a restart and a new lap arm the zones again
     [Fact]
     public void SlidingOutOfAClippingZoneActivatesItAndEarnsItsBonus()
     {
@@ -174,6 +174,24 @@ public class RaceTests
         Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Activated, zone.state);
         Assert.All(zones.Where(z => z != zone), z => Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle, z.state));
         Assert.Contains(Object.FindObjectsOfType<HUD.UIDriftEvent>(true), e => e.typeAchiev == BaseDriftAchievement.AchievementType.ClippingZone);
+
+        // the pause menu's restart arms the zone again; so does a new lap (the zone used on the lap is idle again
+        // at the start line)
+        var idle = PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle;
+        Press(KeyboardKeyCode.Escape);
+        ((UIInGameMenuContext)((BaseGameState)States.current).contextOwner.topContext).OnRestartClick();
+        Assert.Equal(idle, zone.state);
+        Assert.True(GameSession.RunUntil(() => race.isRaceRunning));
+        for (int i = 0; i < 1500 && zone.state == idle; i += 2)
+        {
+            Drive(race, 2, 70);
+        }
+        Assert.NotEqual(idle, zone.state);
+        for (int i = 0; i < 1500 && zones.Any(z => z.state != idle); i += 2)
+        {
+            Drive(race, 2, 70);
+        }
+        Assert.All(zones, z => Assert.Equal(idle, z.state));
     }
 
     // J20: a slide whose outer side passes near a wall shows the distance to it and, held for a second, earns the
