@@ -452,8 +452,10 @@ public class BaseRaceModeState : BaseRaceState
 		{
 			userCar.gameObject.SetActive(false);
 		}
-		UIPostCombatContext postCombat = contextOwner.Push<UIPostCombatContext>();
+		// the results screen plays the replay behind it from its start
+		UIPostCombatContext postCombat = contextOwner.Preload<UIPostCombatContext>();
 		postCombat.SetGhostPlayer(replay);
+		contextOwner.Push<UIPostCombatContext>();
 		StartCoroutine(postCombat.SetResult(this, raceMode, m_raceResult, m_currentAward));
 	}
 

@@ -41,8 +41,10 @@ public class HalloweenEventState : DriftRaceModeState
 	{
 		ShowUI(false);
 		GhostPlayer replay = CreateReplay();
-		UIPostCombatCustomEventContext postCombat = contextOwner.Push<UIPostCombatCustomEventContext>();
+		// the results screen plays the replay behind it from its start
+		UIPostCombatCustomEventContext postCombat = contextOwner.Preload<UIPostCombatCustomEventContext>();
 		postCombat.SetGhostPlayer(replay);
+		contextOwner.Push<UIPostCombatCustomEventContext>();
 		postCombat.SetResult(raceMode, m_raceResult, m_currentAward);
 	}
 }

@@ -109,7 +109,8 @@ public class WorldTests
         Assert.InRange(place.GetDistanceBetweenPositions(place.distanceAlongCenterLine, before), 9f, 11f);
     }
 
-    // J25: the finished run's replay plays, rewinds while held, scrubs to the slider's place, and starts over at its end
+    // J25: the finished run's replay plays, rewinds while held (and plays on when let go), scrubs to the slider's place,
+    // and starts over at its end
     [Fact]
     public void ReplayOfTheFinishedRunPlaysAndScrubs()
     {
@@ -133,6 +134,7 @@ public class WorldTests
         PlayerLoop.RunFrames(5);
         replay.OnBackwardButtonPressEvent(false);
         Assert.True(ghost.progress < played - 0.1f);
+        Assert.True(ghost.isPlaying);
         replay.OnForwardButtonPressEvent(true);
         PlayerLoop.RunFrames(10);
         replay.OnForwardButtonPressEvent(false);
