@@ -891,6 +891,7 @@ public class BaseRaceModeState : BaseRaceState
 		}
 		m_raceRunning = false;
 		m_aiControl = false;
+		SetPlayerControlState(false);
 		StopCountDownAndFinish();
 		ReleaseReplay();
 		if (m_bestGhost != null)

@@ -176,7 +176,8 @@ public class SettingsTests
         Assert.Equal(held, list.selectedIndex);
     }
 
-    // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it
+    // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it;
+    // leaving the race stops it
     [Fact]
     public void ForceFeedbackReachesTheWheelWhileDriving()
     {
@@ -209,6 +210,12 @@ public class SettingsTests
             float align = race.userCar.pelvaLix.steerAlignMom;
             Assert.NotEqual(0f, align);
             Assert.InRange(feedback.forceOutput / align, 0.5f * InputManager.settings.Params.wheelParams.forceFeedback, 1f);
+
+            Tap(KeyboardKeyCode.Escape);
+            ((UIInGameMenuContext)GameSession.owner.topContext).OnExitToTheGarageClick();
+            Assert.True(GameSession.RunUntil(() => States.current is GarageGUIState));
+            PlayerLoop.RunFrames(10);
+            Assert.Equal(0f, feedback.forceOutput);
         }
         finally
         {
