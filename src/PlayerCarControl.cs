@@ -53,7 +53,12 @@ public class PlayerCarControl : MonoBehaviour
 	public void SetControlEnabled(bool enabled)
 	{
 		controlEnabled = enabled;
-		if (!enabled)
+		if (enabled)
+		{
+			// the player's steering assists (the saved ones too) for the device he steers with
+			ControlsSetup.instance.ApplyParams(InputManager.instance.GetLastSteeringMode());
+		}
+		else
 		{
 			ReleaseInputs();
 		}

@@ -18,9 +18,12 @@ public static class GameSession
         Application.SetDataRoot(dataFolder);
         PlayerLoop.Reset();
         GameConsole.Clear();
-        // what a new process starts without: a hotkey pause of the earlier run's clock, its input binds
+        // what a new process starts without: a hotkey pause of the earlier run's clock, its input binds, the assist
+        // parameters it gave the car simulator
         HotkeyManager.Sleep(0f);
         GameInput.InputManager.settings = new GameInput.InputSettings();
+        foreach (string values in new[] { "s_floatValues", "s_intValues" })
+            ((System.Collections.IDictionary)typeof(PelvaLix.Simulator).GetField(values, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         EndMultiplayerRun();
         Player.Boot();
         Assert.True(RunUntil(() => States.current is GarageGUIState && owner.topContext is UIMainMenuContext), "the main menu did not open");

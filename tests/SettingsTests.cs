@@ -55,14 +55,16 @@ public class SettingsTests
         Assert.True(((ToggleListSettingsItem)Select(settings.gameSettingsList, LocalizationKeys.settings_game_sghost.Localized())).value);
     }
 
-    // J39: the devices are listed; a steering assist changed on the advanced page reaches the simulator, and the reset restores it
+    // J39: the devices are listed; a steering assist changed on the advanced page reaches the simulator, the next run
+    // drives with it, and the reset restores it; the wheel's own lines show when the wheel is chosen
     [Fact]
     public void SteeringAssistReachesTheSimulatorAndResets()
     {
         var pad = ReInput.AddGamepad();
         try
         {
-            var input = OpenSettings(GameSession.NewDataFolder(), panel => panel.GoToInputSettings()) as UIInputSettingsContext;
+            string folder = GameSession.NewDataFolder();
+            var input = OpenSettings(folder, panel => panel.GoToInputSettings()) as UIInputSettingsContext;
             var devices = input.GetComponentInChildren<SettingsDevicesList>();
             Assert.Equal(new[] { ControllerType.Keyboard, ControllerType.Joystick }, devices.items.Select(d => d.device.rewiredType));
 
@@ -74,10 +76,29 @@ public class SettingsTests
             input.NavCancel();
             Assert.Equal(setup + 0.1f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.tireLimitAssist), 3);
 
+            GameSession.Boot(folder);
+            Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+            ((UIMainMenuContext)GameSession.owner.topContext).GoToDriftRaces();
+            PlayerLoop.RunFrames(2);
+            ((UISelectorTrackContext)GameSession.owner.topContext).OnSelect();
+            Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UILoadingScreenContext loading && loading.loaded.value));
+            ((UILoadingScreenContext)GameSession.owner.topContext).OnContinueClick();
+            Assert.True(GameSession.RunUntil(() => PlayerCarControl.instance.controlEnabled && ((BaseRaceModeState)States.current).isRaceRunning));
+            Assert.Equal(setup + 0.1f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.tireLimitAssist), 3);
+            Tap(KeyboardKeyCode.Escape);
+            ((UIInGameMenuContext)GameSession.owner.topContext).OnExitToTheGarageClick();
+            Assert.True(GameSession.RunUntil(() => States.current is GarageGUIState && GameSession.owner.topContext is UIMainMenuContext));
+
             input = OpenSettings(null, panel => panel.GoToInputSettings()) as UIInputSettingsContext;
             input.SwitchToDevicesAdvanced();
             input.ResetAdditional();
             Answer(LocalizationKeys.Ok.Localized());
+            Select(input.advancedSettingsList, LocalizationKeys.settings_input_controller_type.Localized());
+            input.NavigateRight();
+            input.NavigateRight();
+            Assert.Contains(input.advancedSettingsList.items, i => i.title == LocalizationKeys.settings_input_feedback.Localized());
+            input.NavigateLeft();
+            input.NavigateLeft();
             input.NavCancel();
             Assert.Equal(setup, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.tireLimitAssist), 3);
         }

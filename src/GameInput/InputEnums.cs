@@ -47,13 +47,13 @@ namespace GameInput
 		EXCLUDE_NEGATIVE = 2
 	}
 
-	// The kind of controller the input settings screen shows.
+	// The kind of controller the input settings screen shows (its switch's positions in order; None: not chosen yet).
 	public enum ControllerDeviceType
 	{
-		None,
 		Keyboard,
 		Gamepad,
-		Wheel
+		Wheel,
+		None
 	}
 
 	// The steering wheel's rotation range in degrees.
