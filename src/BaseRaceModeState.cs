@@ -41,7 +41,9 @@ public class BaseRaceModeState : BaseRaceState
 	private const int CAR_PHYSICS_LAYER = 29;
 
 	protected float m_totalTimeLimitSeconds;
-	protected StatsCachedUpdater m_driftDistanceUpdater = new StatsCachedUpdater(StatsManager.EStats.DriftDistance, 1000);
+	// the distances driven (in drift, and in all) go to the player's stats in km
+	protected StatsCachedUpdater m_driftDistanceUpdater = new StatsCachedUpdater(StatsManager.EStats.DriftDistance, 1);
+	protected StatsCachedUpdater m_travelUpdater = new StatsCachedUpdater(StatsManager.EStats.Travel, 1);
 	protected DetailedRaceAward m_currentAward = new DetailedRaceAward();
 	protected RaceResult m_raceResult;
 	protected DriftController m_driftController;
@@ -535,6 +537,7 @@ public class BaseRaceModeState : BaseRaceState
 		if (raceMode == RaceMode.Drift)
 		{
 			stats.driftRacesPlayed++;
+			stats.averagePointsPerRace += (m_driftPoints - stats.averagePointsPerRace) / stats.driftRacesPlayed;
 		}
 		else if (raceMode == RaceMode.TimeAttack)
 		{
@@ -724,6 +727,7 @@ public class BaseRaceModeState : BaseRaceState
 		if (m_raceRunning && !isRaceEnded)
 		{
 			m_driftPoints += points;
+			m_prefs.stats.maxPointsPerDrift = Mathf.Max(m_prefs.stats.maxPointsPerDrift, points);
 		}
 	}
 
@@ -804,6 +808,7 @@ public class BaseRaceModeState : BaseRaceState
 	protected virtual void Shutdown()
 	{
 		m_driftDistanceUpdater.SendCurrentToStat();
+		m_travelUpdater.SendCurrentToStat();
 	}
 
 	private void OnCheckpointsRaceEnd(RaceCar[] classification)
@@ -841,9 +846,14 @@ public class BaseRaceModeState : BaseRaceState
 		{
 			return;
 		}
-		if (m_raceRunning && m_driftController != null && m_driftController.isDrift)
+		if (m_raceRunning)
 		{
-			m_driftDistanceUpdater.AddDelta(Vector3.Distance(userCar.getTransform.position, m_lastCarPosition));
+			float km = Vector3.Distance(userCar.getTransform.position, m_lastCarPosition) * 0.001f;
+			m_travelUpdater.AddDelta(km);
+			if (m_driftController != null && m_driftController.isDrift)
+			{
+				m_driftDistanceUpdater.AddDelta(km);
+			}
 		}
 		m_lastCarPosition = userCar.getTransform.position;
 		if (m_aiControl)

@@ -33,11 +33,7 @@ public class StatsCachedUpdater
 		{
 			return;
 		}
-		int whole = (int)m_cached;
-		if (whole > 0)
-		{
-			StatsManager.AddToStat(m_stat, whole);
-			m_cached -= whole;
-		}
+		StatsManager.AddToStat(m_stat, m_cached);
+		m_cached = 0f;
 	}
 }

@@ -341,7 +341,7 @@ public class RaceTests
     }
 
     // from the main menu to a running race on the first track: the grid, the loading screen, the countdown
-    private static T StartRace<T>(System.Action<UIMainMenuContext> goTo, string folder = null) where T : BaseRaceModeState
+    internal static T StartRace<T>(System.Action<UIMainMenuContext> goTo, string folder = null) where T : BaseRaceModeState
     {
         OpenTracks(goTo, folder).OnSelect();
         Assert.True(GameSession.RunUntil(() => States.current is T));
@@ -354,7 +354,7 @@ public class RaceTests
     }
 
     // holds the keys a player would to follow the track's centre line at about the given speed
-    private static void Drive(BaseRaceModeState race, int frames, float kmh, float offset = 0f)
+    internal static void Drive(BaseRaceModeState race, int frames, float kmh, float offset = 0f)
     {
         Keyboard keys = ReInput.controllers.Keyboard;
         for (int i = 0; i < frames && !race.isRaceEnded; i += 2)

@@ -180,27 +180,35 @@ public class SetupTests
         Assert.Equal(raised, Torque(GameSession.owner));
     }
 
-    // J14: the profile (from the top bar) shows the player's numbers and mileage per car; "reset progress" asks for a
-    // code: an empty one asks again, the right one wipes the progress and restarts the game
+    // J14: after a drift race (two laps, 0.9 km, a few metres of it in drift) the profile (from the top bar) shows the
+    // player's numbers and mileage per car; "reset progress" asks for a code: an empty one asks again, the right one
+    // wipes the progress and restarts the game
     [Fact]
     public void ProfileShowsTheNumbersAndResetsWithItsCode()
     {
-        GameSession.Boot(GameSession.NewDataFolder());
+        DriftRaceModeState race = RaceTests.StartRace<DriftRaceModeState>(menu => menu.GoToDriftRaces());
+        RaceTests.Drive(race, 300, 100);
+        RaceTests.Drive(race, 6000, 45);
+        string points = UIUtils.DigitsWithSeparate(race.currentDriftPoints);
+        Assert.True(GameSession.RunUntil(() => race.contextOwner.topContext is UIPostCombatContext, 400));
+        ((UIPostCombatContext)race.contextOwner.topContext).GotoGarage();
+        Assert.True(GameSession.RunUntil(() => States.current is GarageGUIState && GameSession.owner.topContext is UIMainMenuContext));
         GamePrefs prefs = Prefs;
         prefs.stats.cups1 = 3;
-        prefs.stats.driftRacesPlayed = 7;
         prefs.stats.carMileage[1] = 100f;
         prefs.stats.carMileage[2] = 50f;
-        StatsManager.AddToStat(StatsManager.EStats.Travel, 160.9f);
         ContextOwner owner = GameSession.owner;
         owner.Get<UITopPanelContext>().GoToProfile();
         PlayerLoop.RunFrames(3);
         var profile = (UIPlayerProfileContext)owner.topContext;
         Assert.True(owner.IsActive<UIBackgroundContext>());
         Assert.Equal(3, profile.goldCups.value);
-        Assert.Equal("7", profile.driftRacesCount.value);
+        Assert.Equal("1", profile.driftRacesCount.value);
+        Assert.Equal(points, profile.averagePoints.value);
+        Assert.NotEqual("0", profile.maxPointsPerDrift.value);
         Assert.Equal("1 / 6", profile.carCount.value);
-        Assert.Equal("161 km", profile.traveledKm.value);
+        Assert.Equal("1 km", profile.traveledKm.value);
+        Assert.Equal("0 km", profile.traveledInDriftKm.value);
         Assert.Equal(new[] { "Falcon RZ", "Hatch Kei" }, profile.m_carStatsController.items.Take(2).Select(i => i.name));
         Assert.Equal(0.5f, profile.m_carStatsController.items[1].percent, 3);
 
