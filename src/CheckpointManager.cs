@@ -275,8 +275,8 @@ public class CheckpointManager : MonoBehaviour
 		progress.bestLapTime = Mathf.Min(progress.bestLapTime, lapTime);
 		m_absoluteBestLap = Mathf.Min(m_absoluteBestLap, lapTime);
 		progress.lap++;
-		progress.lapStartTime = Time.time;
 		progress.nextCheckpoint = 0;
+		// the lap's readers see the lap just driven (the current lap time is still its time)
 		OnLapCompleted?.Invoke(progress.car, progress.lap, lapTime, personalBest, absoluteBest);
 
 		if (lapsToFinish > 0 && progress.lap >= lapsToFinish)
@@ -291,7 +291,8 @@ public class CheckpointManager : MonoBehaviour
 		}
 		else
 		{
-			// the next lap: the clipping zones pay again
+			// the next lap: its clock starts and the clipping zones pay again
+			progress.lapStartTime = Time.time;
 			ResetClippingObjects();
 			if (!closedTrack)
 			{

@@ -113,6 +113,17 @@ public class SyncNetFreerideRaceModeState : FreerideRaceModeState
 		}
 	}
 
+	// a competition puts the car at its start (NetworkPlayer.Restart): the ride goes on, its clock from zero
+	public override void Reset(bool resetCarPosition, bool resetStatsEvents)
+	{
+		bool running = isRaceRunning;
+		base.Reset(resetCarPosition, resetStatsEvents);
+		if (running)
+		{
+			BeginRace();
+		}
+	}
+
 	// 0: no limit; subrooms set it while their race runs
 	public void SetupTimeLimit(int seconds)
 	{

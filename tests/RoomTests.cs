@@ -19,23 +19,16 @@ using Object = UnityEngine.Object;
 public class RoomTests
 {
     // J50: a tandem made on the HUD's create screen waits for players, the other player joins, both runs are driven
-    // to the finish line and the results screen lists every player as the other player's results do
+    // to the finish line and the results screen lists every player as the other player's results do; then a time
+    // attack: the HUD's clock runs from the start and the local player's lap is timed as the other player's is
     [Fact]
-    public void TandemIsJoinedRacedAndBothSeeTheSameResults()
+    public void TandemAndTimeAttackAreRacedAndBothSeeTheSameResults()
     {
         Rival bob = EnterRoomWith("Bob")[0];
         var bobsResults = new Dictionary<string, SubroomInfoRaceResult>();
         JoinCompetitions(bob, bobsResults);
         var hud = GameSession.owner.Get<UIRaceNetworkFreerideModeContext>();
-        hud.ShowRaceCreatePanel();
-        PlayerLoop.RunFrames(1);
-        var create = (UICreateCompetitionContext)GameSession.owner.topContext;
-        var mode = (SwitcherListElementData<SubroomMode>)Private<ListProperty>(create, "m_settings").GetSelected();
-        for (int i = 0; i < 5 && mode.item != SubroomMode.Tandem; i++)
-        {
-            mode.index++;
-        }
-        create.NavSelectBtnA();
+        CreateCompetition(hud, SubroomMode.Tandem);
         Assert.IsType<UIPlayersWaitingContext>(GameSession.owner.topContext);
 
         var race = (SyncNetFreerideRaceModeState)States.current;
@@ -51,6 +44,19 @@ public class RoomTests
         Assert.Equal(2, bobsResults.Count);
         Assert.Equal("1 500 - 2 000 (3 500)", bobsResults[bob.id.ToString()].asString);
         Assert.Equal(bobsResults.Values.OrderByDescending(r => r.sortOrder).Select(r => r.asString), shown.Select(i => Private<StringProperty>(i, "m_result").value));
+
+        ((UIPostCombatNetworkContext)GameSession.owner.topContext).Close();
+        CreateCompetition(hud, SubroomMode.TimeAttack);
+        Assert.True(GameSession.RunUntil(() => rooms.myRoom?.state == SubroomState.Race && !race.userCar.lockState, 6000));
+        PlayerLoop.RunFrames(2);
+        Assert.NotEqual("-:--.---", Private<StringProperty>(hud, "m_time").value);
+        DriveLap(race.userCar, () => rooms.myRoom?.state == SubroomState.Race);
+        Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UIPostCombatNetworkContext));
+        SubroomInfoRaceResult own = bobsResults[GameOverlay.Overlay.playerId.ToString()];
+        // a lap of 753 m at 100 m/s
+        Assert.InRange(own.time, 7f, 8f);
+        shown = Private<ListProperty>(GameSession.owner.topContext, "m_playersList").value;
+        Assert.Equal(new[] { own.asString, "1:11.250" }, shown.Select(i => Private<StringProperty>(i, "m_result").value));
     }
 
     // J51: the HUD's player list shows everyone in the room; a player chosen there is watched by the camera, the
@@ -253,9 +259,11 @@ public class RoomTests
     }
 
     // The other player in competitions, as his game answers: he asks to join a new one, is ready when let in, and
-    // finishes each run when the local player does (1500 points, then 2000); he keeps the final results by player
+    // finishes each run when the local player does (a tandem's 1500 points, then 2000; a time attack in 1:11.250);
+    // he keeps the final results by player
     static void JoinCompetitions(Rival rival, Dictionary<string, SubroomInfoRaceResult> results)
     {
+        SubroomInfo subroom = null;
         string id = null;
         int runs = 0;
         rival.room.RoomMessage += (sender, data) =>
@@ -266,7 +274,8 @@ public class RoomTests
             var answer = new SmartfoxDataPackage(PacketId.Subroom);
             if (op == SubroomOperation.Spawn)
             {
-                id = CustomTypes.DeserializeSubroom(NetworkController.InstanceGame.systems.Get<NetGameSyncTimeSystem>(), data.Data.GetByteArray("2").Bytes).id;
+                subroom = CustomTypes.DeserializeSubroom(NetworkController.InstanceGame.systems.Get<NetGameSyncTimeSystem>(), data.Data.GetByteArray("2").Bytes);
+                id = subroom.id;
                 answer.Add("1", (byte)SubroomOperation.RequestJoin);
                 answer.Add("2", id);
                 rival.room.Send(answer, true, new[] { sender.Id });
@@ -280,7 +289,8 @@ public class RoomTests
             }
             else if (op == SubroomOperation.OtherFinished)
             {
-                var own = ++runs == 1 ? new SubroomInfoRaceResult(1500) : new SubroomInfoRaceResult(1500, 2000);
+                var own = subroom.subroomMode.IsTime() ? new SubroomInfoRaceResult(71.25f)
+                    : ++runs == 1 ? new SubroomInfoRaceResult(1500) : new SubroomInfoRaceResult(1500, 2000);
                 results[rival.id.ToString()] = own;
                 answer.Add("1", (byte)SubroomOperation.RaceResult);
                 answer.Add("2", id);
@@ -292,6 +302,20 @@ public class RoomTests
                 results[sender.Name] = SimpleJSON.JSON.Parse<SubroomInfoRaceResult>(data.Data.GetText("3"), false);
             }
         };
+    }
+
+    // the HUD's create screen: the competition's mode chosen, then made
+    static void CreateCompetition(UIRaceNetworkFreerideModeContext hud, SubroomMode item)
+    {
+        hud.ShowRaceCreatePanel();
+        PlayerLoop.RunFrames(1);
+        var create = (UICreateCompetitionContext)GameSession.owner.topContext;
+        var mode = (SwitcherListElementData<SubroomMode>)Private<ListProperty>(create, "m_settings").GetSelected();
+        for (int i = 0; i < 5 && mode.item != item; i++)
+        {
+            mode.index++;
+        }
+        create.NavSelectBtnA();
     }
 
     // drives the car along the track's centre line while the condition holds
