@@ -79,7 +79,7 @@ public class CheckpointManager : MonoBehaviour
 		m_cars.Add(new CarProgress { car = car });
 	}
 
-	// every car back before the start line, its times cleared
+	// every car back before the start line, its times cleared; the clipping zones pay again
 	public void ResetAll()
 	{
 		m_classification.Clear();
@@ -88,6 +88,15 @@ public class CheckpointManager : MonoBehaviour
 		foreach (CarProgress progress in m_cars)
 		{
 			ResetProgress(progress);
+		}
+		ResetClippingObjects();
+	}
+
+	private void ResetClippingObjects()
+	{
+		foreach (BaseClipping clipping in m_clippingObjects)
+		{
+			clipping.Reset();
 		}
 	}
 
@@ -266,8 +275,8 @@ public class CheckpointManager : MonoBehaviour
 		progress.bestLapTime = Mathf.Min(progress.bestLapTime, lapTime);
 		m_absoluteBestLap = Mathf.Min(m_absoluteBestLap, lapTime);
 		progress.lap++;
-		progress.lapStartTime = Time.time;
 		progress.nextCheckpoint = 0;
+		// the lap's readers see the lap just driven (the current lap time is still its time)
 		OnLapCompleted?.Invoke(progress.car, progress.lap, lapTime, personalBest, absoluteBest);
 
 		if (lapsToFinish > 0 && progress.lap >= lapsToFinish)
@@ -280,11 +289,17 @@ public class CheckpointManager : MonoBehaviour
 				OnRaceEnd?.Invoke(m_classification.ToArray());
 			}
 		}
-		else if (!closedTrack)
+		else
 		{
-			// an open track: the next lap starts from the start line again
-			progress.started = false;
-			progress.hasLast = false;
+			// the next lap: its clock starts and the clipping zones pay again
+			progress.lapStartTime = Time.time;
+			ResetClippingObjects();
+			if (!closedTrack)
+			{
+				// an open track: the next lap starts from the start line again
+				progress.started = false;
+				progress.hasLast = false;
+			}
 		}
 	}
 }

@@ -143,7 +143,7 @@ public class RaceTests
     }
 
     // J19: in training, a car sliding out of a clipping zone activates it and earns the zone's bonus; the zone it
-    // does not reach stays idle
+    // does not reach stays idle; a restart and a new lap arm the zones again
     [Fact]
     public void SlidingOutOfAClippingZoneActivatesItAndEarnsItsBonus()
     {
@@ -174,6 +174,24 @@ public class RaceTests
         Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Activated, zone.state);
         Assert.All(zones.Where(z => z != zone), z => Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle, z.state));
         Assert.Contains(Object.FindObjectsOfType<HUD.UIDriftEvent>(true), e => e.typeAchiev == BaseDriftAchievement.AchievementType.ClippingZone);
+
+        // the pause menu's restart arms the zone again; so does a new lap (the zone used on the lap is idle again
+        // at the start line)
+        var idle = PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle;
+        Press(KeyboardKeyCode.Escape);
+        ((UIInGameMenuContext)((BaseGameState)States.current).contextOwner.topContext).OnRestartClick();
+        Assert.Equal(idle, zone.state);
+        Assert.True(GameSession.RunUntil(() => race.isRaceRunning));
+        for (int i = 0; i < 1500 && zone.state == idle; i += 2)
+        {
+            Drive(race, 2, 70);
+        }
+        Assert.NotEqual(idle, zone.state);
+        for (int i = 0; i < 1500 && zones.Any(z => z.state != idle); i += 2)
+        {
+            Drive(race, 2, 70);
+        }
+        Assert.All(zones, z => Assert.Equal(idle, z.state));
     }
 
     // J20: a slide whose outer side passes near a wall shows the distance to it and, held for a second, earns the
@@ -323,7 +341,7 @@ public class RaceTests
     }
 
     // from the main menu to a running race on the first track: the grid, the loading screen, the countdown
-    private static T StartRace<T>(System.Action<UIMainMenuContext> goTo, string folder = null) where T : BaseRaceModeState
+    internal static T StartRace<T>(System.Action<UIMainMenuContext> goTo, string folder = null) where T : BaseRaceModeState
     {
         OpenTracks(goTo, folder).OnSelect();
         Assert.True(GameSession.RunUntil(() => States.current is T));
@@ -336,7 +354,7 @@ public class RaceTests
     }
 
     // holds the keys a player would to follow the track's centre line at about the given speed
-    private static void Drive(BaseRaceModeState race, int frames, float kmh, float offset = 0f)
+    internal static void Drive(BaseRaceModeState race, int frames, float kmh, float offset = 0f)
     {
         Keyboard keys = ReInput.controllers.Keyboard;
         for (int i = 0; i < frames && !race.isRaceEnded; i += 2)
