@@ -12,8 +12,9 @@ public class MultiplayerPCState : BaseGameState
 	public override void OnEnter()
 	{
 		base.OnEnter();
-		// the room browser shows the background it finds among the state's screens
+		// the screens the room browser finds among the state's: its background and the report of a room
 		contextOwner.Preload<UIBackgroundContext>();
+		contextOwner.Preload<UIReportContext>();
 		contextOwner.HideStackAndPush<UINetworkRoomsContext>();
 		ChatManager.SetActive(true);
 		NetworkController.StartAutoJoin();

@@ -109,7 +109,7 @@ public class RoomTests
     }
 
     // J53: a player chosen on the HUD's player list is reported with a reason and a description; the web backend
-    // keeps the report and he can't be reported again in this session
+    // keeps the report and he can't be reported again in this session; in the lobby his room is reported
     [Fact]
     public void ReportedPlayerReachesTheBackendOnce()
     {
@@ -132,6 +132,13 @@ public class RoomTests
         stats.NavigationReportPlayer();
         Assert.Same(stats, GameSession.owner.topContext);
         Assert.EndsWith(LocalizationKeys.player_already_reported.Localized(), GameConsole.display.Last());
+
+        LeaveToLobby();
+        RoomUILine line = null;
+        Assert.True(GameSession.RunUntil(() => (line = Object.FindObjectsOfType<RoomUILine>().FirstOrDefault(l => l.roomCaption.value == "Bob's room")) != null));
+        line.OnClick();
+        ClickHint(LocalizationKeys.nav_select_report.Localized());
+        Assert.True(((UIReportContext)GameSession.owner.topContext).isRoomReport.value);
     }
 
     // J54: a line typed in the room's chat reaches the other player and his lines show; an empty line is not sent;
