@@ -91,9 +91,10 @@ public class LoadRaceState : BaseGameState
 		Load(args);
 	}
 
-	// a room's race on a map mod
+	// a room's race on a map mod; the room's track stands for it where the track is read (the loading screen)
 	public void LoadExternalRace(ulong externalId)
 	{
+		m_prefs.globals.lastTrackId = SyncMultiplayer.NetworkController.InstanceGame.lastRoomOptions.TrackID;
 		Load(new StartArgs
 		{
 			raceMode = RaceMode.NetworkFreeride,

@@ -83,8 +83,9 @@ public class MultiplayerTests
         Assert.Equal(2, NetworkController.InstanceGame.Players.Count);
     }
 
-    // J48: a room made on the create-room screen with a name and a password (its code) is joined and its race
-    // loaded, the choices are kept for the next room; net_start makes a room on a local map and loads that map
+    // J48: net_start on a new profile makes a room on a local map and loads that map; a room made on the
+    // create-room screen with a name and a password (its code) is joined and its race loaded, the choices are kept
+    // for the next room
     [Fact]
     public void CreatedRoomIsJoinedWithItsRaceAndChoicesKept()
     {
@@ -96,7 +97,13 @@ public class MultiplayerTests
         File.WriteAllText(Path.Combine(map, "hills.obj"), "o road\nv 0 0 0\nv 90 0 0\nv 0 0 90\nf 1 2 3\n");
         UINetworkRoomsContext rooms = OpenRooms(data);
         GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+        GameConsole.UserCommand("net_start 77");
+        EnterRace();
+        Assert.Equal("#77", NetworkController.InstanceGame.CurrentRoomOptions.ModName);
+        Assert.NotNull(GameObject.Find("road").GetComponent<PelvaLix.Surface>());
+        LeaveToLobby();
 
+        rooms = (UINetworkRoomsContext)GameSession.owner.topContext;
         rooms.OnCreateRoomPress();
         var create = (UICreateRoomContext)GameSession.owner.topContext;
         create.ChangeRoomName();
@@ -118,13 +125,6 @@ public class MultiplayerTests
         Assert.Equal(game.CurrentRoomOptions.TrackID, prefs.globals.lastTrackId);
         Assert.Equal("Night Club", prefs.globals.lastRoomName);
         Assert.True(prefs.globals.lastRoomLocked);
-
-        LeaveToLobby();
-        GameConsole.UserCommand("net_start 77");
-        EnterRace();
-
-        Assert.Equal("#77", NetworkController.InstanceGame.CurrentRoomOptions.ModName);
-        Assert.NotNull(GameObject.Find("road").GetComponent<PelvaLix.Surface>());
     }
 
     // J49: in a room each game sends the pose of its car; the remote car follows the poses received on the server
