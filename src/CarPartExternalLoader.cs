@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using System.IO;
+using TriLib;
 using UnityEngine;
 
-// Loads the models of mod car parts (files beside a mod's car.xml) as part prefabs. A file is read once and
-// its prefab kept, inactive, until CleanUp. There is no model importer here: a loaded part is an empty
-// object named after its file (nothing is drawn), standing where the imported model would.
+// Loads the models of mod car parts (files beside a mod's car.xml) as part prefabs, through TriLib as the map
+// mods are loaded. A file is read once and its prefab kept, inactive, until CleanUp.
 public static class CarPartExternalLoader
 {
     private static readonly Dictionary<string, GameObject> m_cache = new Dictionary<string, GameObject>();
     private static GameObject m_root;
 
-    // the prefab of the part model in this file, or null when there is no such file
+    // the prefab of the part model in this file, or null when there is no such file or it can't be read
     public static GameObject LoadFromFile(string path)
     {
         if (string.IsNullOrEmpty(path))
@@ -37,8 +37,9 @@ public static class CarPartExternalLoader
             Object.DontDestroyOnLoad(m_root);
         }
 
-        var prefab = new GameObject(Path.GetFileNameWithoutExtension(fullPath).ToLowerInvariant());
-        prefab.transform.SetParent(m_root.transform, false);
+        AssetLoaderOptions options = ScriptableObject.CreateInstance<AssetLoaderOptions>();
+        options.UseCutoutMaterials = false;
+        GameObject prefab = new AssetLoader().LoadFromFile(fullPath, options, m_root);
         m_cache[fullPath] = prefab;
         return prefab;
     }

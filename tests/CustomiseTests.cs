@@ -48,7 +48,7 @@ public class CustomiseTests
     }
 
     // J08: a car's parts come from the shipped database and from a car package in the data folder: the customise
-    // screen offers both for the car, and the package's body mounts on the garage car with its own bonnet
+    // screen offers both for the car, and the package's body mounts on the garage car with its model and its own bonnet
     [Fact]
     public void PackagePartsJoinTheShippedPartsOfTheCar()
     {
@@ -57,7 +57,7 @@ public class CustomiseTests
         string folder = Path.Combine(data, "persistent", "Workshop", package.ToString());
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "car.xml"), "<car carid=\"1\"><chassis id=\"1\" file=\"kit_body.obj\" take=\"CHASSIS\" include=\"2\" enable=\"BONNET#2\" /><bonnet id=\"2\" file=\"kit_bonnet.obj\" take=\"BONNET\" group=\"kit\" /></car>");
-        File.WriteAllText(Path.Combine(folder, "kit_body.obj"), "v 0 0 0\n");
+        File.WriteAllText(Path.Combine(folder, "kit_body.obj"), "o kit_shell\nv 0 0 0\nv 1 0 0\nv 0 1 0\nf 1 2 3\n");
         File.WriteAllText(Path.Combine(folder, "kit_bonnet.obj"), "v 0 0 0\n");
 
         var body = OpenFromGarage<UIBodyCustomizationContext>(data, garage => garage.GoToCustomize());
@@ -68,7 +68,7 @@ public class CustomiseTests
         Assert.Equal(("moddedpart", 0), (kit.part.vendor, kit.price));
 
         Part(body, kit.part.id);
-        Assert.True(Shows(Path.Combine(folder, "kit_body.obj")));
+        Assert.True(Shows(Path.Combine(folder, "kit_body.obj")) && Shows("kit_shell"));
         Category("bonnet");
         Assert.Contains(Object.FindObjectOfType<BodyCategoriesList>().items, c => c.target == "kit");
     }

@@ -311,11 +311,17 @@ namespace CarModelSystem
 				: glassType == GlassType.RearLight ? CarVisualManager.LightsRearId : CarVisualManager.ChassisId;
 		}
 
-		// the object of a part: named after its prefab, with the paint and glass materials of its type
+		// the object of a part: named after its prefab, with the paint and glass materials of its type; a mod part
+		// (named by the path of its file) carries the model read from the file
 		internal static GameObject CreatePartObject(string name, TypeID type, Transform parent)
 		{
 			var part = new GameObject(name);
 			part.transform.SetParent(parent, false);
+			GameObject model = System.IO.Path.IsPathRooted(name) ? CarPartExternalLoader.LoadFromFile(name) : null;
+			if (model != null)
+			{
+				Instantiate(model, part.transform, false);
+			}
 			var renderer = part.AddComponent<MeshRenderer>();
 			if (type == CarVisualManager.SuspensionId)
 			{
