@@ -150,7 +150,7 @@ public class LoadRaceState : BaseGameState
 	{
 		yield return null;
 		StartArgs args = m_args ?? new StartArgs();
-		SceneLoadController.LoadRaceScene(args.sceneName, args.layout);
+		SceneLoadController scene = SceneLoadController.LoadRaceScene(args.sceneName, args.layout);
 		yield return null;
 		if (args.loadingType == StartArgs.LoadingType.External)
 		{
@@ -158,6 +158,7 @@ public class LoadRaceState : BaseGameState
 		}
 		m_loading = null;
 		GameEvents.OnRaceLoaded.Invoke(new GameEvents.EventInfo());
+		scene.LoadLighting();
 
 		Type stateType = GetStateType(args.raceMode);
 		var state = (BaseState)typeof(States).GetMethod(nameof(States.Change), BindingFlags.Public | BindingFlags.Static)

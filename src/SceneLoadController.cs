@@ -7,9 +7,10 @@ using UnityEngine.SceneManagement;
 
 // Loads the race scene of a track. The track's scene is loaded next to the game's (additively); what the
 // scene would hold is made under one root here: the ground, the track configurations with their checkpoint
-// manager, the cameras, the player's controls and the minimap. The track's light scene (day or night) is loaded
-// beside it with its sky volume, sun and reflection probe, which the light variant controller sets to a light
-// preset. Unloading destroys the root with all of it (and the cars put under it) and the light scene's objects.
+// manager, the track's light variant controller, the cameras, the player's controls and the minimap. The track's
+// light scene (day or night) is loaded beside it once the race has loaded, with its sky volume, sun and reflection
+// probe, which the light variant controller sets to a light preset. Unloading destroys the root with all of it
+// (and the cars put under it) and the light scene's objects.
 public class SceneLoadController : MonoBehaviour
 {
 	private const float GROUND_SIZE = 4000f;
@@ -72,6 +73,13 @@ public class SceneLoadController : MonoBehaviour
 		}
 	}
 
+	// the track's light scene and the race's day or night, once the race has loaded (a room's race sets them then)
+	public void LoadLighting()
+	{
+		LoadLightScene(sceneName, layout);
+		DayNightController.instance.SetDayNightMode(!BaseRaceState.NightModeActive);
+	}
+
 	// the light scene of the track: the light variant controller sets its preset when it has loaded (and the
 	// day or night of the race is set)
 	private void LoadLightScene(string scene, TrackLayoutData trackLayout)
@@ -127,9 +135,8 @@ public class SceneLoadController : MonoBehaviour
 	{
 		sceneName = scene;
 		layout = trackLayout;
-		DayNightController dayNight = DayNightController.GetOrCreate();
-		dayNight.BeginSceneChange();
-		LoadLightScene(scene, trackLayout);
+		DayNightController.GetOrCreate().BeginSceneChange();
+		gameObject.AddComponent<LightVariantController>();
 
 		var ground = new GameObject("Ground");
 		ground.transform.SetParent(transform, false);
@@ -157,7 +164,5 @@ public class SceneLoadController : MonoBehaviour
 		var minimap = new GameObject("Minimap");
 		minimap.transform.SetParent(transform, false);
 		minimap.AddComponent<Minimap>().Setup(trackLayout);
-
-		dayNight.SetDayNightMode(!BaseRaceState.NightModeActive);
 	}
 }

@@ -36,7 +36,6 @@ public static class FirstScene
         Spawn<SyncMultiplayer.NetworkController>();
         Spawn<GameExpController>();
         Spawn<RestoreManager>();
-        Spawn<LightVariantController>();
         Spawn<DayNightController>();
         Spawn<PS4PadController>();
         Spawn<GarageCameraManager>();

@@ -84,8 +84,8 @@ public class MultiplayerTests
     }
 
     // J48: net_start on a new profile makes a room on a local map and loads that map; a room made on the
-    // create-room screen with a name and a password (its code) is joined and its race loaded, the choices are kept
-    // for the next room
+    // create-room screen with a name, a light preset and a password (its code) is joined and its race loaded in
+    // that light, the choices are kept for the next room
     [Fact]
     public void CreatedRoomIsJoinedWithItsRaceAndChoicesKept()
     {
@@ -110,11 +110,15 @@ public class MultiplayerTests
         var dialog = GameSession.owner.Get<UIInputDialogContext>();
         dialog.text = "Night Club";
         dialog.buttons[0].OnClick();
+        // the next light preset (the sunset) on the 9th row, a password on the 11th
         for (int i = 0; i < 10; i++)
         {
             create.NavigationDown();
+            if (i == 7 || i == 9)
+            {
+                create.NavigationRight();
+            }
         }
-        create.NavigationRight();
         create.CreateRoom();
         EnterRace();
 
@@ -125,6 +129,11 @@ public class MultiplayerTests
         Assert.Equal(game.CurrentRoomOptions.TrackID, prefs.globals.lastTrackId);
         Assert.Equal("Night Club", prefs.globals.lastRoomName);
         Assert.True(prefs.globals.lastRoomLocked);
+        string preset = game.CurrentRoomOptions.RoomLightPreset;
+        Assert.EndsWith("_sunset", preset);
+        Light sun = Resources.Load<GameObject>($"Assets/Art/Internal/EnvironmentProfiles/{preset}/{preset}.prefab").GetComponentInChildren<Light>();
+        Light shown = SceneLoadController.current.lightVolume.GetComponentInChildren<Light>();
+        Assert.Equal((sun.intensity, sun.color), (shown.intensity, shown.color));
     }
 
     // J49: in a room each game sends the pose of its car; the remote car follows the poses received on the server
