@@ -91,9 +91,10 @@ public class LoadRaceState : BaseGameState
 		Load(args);
 	}
 
-	// a room's race on a map mod
+	// a room's race on a map mod; the room's track stands for it where the track is read (the loading screen)
 	public void LoadExternalRace(ulong externalId)
 	{
+		m_prefs.globals.lastTrackId = SyncMultiplayer.NetworkController.InstanceGame.lastRoomOptions.TrackID;
 		Load(new StartArgs
 		{
 			raceMode = RaceMode.NetworkFreeride,
@@ -149,7 +150,7 @@ public class LoadRaceState : BaseGameState
 	{
 		yield return null;
 		StartArgs args = m_args ?? new StartArgs();
-		SceneLoadController.LoadRaceScene(args.sceneName, args.layout);
+		SceneLoadController scene = SceneLoadController.LoadRaceScene(args.sceneName, args.layout);
 		yield return null;
 		if (args.loadingType == StartArgs.LoadingType.External)
 		{
@@ -157,6 +158,7 @@ public class LoadRaceState : BaseGameState
 		}
 		m_loading = null;
 		GameEvents.OnRaceLoaded.Invoke(new GameEvents.EventInfo());
+		scene.LoadLighting();
 
 		Type stateType = GetStateType(args.raceMode);
 		var state = (BaseState)typeof(States).GetMethod(nameof(States.Change), BindingFlags.Public | BindingFlags.Static)

@@ -83,8 +83,9 @@ public class MultiplayerTests
         Assert.Equal(2, NetworkController.InstanceGame.Players.Count);
     }
 
-    // J48: a room made on the create-room screen with a name and a password (its code) is joined and its race
-    // loaded, the choices are kept for the next room; net_start makes a room on a local map and loads that map
+    // J48: net_start on a new profile makes a room on a local map and loads that map; a room made on the
+    // create-room screen with a name, a light preset and a password (its code) is joined and its race loaded in
+    // that light, the choices are kept for the next room
     [Fact]
     public void CreatedRoomIsJoinedWithItsRaceAndChoicesKept()
     {
@@ -96,18 +97,28 @@ public class MultiplayerTests
         File.WriteAllText(Path.Combine(map, "hills.obj"), "o road\nv 0 0 0\nv 90 0 0\nv 0 0 90\nf 1 2 3\n");
         UINetworkRoomsContext rooms = OpenRooms(data);
         GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+        GameConsole.UserCommand("net_start 77");
+        EnterRace();
+        Assert.Equal("#77", NetworkController.InstanceGame.CurrentRoomOptions.ModName);
+        Assert.NotNull(GameObject.Find("road").GetComponent<PelvaLix.Surface>());
+        LeaveToLobby();
 
+        rooms = (UINetworkRoomsContext)GameSession.owner.topContext;
         rooms.OnCreateRoomPress();
         var create = (UICreateRoomContext)GameSession.owner.topContext;
         create.ChangeRoomName();
         var dialog = GameSession.owner.Get<UIInputDialogContext>();
         dialog.text = "Night Club";
         dialog.buttons[0].OnClick();
+        // the next light preset (the sunset) on the 9th row, a password on the 11th
         for (int i = 0; i < 10; i++)
         {
             create.NavigationDown();
+            if (i == 7 || i == 9)
+            {
+                create.NavigationRight();
+            }
         }
-        create.NavigationRight();
         create.CreateRoom();
         EnterRace();
 
@@ -118,13 +129,11 @@ public class MultiplayerTests
         Assert.Equal(game.CurrentRoomOptions.TrackID, prefs.globals.lastTrackId);
         Assert.Equal("Night Club", prefs.globals.lastRoomName);
         Assert.True(prefs.globals.lastRoomLocked);
-
-        LeaveToLobby();
-        GameConsole.UserCommand("net_start 77");
-        EnterRace();
-
-        Assert.Equal("#77", NetworkController.InstanceGame.CurrentRoomOptions.ModName);
-        Assert.NotNull(GameObject.Find("road").GetComponent<PelvaLix.Surface>());
+        string preset = game.CurrentRoomOptions.RoomLightPreset;
+        Assert.EndsWith("_sunset", preset);
+        Light sun = Resources.Load<GameObject>($"Assets/Art/Internal/EnvironmentProfiles/{preset}/{preset}.prefab").GetComponentInChildren<Light>();
+        Light shown = SceneLoadController.current.lightVolume.GetComponentInChildren<Light>();
+        Assert.Equal((sun.intensity, sun.color), (shown.intensity, shown.color));
     }
 
     // J49: in a room each game sends the pose of its car; the remote car follows the poses received on the server
