@@ -33,7 +33,7 @@ public class PCPrefsStorageSystem : IStorageSystem
 		try
 		{
 			byte[] data;
-			ReadFromPlayerPrefs(model.modelName, out data);
+			ReadFromPlayerPrefs(EncodeName(model.modelName), out data);
 			if (data == null)
 				return;
 
@@ -69,7 +69,7 @@ public class PCPrefsStorageSystem : IStorageSystem
 			GameLog.Print(AlertLevel.Error, "Save", string.Format("{0}", e));
 			return;
 		}
-		SaveToPlayerPrefs(modelName, bytes);
+		SaveToPlayerPrefs(EncodeName(modelName), bytes);
 	}
 
 	static bool m_needSavePlayerPrefs;

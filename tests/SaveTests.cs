@@ -50,7 +50,7 @@ public class SaveTests
         Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
     }
 
-    // J45: the backup made from the console is listed, and restoring it brings back the values it holds
+    // J45: the backups made from the console are listed, and restoring one by its name brings back the values it holds
     [Fact]
     public void ConsoleBackupRestoresItsValues()
     {
@@ -60,6 +60,8 @@ public class SaveTests
         prefs.money.coins = coins;
         GameConsole.UserCommand("MakeBackup before");
         prefs.money.coins = coins + 400;
+        GameConsole.UserCommand("MakeBackup after");
+        prefs.money.coins = coins + 900;
         Assert.True(GameSession.RunUntil(() => File.Exists(SaveFile(prefs.money))));
         GameConsole.Clear();
 
@@ -67,6 +69,9 @@ public class SaveTests
         GameConsole.UserCommand("RestoreBackup before");
 
         Assert.Contains("before", GameConsole.display);
+        Assert.Contains("after", GameConsole.display);
         Assert.Equal(coins, prefs.money.coins);
+        GameConsole.UserCommand("RestoreBackup after");
+        Assert.Equal(coins + 400, prefs.money.coins);
     }
 }
