@@ -7,7 +7,8 @@ using Xunit;
 
 public class BootTests
 {
-    // J01: the start-up chain runs in order, in the invariant culture, and ends in the garage's main menu
+    // J01: the start-up chain runs in order, in the invariant culture, and ends in the garage's main menu; the start
+    // screen fades out once the garage car has loaded
     [Fact]
     public void BootRunsTheStartUpChainToTheMainMenu()
     {
@@ -20,5 +21,8 @@ public class BootTests
         int overlay = log.FindIndex(l => l.Contains("Started: SteamOverlay") && l.Contains(" id: "));
         Assert.InRange(fmod, 0, overlay - 1);
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+        float loaded = Time.time;
+        Assert.True(GameSession.RunUntil(() => !UIStartScreen.IsShown));
+        Assert.True(Time.time - loaded >= 1.5f, "the start screen went without its fade");
     }
 }
