@@ -75,7 +75,8 @@ public class GarageTests
         Assert.Equal(2, View.GetCarId());
     }
 
-    // J06: a car is refused for too little money (a hint) and a DLC car stays locked (the DLC dialog; the till refuses it)
+    // J06: a car is refused for too little money (a hint) and a DLC car stays locked (the DLC dialog, its DLC name in
+    // the catalog; the till refuses it)
     [Fact]
     public void GarageRefusesACarForTooLittleMoneyAndADlcCar()
     {
@@ -93,6 +94,8 @@ public class GarageTests
         var dialog = Assert.IsType<UIBaseDialogContext>(GameSession.owner.topContext);
         Assert.Equal(LocalizationKeys.no_dlc_car.Localized(), dialog.title.value);
         dialog.buttons[0].OnClick();
+        var item = Object.FindObjectsOfType<CatalogCarUIItem>().First(i => i.carData.carId == 4);
+        Assert.Equal((true, "DLC \"PelvaLix Drift Racing Online - Police\""), (item.isLockedDLC.value, item.dlcName.value));
         Assert.False(DependencyInjector.Resolve<TransactionManager>().TryToPerformUnlockTransaction(TransactionManager.UnlockType.Car, 4, 0, ECurrencyType.Coins));
         Assert.True(Prefs.locks.GetCarLockState(4));
         Assert.Equal(99999, Prefs.money.coins);

@@ -9,8 +9,9 @@ using Xunit;
 
 public class RaceTests
 {
-    // J15: the grid holds the tracks with their locks: a level or DLC track is not raced (the DLC one not bought
-    // either), a priced one is bought with coins; picking a track loads the race of its configuration for the mode
+    // J15: the grid holds the tracks with their locks: a level or DLC track is not raced (the DLC one shows the DLC
+    // dialog each time, its store page buys nothing), a priced one is bought with coins; picking a track loads the
+    // race of its configuration for the mode
     [Fact]
     public void PickingATrackLoadsItsConfigurationAndLockedTracksAreNotRaced()
     {
@@ -22,8 +23,14 @@ public class RaceTests
         int coins = prefs.money.coins;
         items[2].OnDoubleClick();
         Assert.True(items[2].isLockedByLevel);
-        items[3].OnDoubleClick();
-        Buy();
+        for (int i = 0; i < 2; i++)
+        {
+            items[3].OnDoubleClick();
+            var dialog = Assert.IsType<UIBaseDialogContext>(GameSession.owner.topContext);
+            Assert.Equal(LocalizationKeys.no_dlc_track.Localized(), dialog.title.value);
+            dialog.buttons[0].OnClick();
+        }
+        Assert.Equal("DLC \"Canyon Trip\"", items[3].dlcName);
         Assert.True(prefs.locks.GetTrackLockState(4));
         Assert.Equal(coins, prefs.money.coins);
         Assert.IsType<GarageGUIState>(States.current);

@@ -1,5 +1,7 @@
-// Stand-in for Facepunch.Steamworks (Steamworks.SteamApps): no DLC is owned or installed and the DLC list is empty; only SetDlcInstalledForTest (called by a test) can mark a DLC installed.
+// Stand-in for Facepunch.Steamworks (Steamworks.SteamApps): Steam lists every DLC of the app, owned or not; the list (app id and name a
+// line) is the stand-in's dlc.txt. No DLC is owned or installed; only SetDlcInstalledForTest (called by a test) can mark one installed.
 using System.Collections.Generic;
+using System.IO;
 using Steamworks.Data;
 
 namespace Steamworks
@@ -7,7 +9,7 @@ namespace Steamworks
     public static class SteamApps
     {
         static readonly object s_lock = new object();
-        static readonly Dictionary<uint, string> s_installedDlc = new Dictionary<uint, string>();
+        static readonly HashSet<uint> s_installedDlc = new HashSet<uint>();
 
         public static bool IsDlcInstalled(AppId appid)
         {
@@ -15,10 +17,10 @@ namespace Steamworks
                 return false;
 
             lock (s_lock)
-                return s_installedDlc.ContainsKey(appid.Value);
+                return s_installedDlc.Contains(appid.Value);
         }
 
-        // the DLCs the stand-in knows of: those a test marked installed
+        // every DLC of the app, available in the store
         public static IEnumerable<DlcInformation> DlcInformation()
         {
             List<DlcInformation> list = new List<DlcInformation>();
@@ -26,22 +28,26 @@ namespace Steamworks
             if (!SteamClient.IsValid)
                 return list;
 
-            lock (s_lock)
+            using (StreamReader reader = new StreamReader(typeof(SteamApps).Assembly.GetManifestResourceStream("Steamworks.dlc.txt")))
             {
-                foreach (KeyValuePair<uint, string> pair in s_installedDlc)
-                    list.Add(new DlcInformation { AppId = pair.Key, Name = pair.Value, Available = true });
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string[] parts = line.Split(' ', 2);
+                    list.Add(new DlcInformation { AppId = uint.Parse(parts[0]), Name = parts[1], Available = true });
+                }
             }
 
             return list;
         }
 
         // stand-in call for tests only
-        public static void SetDlcInstalledForTest(AppId appid, bool installed, string name = null)
+        public static void SetDlcInstalledForTest(AppId appid, bool installed)
         {
             lock (s_lock)
             {
                 if (installed)
-                    s_installedDlc[appid.Value] = string.IsNullOrEmpty(name) ? $"DLC {appid.Value}" : name;
+                    s_installedDlc.Add(appid.Value);
                 else
                     s_installedDlc.Remove(appid.Value);
             }
