@@ -10,8 +10,9 @@ using Object = UnityEngine.Object;
 
 public class CustomiseTests
 {
-    // J07: on the customise screen a free body kit mounts; locked wheels are bought with coins, refused when the
-    // coins are short; leaving saves the car, which comes back with them after a restart
+    // J07: on the customise screen a free body kit mounts on the stock wheels, with a wheel size, and leaving saves
+    // it; back on the screen a bonnet mounts and locked wheels are bought with coins, refused when the coins are
+    // short; the car comes back with all of it after a restart
     [Fact]
     public void BodyKitAndBoughtWheelsAreKeptAfterRestart()
     {
@@ -19,6 +20,15 @@ public class CustomiseTests
         var body = OpenFromGarage<UIBodyCustomizationContext>(data, garage => garage.GoToCustomize());
         Category("chassis");
         Part(body, 1002);
+        Assert.True(body.isDiskResizable.value);
+        body.frontSizeCaption.value = 18f;
+        body.GoToBack();
+        Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UIGarageContext));
+        Assert.Contains(1002, prefs.carSettings.GetVisualForCar(1).parts);
+
+        ((UIGarageContext)GameSession.owner.topContext).GoToCustomize();
+        PlayerLoop.RunFrames(3);
+        Assert.Same(body, GameSession.owner.topContext);
         Category("bonnet");
         Category("sport");
         Part(body, 1011);
@@ -45,6 +55,7 @@ public class CustomiseTests
         Assert.Contains(1011, visual.parts);
         Assert.Equal((5, 5), (visual.frontWheels, visual.rearWheels));
         Assert.True(Shows("vented") && Shows("rim_mesh"));
+        Assert.Equal((18f, 17f), (garageCar.pelvaLix.frontTyreDiscDiam, garageCar.pelvaLix.rearTyreDiscDiam));
     }
 
     // J08: a car's parts come from the shipped database and from a car package in the data folder: the customise
