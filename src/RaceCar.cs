@@ -179,7 +179,8 @@ public class RaceCar : BaseCar
 
 	public event Action<Collision> OnCollisionEnterEvent;
 
-	public bool IsLoadingVisualInProgress => m_visualLoading.inProgress;
+	// parts still loading (a colour-only change loads none)
+	public bool IsLoadingVisualInProgress => m_visualLoading.inProgress && carModel.IsLoading();
 
 	public bool IsVisualLoaded => m_visualLoading.loaded && !m_visualLoading.inProgress && !carModel.IsLoading();
 

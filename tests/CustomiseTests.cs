@@ -84,8 +84,9 @@ public class CustomiseTests
         Assert.Contains(Object.FindObjectOfType<BodyCategoriesList>().items, c => c.target == "kit");
     }
 
-    // J09: a body colour set with the paint screen's sliders is paid for when leaving the category (short of coins
-    // the old colour comes back); it is saved with a favourite colour and the car wears it after a restart
+    // J09: a body colour set with the paint screen's sliders or its hex code (shown on the car at once) is paid for
+    // when leaving the category (short of coins the old colour comes back); it is saved with a favourite colour and
+    // the car wears it after a restart
     [Fact]
     public void BodyColourIsPaidForAndKeptAfterRestart()
     {
@@ -104,17 +105,21 @@ public class CustomiseTests
         prefs.money.coins = 20000;
         bodyColours.OnSubmitCategory();
         PlayerLoop.RunFrames(2);
-        paint.colorH.value = 0.5f;
-        Color32 cyan = new HSBColor(paint.colorH.value, paint.colorS.value, paint.colorB.value).ToColor();
+        paint.HexApply();
+        var hex = (UIInputDialogContext)GameSession.owner.topContext;
+        hex.text = "FFD700";
+        hex.buttons.First(b => b.text.value == LocalizationKeys.Ok.Localized()).OnClick();
+        Color32 gold = new HSBColor(paint.colorH.value, paint.colorS.value, paint.colorB.value).ToColor();
+        Assert.Equal(gold, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
         paint.GetComponentsInChildren<UIColorPresetContext>(true)[0].OnPresetSelect();
         Hint(LocalizationKeys.nav_hint_override);
         Hint(LocalizationKeys.nav_hint_goto_back);
         Click(LocalizationKeys.ShopBuy);
 
         Restart(data);
-        Assert.Equal((cyan, 20000 - 3000 - 14 * 200), (ChassisColour(), prefs.money.coins));
-        Assert.Equal(cyan, (Color32)prefs.globals.favoriteColors.Single().colorMain);
-        Assert.Equal(cyan, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
+        Assert.Equal((gold, 20000 - 3000 - 14 * 200), (ChassisColour(), prefs.money.coins));
+        Assert.Equal(gold, (Color32)prefs.globals.favoriteColors.Single().colorMain);
+        Assert.Equal(gold, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
     }
 
     // J10: from the design menu a new livery gets a decal layer, moved and recoloured in the editor; leaving the
