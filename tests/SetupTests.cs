@@ -106,8 +106,9 @@ public class SetupTests
         Assert.Same(dyno, owner.topContext);
     }
 
-    // J12: the player buys the Ultimate setup, a swap he has no parts for is refused, the one he has parts for is
-    // installed (paid with them) and shown in the specs table, and it is kept after a restart
+    // J12: the player steps with the arrow keys through the setups to the Ultimate one and buys it, a swap he has no
+    // parts for is refused, the one he has parts for is installed (paid with them) and shown in the specs table, and
+    // it is kept after a restart
     [Fact]
     public void SetupIsBoughtAndEngineSwapIsKept()
     {
@@ -131,8 +132,18 @@ public class SetupTests
         garage.GoToSetup();
         PlayerLoop.RunFrames(3);
         var setups = (UISetupsContext)owner.topContext;
-        setups.SelectItem(4);
-        PlayerLoop.RunFrames(3);
+        var table = setups.GetComponentInChildren<CarSpecsTableContext>(true);
+        var shown = new System.Collections.Generic.List<string>();
+        Assert.True(GameSession.RunUntil(() => !UIStartScreen.IsShown));
+        for (int i = 0; i < 4; i++)
+        {
+            Rewired.ReInput.controllers.Keyboard.SetKey(Rewired.KeyboardKeyCode.RightArrow, true);
+            PlayerLoop.RunFrames(2);
+            Rewired.ReInput.controllers.Keyboard.SetKey(Rewired.KeyboardKeyCode.RightArrow, false);
+            PlayerLoop.RunFrames(3);
+            shown.Add(table.carProfile.value);
+        }
+        Assert.Equal(new[] { "Turbo", "Racing", "Drift", "Ultimate" }, shown);
         Press(owner, ActionType.NavSelectBtnA);
         Click(owner, 0);
         Assert.Equal(5000, prefs.money.coins);
