@@ -22,7 +22,7 @@ public class BootTests
         Assert.InRange(fmod, 0, overlay - 1);
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
         float loaded = Time.time;
-        Assert.True(GameSession.RunUntil(() => !UIStartScreen.IsShown));
+        GameSession.WaitForStartScreen();
         Assert.True(Time.time - loaded >= 1.5f, "the start screen went without its fade");
     }
 }

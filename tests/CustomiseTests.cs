@@ -170,6 +170,7 @@ public class CustomiseTests
         PlayerLoop.RunFrames(1);
         GameSession.Boot(data);
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+        GameSession.WaitForStartScreen();
     }
 
     // boots the game and opens a screen from the garage, as the main menu's garage button leads there

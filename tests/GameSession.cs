@@ -18,9 +18,11 @@ public static class GameSession
         Application.SetDataRoot(dataFolder);
         PlayerLoop.Reset();
         GameConsole.Clear();
-        // what a new process starts without: a hotkey pause of the earlier run's clock, its input binds
+        // what a new process starts without: a hotkey pause of the earlier run's clock, its input binds, a start screen
+        // fade it left unfinished (a new start screen waits for that one)
         HotkeyManager.Sleep(0f);
         GameInput.InputManager.settings = new GameInput.InputSettings();
+        typeof(UIStartScreen).GetField("m_fading", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         EndMultiplayerRun();
         Player.Boot();
         Assert.True(RunUntil(() => States.current is GarageGUIState && owner.topContext is UIMainMenuContext), "the main menu did not open");
@@ -43,6 +45,13 @@ public static class GameSession
             }
             type.TypeInitializer?.Invoke(null, null);
         }
+    }
+
+    // the start screen fades out once the garage car has loaded, and the input is locked until it has gone: a player
+    // presses no key before
+    public static void WaitForStartScreen()
+    {
+        Assert.True(RunUntil(() => !UIStartScreen.IsShown), "the start screen did not go");
     }
 
     public static ContextOwner owner => ((BaseGameState)States.current).contextOwner;

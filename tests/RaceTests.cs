@@ -69,6 +69,7 @@ public class RaceTests
         Assert.Equal("PARKING LOT", loading.trackName.value);
         Assert.True(GameSession.RunUntil(() => loading.loaded.value));
         Assert.True(drift.userCar.IsVisualLoaded);
+        GameSession.WaitForStartScreen();
         Press(KeyboardKeyCode.Escape);
         Assert.False(loading);
         Assert.False(drift.isRaceRunning);

@@ -13,6 +13,7 @@ public class ScreenTests
     {
         GameSession.Boot(GameSession.NewDataFolder());
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+        GameSession.WaitForStartScreen();
         ContextOwner owner = GameSession.owner;
 
         ((UIMainMenuContext)owner.topContext).GoToGarage(false);

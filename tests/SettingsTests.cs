@@ -160,6 +160,7 @@ public class SettingsTests
         var settings = OpenSettings(GameSession.NewDataFolder(), panel => panel.GoToGameSettings()) as UIGeneralSettingsContext;
         var list = settings.gameSettingsList;
         Assert.True(GameSession.RunUntil(() => !HotkeyManager.IsSleeping()));
+        GameSession.WaitForStartScreen();
 
         Tap(KeyboardKeyCode.DownArrow);
         Assert.Equal(1, list.selectedIndex);

@@ -134,7 +134,6 @@ public class SetupTests
         var setups = (UISetupsContext)owner.topContext;
         var table = setups.GetComponentInChildren<CarSpecsTableContext>(true);
         var shown = new System.Collections.Generic.List<string>();
-        Assert.True(GameSession.RunUntil(() => !UIStartScreen.IsShown));
         for (int i = 0; i < 4; i++)
         {
             Rewired.ReInput.controllers.Keyboard.SetKey(Rewired.KeyboardKeyCode.RightArrow, true);
@@ -231,6 +230,7 @@ public class SetupTests
     static ContextOwner OpenGarage()
     {
         Assert.True(GameSession.RunUntil(() => GameSession.owner.Get<GarageCar3dViewContext>().allCarLoaded));
+        GameSession.WaitForStartScreen();
         ((UIMainMenuContext)GameSession.owner.topContext).GoToGarage(false);
         PlayerLoop.RunFrames(2);
         return GameSession.owner;
