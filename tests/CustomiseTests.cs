@@ -10,8 +10,9 @@ using Object = UnityEngine.Object;
 
 public class CustomiseTests
 {
-    // J07: on the customise screen a free body kit mounts; locked wheels are bought with coins, refused when the
-    // coins are short; leaving saves the car, which comes back with them after a restart
+    // J07: on the customise screen a free body kit mounts on the stock wheels, with a wheel size, and leaving saves
+    // it; back on the screen a bonnet mounts and locked wheels are bought with coins, refused when the coins are
+    // short; the car comes back with all of it after a restart
     [Fact]
     public void BodyKitAndBoughtWheelsAreKeptAfterRestart()
     {
@@ -19,6 +20,15 @@ public class CustomiseTests
         var body = OpenFromGarage<UIBodyCustomizationContext>(data, garage => garage.GoToCustomize());
         Category("chassis");
         Part(body, 1002);
+        Assert.True(body.isDiskResizable.value);
+        body.frontSizeCaption.value = 18f;
+        body.GoToBack();
+        Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UIGarageContext));
+        Assert.Contains(1002, prefs.carSettings.GetVisualForCar(1).parts);
+
+        ((UIGarageContext)GameSession.owner.topContext).GoToCustomize();
+        PlayerLoop.RunFrames(3);
+        Assert.Same(body, GameSession.owner.topContext);
         Category("bonnet");
         Category("sport");
         Part(body, 1011);
@@ -45,6 +55,7 @@ public class CustomiseTests
         Assert.Contains(1011, visual.parts);
         Assert.Equal((5, 5), (visual.frontWheels, visual.rearWheels));
         Assert.True(Shows("vented") && Shows("rim_mesh"));
+        Assert.Equal((18f, 17f), (garageCar.pelvaLix.frontTyreDiscDiam, garageCar.pelvaLix.rearTyreDiscDiam));
     }
 
     // J08: a car's parts come from the shipped database and from a car package in the data folder: the customise
@@ -73,8 +84,9 @@ public class CustomiseTests
         Assert.Contains(Object.FindObjectOfType<BodyCategoriesList>().items, c => c.target == "kit");
     }
 
-    // J09: a body colour set with the paint screen's sliders is paid for when leaving the category (short of coins
-    // the old colour comes back); it is saved with a favourite colour and the car wears it after a restart
+    // J09: a body colour set with the paint screen's sliders or its hex code (shown on the car at once) is paid for
+    // when leaving the category (short of coins the old colour comes back); it is saved with a favourite colour and
+    // the car wears it after a restart
     [Fact]
     public void BodyColourIsPaidForAndKeptAfterRestart()
     {
@@ -93,17 +105,21 @@ public class CustomiseTests
         prefs.money.coins = 20000;
         bodyColours.OnSubmitCategory();
         PlayerLoop.RunFrames(2);
-        paint.colorH.value = 0.5f;
-        Color32 cyan = new HSBColor(paint.colorH.value, paint.colorS.value, paint.colorB.value).ToColor();
+        paint.HexApply();
+        var hex = (UIInputDialogContext)GameSession.owner.topContext;
+        hex.text = "FFD700";
+        hex.buttons.First(b => b.text.value == LocalizationKeys.Ok.Localized()).OnClick();
+        Color32 gold = new HSBColor(paint.colorH.value, paint.colorS.value, paint.colorB.value).ToColor();
+        Assert.Equal(gold, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
         paint.GetComponentsInChildren<UIColorPresetContext>(true)[0].OnPresetSelect();
         Hint(LocalizationKeys.nav_hint_override);
         Hint(LocalizationKeys.nav_hint_goto_back);
         Click(LocalizationKeys.ShopBuy);
 
         Restart(data);
-        Assert.Equal((cyan, 20000 - 3000 - 14 * 200), (ChassisColour(), prefs.money.coins));
-        Assert.Equal(cyan, (Color32)prefs.globals.favoriteColors.Single().colorMain);
-        Assert.Equal(cyan, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
+        Assert.Equal((gold, 20000 - 3000 - 14 * 200), (ChassisColour(), prefs.money.coins));
+        Assert.Equal(gold, (Color32)prefs.globals.favoriteColors.Single().colorMain);
+        Assert.Equal(gold, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
     }
 
     // J10: from the design menu a new livery gets a decal layer, moved and recoloured in the editor; leaving the
@@ -154,6 +170,7 @@ public class CustomiseTests
         PlayerLoop.RunFrames(1);
         GameSession.Boot(data);
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
+        GameSession.WaitForStartScreen();
     }
 
     // boots the game and opens a screen from the garage, as the main menu's garage button leads there
