@@ -56,5 +56,10 @@ public class InGameMenuState : BaseGameState
 		{
 			PlayerCarControl.instance.SetBlockControl(m_controlWasBlocked);
 		}
+		// a photo session opened from the menu leaves the photo camera on: the camera before it comes back
+		if (CameraSwitch.instance != null && CameraSwitch.instance.cameraType == CameraSwitch.ECameraType.PhotoSession)
+		{
+			CameraSwitch.instance.ActivateLastSavedCam();
+		}
 	}
 }

@@ -36,8 +36,8 @@ public static class FirstScene
         Spawn<SyncMultiplayer.NetworkController>();
         Spawn<GameExpController>();
         Spawn<RestoreManager>();
-        Spawn<LightVariantController>();
-        Spawn<DayNightController>();
+        // the light variants sit on the day and night controller's object, where photo mode looks for them
+        Spawn<DayNightController>().gameObject.AddComponent<LightVariantController>();
         Spawn<PS4PadController>();
         Spawn<GarageCameraManager>();
         Spawn<CustomCameraPresets>();

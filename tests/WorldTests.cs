@@ -253,6 +253,9 @@ public class WorldTests
         Assert.Equal(CameraSwitch.ECameraType.PhotoSession, CameraSwitch.instance.cameraType);
         PlayerLoop.RunFrames(2);
         Vector3 car = race.userCar.transform.position;
+        var probe = SceneLoadController.current.reflectionProbe;
+        Assert.Equal(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Realtime, probe.mode);
+        Assert.InRange(Vector3.Distance(probe.transform.position, car), 0f, 2f);
         Vector3 before = CameraSwitch.instance.transform.position - car;
 
         Input.SetMousePosition(new Vector3(100f, 100f, 0f));
@@ -277,6 +280,13 @@ public class WorldTests
         PlayerLoop.RunFrames(2);
         Assert.Equal(1080, Steamworks.SteamScreenshots.Taken.Last().Height);
         Assert.True(bottomPanel.gameObject.activeSelf);
+
+        // back to the pause menu and on with the race: the chase camera and the baked reflections again
+        ClickHint(LocalizationKeys.nav_hint_goto_back.Localized());
+        MenuOwner.Get<UIInGameMenuContext>().OnResumeClick();
+        Assert.Same(race, States.current);
+        Assert.IsType<RearCamera>(CameraSwitch.instance.FindActiveCamera());
+        Assert.Equal(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Custom, probe.mode);
     }
 
     // J27: the drone camera from the pause menu flies forward on its key while the car stays, and closing it goes back
