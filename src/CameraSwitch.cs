@@ -456,11 +456,17 @@ public class CameraSwitch : MonoBehaviour
 		}
 	}
 
-	// the main camera takes the pose of the active rig (the follow camera moves this object itself)
+	// the main camera takes the pose of the active rig (the follow camera moves this object itself); while a drone
+	// camera flies, its virtual camera is the view
 	private void LateUpdate()
 	{
 		Transform rig = null;
-		if (m_type == ECameraType.PhotoSession)
+		FreeDroneCamera drone = FindObjectOfType<FreeDroneCamera>();
+		if (drone != null)
+		{
+			rig = drone.virtualCamera.transform;
+		}
+		else if (m_type == ECameraType.PhotoSession)
 		{
 			rig = m_photoSession.transform;
 		}

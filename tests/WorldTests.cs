@@ -310,6 +310,8 @@ public class WorldTests
         PlayerLoop.RunFrames(2);
         Assert.InRange(Vector3.Dot(view.position - start, view.forward), 1f, 1000f);
         Assert.Equal(car, race.userCar.transform.position);
+        Assert.Equal(view.position, Camera.main.transform.position);
+        Assert.Equal(view.rotation, Camera.main.transform.rotation);
 
         MenuOwner.Get<UIFreeDroneCameraContext>().NavCancel();
         Assert.IsType<UIInGameMenuContext>(MenuOwner.topContext);
@@ -317,6 +319,8 @@ public class WorldTests
         MenuOwner.Get<UIInGameMenuContext>().OnResumeClick();
         Assert.Same(race, States.current);
         Assert.False(GameManager.instance.gamePaused);
+        PlayerLoop.RunFrames(2);
+        Assert.True(Vector3.Dot(Camera.main.transform.position - car, race.userCar.transform.forward) < -3f);
     }
 
     // J30: the rear-view mirror renders the view behind the car into its panel; its resize handle grows the panel
