@@ -43,6 +43,7 @@ public class CameraSwitch : MonoBehaviour
 	private int m_savedIndex;
 	private UIFreeCamContext m_freeCamUI;
 	private Camera m_restingCamera;
+	private Camera m_view;
 
 	// the player may orbit the car (off while a screen holds the view)
 	public bool rotateMode { get; set; } = true;
@@ -64,7 +65,7 @@ public class CameraSwitch : MonoBehaviour
 		{
 			m_restingCamera.enabled = false;
 		}
-		Camera view = GetComponent<Camera>() ?? gameObject.AddComponent<Camera>();
+		m_view = GetComponent<Camera>() ?? gameObject.AddComponent<Camera>();
 		if (GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>() == null)
 		{
 			gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>();
@@ -72,7 +73,7 @@ public class CameraSwitch : MonoBehaviour
 		// the night quality may turn the volumetric fog off
 		gameObject.AddComponent<QDisableVolumetrics>();
 		gameObject.tag = "MainCamera";
-		view.fieldOfView = 60f;
+		m_view.fieldOfView = 60f;
 		m_follow = GetComponent<FollowCamera>() ?? gameObject.AddComponent<FollowCamera>();
 
 		var rigs = new GameObject("CameraRigs");
@@ -112,6 +113,8 @@ public class CameraSwitch : MonoBehaviour
 		var rig = new GameObject(rigName);
 		rig.transform.SetParent(m_rigs, false);
 		rig.SetActive(false);
+		// the rig's lens: the field of view its camera sets (SetFOV), which the view takes while the rig is active
+		rig.AddComponent<Camera>().enabled = false;
 		return rig.AddComponent<T>();
 	}
 
@@ -456,31 +459,41 @@ public class CameraSwitch : MonoBehaviour
 		}
 	}
 
-	// the main camera takes the pose of the active rig (the follow camera moves this object itself); while a drone
-	// camera flies, its virtual camera is the view
+	// the main camera takes the pose and the field of view of the active rig (the follow camera moves this object
+	// itself); while a drone camera flies, its virtual camera is the view
 	private void LateUpdate()
 	{
 		Transform rig = null;
+		float fov = m_view.fieldOfView;
 		FreeDroneCamera drone = FindObjectOfType<FreeDroneCamera>();
 		if (drone != null)
 		{
 			rig = drone.virtualCamera.transform;
-		}
-		else if (m_type == ECameraType.PhotoSession)
-		{
-			rig = m_photoSession.transform;
+			fov = drone.virtualCamera.m_Lens.FieldOfView;
 		}
 		else
 		{
-			BaseCamera active = FindActiveCamera();
-			if (active != null && active != m_follow)
+			if (m_type == ECameraType.PhotoSession)
 			{
-				rig = active.transform;
+				rig = m_photoSession.transform;
+			}
+			else
+			{
+				BaseCamera active = FindActiveCamera();
+				if (active != null && active != m_follow)
+				{
+					rig = active.transform;
+				}
+			}
+			if (rig != null)
+			{
+				fov = rig.GetComponent<Camera>().fieldOfView;
 			}
 		}
 		if (rig != null)
 		{
 			transform.SetPositionAndRotation(rig.position, rig.rotation);
+			m_view.fieldOfView = fov;
 		}
 	}
 }

@@ -174,8 +174,8 @@ public class WorldTests
         Assert.False(visible.value);
     }
 
-    // J29: the camera the player switches to and the cockpit height set on the camera customization screen are kept
-    // after a restart, and the height stays within the camera's limits
+    // J29: the camera the player switches to and the cockpit height and field of view set on the camera customization
+    // screen are kept after a restart, and the height stays within the camera's limits
     [Fact]
     public void CameraChoiceAndCustomHeightAreKeptAfterRestart()
     {
@@ -196,6 +196,13 @@ public class WorldTests
         screen.NavigationRight();
         float raised = cockpit.offset.y;
         Assert.Equal(height + 0.1f, raised, 3);
+        // down past the offsets and the pitch to the cockpit field of view, 60 to 64
+        for (int i = 0; i < 4; i++)
+            screen.NavDown();
+        for (int i = 0; i < 4; i++)
+            screen.NavigationRight();
+        PlayerLoop.RunFrames(1);
+        Assert.Equal(64f, Camera.main.fieldOfView);
         screen.NavCancel();
         ClickDialogButton(LocalizationKeys.Yes.Localized());
         Assert.IsType<UIInGameMenuContext>(MenuOwner.topContext);
@@ -204,6 +211,7 @@ public class WorldTests
         StartRace(folder);
         cockpit = Assert.IsType<CockpitCamera>(CameraSwitch.instance.FindActiveCamera());
         Assert.Equal(raised, cockpit.offset.y, 3);
+        Assert.Equal(64f, Camera.main.fieldOfView);
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.customization_cameras.Localized());
         screen = (UICameraCustomizationContext)MenuOwner.topContext;
