@@ -152,6 +152,11 @@ public class BaseRaceModeState : BaseRaceState
 		}
 
 		m_hud = UIRaceModeContext.GetContext(contextOwner, this);
+		if (contextOwner.Get<UIFreeCamContext>() == null)
+		{
+			// the free cam screen hides the race HUD while the player places trackside cameras
+			contextOwner.Preload<UIFreeCamContext>().SubscribeContextUI(m_hud);
+		}
 		contextOwner.Preload<UICountDownContext>();
 		contextOwner.Preload<UIFinishContext>();
 		contextOwner.Add<UIXDSInfoContext>();

@@ -24,6 +24,9 @@ public class CameraSwitch : MonoBehaviour
 	private const float REPLAY_POINT_STEP = 80f;
 	private const float REPLAY_POINT_SIDE = 9f;
 	private const float REPLAY_POINT_HEIGHT = 3f;
+	// metres a second the free cam flies at, and how much faster with Shift held
+	private const float FREE_CAM_SPEED = 10f;
+	private const float FREE_CAM_FAST = 3f;
 
 	public static CameraSwitch instance { get; private set; }
 
@@ -42,6 +45,8 @@ public class CameraSwitch : MonoBehaviour
 	private ECameraType m_savedType = ECameraType.Race;
 	private int m_savedIndex;
 	private UIFreeCamContext m_freeCamUI;
+	// free cam mode: the player has moved the camera off the trackside points
+	private bool m_freeFlying;
 	private Camera m_restingCamera;
 	private Camera m_view;
 
@@ -362,6 +367,7 @@ public class CameraSwitch : MonoBehaviour
 		}
 		SaveLastActiveCam();
 		m_type = ECameraType.Free;
+		m_freeFlying = false;
 		ApplyActive();
 		m_freeCamUI.ShowUI();
 		onCameraChanged?.Invoke(m_type);
@@ -459,10 +465,37 @@ public class CameraSwitch : MonoBehaviour
 		}
 	}
 
+	// free cam mode: the driving keys move the view over the ground (Shift: faster) while it keeps looking at the car;
+	// once moved it flies from where it is instead of watching from the player's points, until the mode is left
+	private void MoveFreeCamera()
+	{
+		GameInput.InputManager input = GameInput.InputManager.instance;
+		Vector3 forward = Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized;
+		Vector3 right = Vector3.Cross(Vector3.up, forward);
+		Vector3 move = forward * (input.GetActionValue(GameInput.ActionType.Accelerate) - input.GetActionValue(GameInput.ActionType.Brake))
+			+ right * input.GetActionValue(GameInput.ActionType.Turn);
+		if (move.sqrMagnitude > 0.0001f)
+		{
+			m_freeFlying = true;
+			m_follow.enabled = false;
+		}
+		if (!m_freeFlying)
+		{
+			return;
+		}
+		float speed = FREE_CAM_SPEED * (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? FREE_CAM_FAST : 1f);
+		Vector3 position = transform.position + Vector3.ClampMagnitude(move, 1f) * speed * Time.unscaledDeltaTime;
+		transform.SetPositionAndRotation(position, Quaternion.LookRotation(m_car.transform.position - position, Vector3.up));
+	}
+
 	// the main camera takes the pose and the field of view of the active rig (the follow camera moves this object
 	// itself); while a drone camera flies, its virtual camera is the view
 	private void LateUpdate()
 	{
+		if (m_type == ECameraType.Free)
+		{
+			MoveFreeCamera();
+		}
 		Transform rig = null;
 		float fov = m_view.fieldOfView;
 		FreeDroneCamera drone = FindObjectOfType<FreeDroneCamera>();

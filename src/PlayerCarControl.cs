@@ -99,6 +99,7 @@ public class PlayerCarControl : MonoBehaviour
 			else
 			{
 				cameras.DetachCam();
+				ReleaseInputs();
 			}
 		}
 	}
@@ -113,7 +114,8 @@ public class PlayerCarControl : MonoBehaviour
 		{
 			FixedUpdateCameraSwitch();
 		}
-		if (!controlEnabled || blockControl || car.lockState)
+		// in free cam mode the driving keys move the camera
+		if (!controlEnabled || blockControl || car.lockState || CameraSwitch.instance != null && CameraSwitch.instance.isFreeCamMode)
 		{
 			return;
 		}

@@ -220,16 +220,18 @@ public class WorldTests
         Assert.Equal(ScriptableSingleton<CameraCustomizerLimits>.instance.GetCockpitLimits(cockpit.identifier).offsetMax.y, cockpit.offset.y, 3);
     }
 
-    // J28: a trackside camera point added in free cam mode (once per place) is watched from, and is there again
-    // after a restart
+    // J28: in free cam mode (the race HUD hidden) a trackside camera point added (once per place) is watched from; the
+    // driving keys move the camera, not the car, to a place for another point; the points are there again after a restart
     [Fact]
     public void FreeCameraPointIsKeptAfterRestart()
     {
         string folder = GameSession.NewDataFolder();
         BaseRaceModeState race = StartRace(folder);
+        var hud = GameSession.owner.Get<UIRaceDriftModeContext>();
         Press(KeyboardKeyCode.Z);
         var screen = GameSession.owner.Get<UIFreeCamContext>();
         Assert.True(screen.isActive);
+        Assert.False(hud.isActive);
         Assert.Equal(CameraSwitch.ECameraType.Free, CameraSwitch.instance.cameraType);
         Vector3 point = CameraSwitch.instance.transform.position;
         screen.AddCameraPoint();
@@ -237,14 +239,25 @@ public class WorldTests
         Assert.Equal(1, screen.cameraList.GetCount());
         Drive(race.userCar, 15f, 60);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.DownArrow, true);
+        PlayerLoop.RunFrames(30);
+        Assert.Equal(0f, race.userCar.pelvaLix.brake);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.DownArrow, false);
+        PlayerLoop.RunFrames(2);
+        Assert.InRange(Vector3.Distance(point, CameraSwitch.instance.transform.position), 3f, 10f);
+        screen.AddCameraPoint();
+        Assert.Equal(2, screen.cameraList.GetCount());
         screen.NavCancel();
         Assert.False(screen.isActive);
+        Assert.True(hud.isActive);
         Assert.Equal(CameraSwitch.ECameraType.Race, CameraSwitch.instance.cameraType);
         ExitToTheMainMenu();
 
         StartRace(folder);
         Press(KeyboardKeyCode.Z);
         screen = GameSession.owner.Get<UIFreeCamContext>();
+        Assert.Equal(2, screen.cameraList.GetCount());
         Assert.Equal(point, screen.cameraList[0].position);
         PlayerLoop.RunFrames(2);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
