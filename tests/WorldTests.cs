@@ -344,8 +344,9 @@ public class WorldTests
         Assert.True(Vector3.Dot(Camera.main.transform.position - car, race.userCar.transform.forward) < -3f);
     }
 
-    // J30: the rear-view mirror renders the view behind the car into its panel; its resize handle grows the panel
-    // (kept inside the window), and its size and place are kept after a restart
+    // J30: the rear-view mirror renders the view behind the car into its panel; dragging its resize handle grows the
+    // panel (kept inside the window) and its picture, and the size and place are kept after a restart (training's HUD
+    // has the mirror too)
     [Fact]
     public void RearviewMirrorIsResizedAndKeptAfterRestart()
     {
@@ -362,22 +363,20 @@ public class WorldTests
         var handle = mirror.GetComponentInChildren<ResizePanel>();
         handle.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(500f, 500f) });
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(600f, 450f) });
-        mirror.OnResizeOrMoveMirror();
         Assert.Equal(size + new Vector2(100f, 50f), panel.sizeDelta);
         Assert.Equal((int)panel.rect.width, view.targetTexture.width);
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(90000f, -90000f) });
-        mirror.OnResizeOrMoveMirror();
         Rect window = ((RectTransform)panel.parent).rect;
         Assert.Equal(window.size, panel.sizeDelta);
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(700f, 400f) });
-        mirror.OnResizeOrMoveMirror();
-        mirror.SaveInfo();
+        handle.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(700f, 400f) });
         size = panel.sizeDelta;
         Vector3 place = panel.localPosition;
         ExitToTheMainMenu();
 
-        StartRace(folder);
-        panel = (RectTransform)GameSession.owner.Get<UIRaceDriftModeContext>().rearviewMirror.transform;
+        StartRace(folder, true);
+        PlayerLoop.RunFrames(1);
+        panel = (RectTransform)GameSession.owner.Get<UIRaceFreerideModeContext>().rearviewMirror.transform;
         Assert.Equal(size, panel.sizeDelta);
         Assert.Equal(place, panel.localPosition);
     }

@@ -179,8 +179,12 @@ namespace UnityEngine
                 return true;
             if (typeof(Events.UnityEventBase).IsAssignableFrom(type))
             {
-                // the clone has its own event; listeners added at run time are not copied
-                copy = Activator.CreateInstance(type, true);
+                // the clone has its own event with the prefab's calls, to the clone's objects; listeners added at run time
+                // are not copied
+                var unityEvent = (Events.UnityEventBase)Activator.CreateInstance(type, true);
+                foreach (KeyValuePair<Object, string> call in ((Events.UnityEventBase)value).persistentCalls)
+                    unityEvent.persistentCalls.Add(new KeyValuePair<Object, string>(map.TryGetValue(call.Key, out object mapped) ? (Object)mapped : call.Key, call.Value));
+                copy = unityEvent;
                 return true;
             }
             if (!type.IsDefined(typeof(SerializableAttribute), false))

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine.Events): events with runtime listeners.
+// Stand-in for the Unity engine (UnityEngine.Events): events with the calls their prefab connects and runtime listeners.
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -9,6 +10,17 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // the calls the prefab connects (an object and the name of its public method), made before the runtime listeners
+        internal readonly List<KeyValuePair<Object, string>> persistentCalls = new List<KeyValuePair<Object, string>>();
+
+        protected void InvokePersistentCalls()
+        {
+            foreach (KeyValuePair<Object, string> call in persistentCalls)
+            {
+                if (call.Key)
+                    call.Key.GetType().GetMethod(call.Value, BindingFlags.Instance | BindingFlags.Public, null, System.Type.EmptyTypes, null).Invoke(call.Key, null);
+            }
+        }
     }
 
     [System.Serializable]
@@ -33,6 +45,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction listener in m_listeners.ToArray())
                 listener();
         }
@@ -60,6 +73,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (UnityAction<T0> listener in m_listeners.ToArray())
                 listener(arg0);
         }

@@ -145,7 +145,9 @@ namespace UnityEngine
                             value = Activator.CreateInstance(type);
                             field.SetValue(target, value);
                         }
-                        if (value != null)
+                        if (value is Events.UnityEventBase unityEvent && target is Component owner)
+                            ConnectCalls(unityEvent, field.DeclaringType.FullName + "." + field.Name, owner);
+                        else if (value != null)
                             FillBlanks(value, parent, nesting, true);
                         continue;
                     }
@@ -162,6 +164,23 @@ namespace UnityEngine
                     if (blank is Component component && !(component is Transform) && nesting < MaxNesting && !component.GetType().IsInstanceOfType(target))
                         FillBlanks(component, component.transform, nesting + 1);
                 }
+            }
+        }
+
+        // the calls the prefab connects to an event of a component ("Type.field = Type.Method"): the public method of the
+        // component of that type on the object or a parent
+        static void ConnectCalls(Events.UnityEventBase unityEvent, string key, Component owner)
+        {
+            string[] names = Companions(key);
+            if (names == null)
+                return;
+            foreach (string name in names)
+            {
+                int dot = name.LastIndexOf('.');
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name.Substring(0, dot))).FirstOrDefault(t => t != null);
+                Component target = owner.GetComponentsInParent<Component>(true).FirstOrDefault(c => type != null && type.IsInstanceOfType(c));
+                if (target != null)
+                    unityEvent.persistentCalls.Add(new KeyValuePair<Object, string>(target, name.Substring(dot + 1)));
             }
         }
 
