@@ -104,6 +104,7 @@ public class PlayerCarControl : MonoBehaviour
 			else
 			{
 				cameras.DetachCam();
+				ReleaseInputs();
 			}
 		}
 	}
@@ -118,7 +119,8 @@ public class PlayerCarControl : MonoBehaviour
 		{
 			FixedUpdateCameraSwitch();
 		}
-		if (!controlEnabled || blockControl || car.lockState)
+		// in free cam mode the driving keys move the camera
+		if (!controlEnabled || blockControl || car.lockState || CameraSwitch.instance != null && CameraSwitch.instance.isFreeCamMode)
 		{
 			return;
 		}

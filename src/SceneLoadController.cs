@@ -7,10 +7,11 @@ using UnityEngine.SceneManagement;
 
 // Loads the race scene of a track. The track's scene is loaded next to the game's (additively); what the
 // scene would hold is made under one root here: the ground, the track configurations with their checkpoint
-// manager, the track's light variant controller, the cameras, the player's controls and the minimap. The track's
+// manager, the cameras, the player's controls and the minimap. The track's
 // light scene (day or night) is loaded beside it once the race has loaded, with its sky volume, sun and reflection
 // probe, which the light variant controller sets to a light preset. Unloading destroys the root with all of it
-// (and the cars put under it) and the light scene's objects.
+// (and the cars put under it), the light scene's objects and the track's light variant controller (on the day
+// and night controller's object).
 public class SceneLoadController : MonoBehaviour
 {
 	private const float GROUND_SIZE = 4000f;
@@ -33,6 +34,9 @@ public class SceneLoadController : MonoBehaviour
 	public Volume lightVolume { get; private set; }
 
 	public HDProbe reflectionProbe { get; private set; }
+
+	// the track's light variant controller, made with the race and gone with it
+	private LightVariantController m_lightVariants;
 
 	public static SceneLoadController LoadRaceScene(string sceneName, TrackLayoutData layout)
 	{
@@ -62,6 +66,10 @@ public class SceneLoadController : MonoBehaviour
 		if (current == this)
 		{
 			current = null;
+		}
+		if (m_lightVariants != null)
+		{
+			Destroy(m_lightVariants);
 		}
 		if (lightVolume != null)
 		{
@@ -135,8 +143,10 @@ public class SceneLoadController : MonoBehaviour
 	{
 		sceneName = scene;
 		layout = trackLayout;
-		DayNightController.GetOrCreate().BeginSceneChange();
-		gameObject.AddComponent<LightVariantController>();
+		DayNightController dayNight = DayNightController.GetOrCreate();
+		dayNight.BeginSceneChange();
+		// the race's light variants sit on the day and night controller's object, where photo mode looks for them
+		m_lightVariants = dayNight.gameObject.AddComponent<LightVariantController>();
 
 		var ground = new GameObject("Ground");
 		ground.transform.SetParent(transform, false);

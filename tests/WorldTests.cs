@@ -176,8 +176,8 @@ public class WorldTests
         Assert.False(visible.value);
     }
 
-    // J29: the camera the player switches to and the cockpit height set on the camera customization screen are kept
-    // after a restart, and the height stays within the camera's limits
+    // J29: the camera the player switches to and the cockpit height and field of view set on the camera customization
+    // screen are kept after a restart, and the height stays within the camera's limits
     [Fact]
     public void CameraChoiceAndCustomHeightAreKeptAfterRestart()
     {
@@ -198,6 +198,13 @@ public class WorldTests
         screen.NavigationRight();
         float raised = cockpit.offset.y;
         Assert.Equal(height + 0.1f, raised, 3);
+        // down past the offsets and the pitch to the cockpit field of view, 60 to 64
+        for (int i = 0; i < 4; i++)
+            screen.NavDown();
+        for (int i = 0; i < 4; i++)
+            screen.NavigationRight();
+        PlayerLoop.RunFrames(1);
+        Assert.Equal(64f, Camera.main.fieldOfView);
         screen.NavCancel();
         ClickDialogButton(LocalizationKeys.Yes.Localized());
         Assert.IsType<UIInGameMenuContext>(MenuOwner.topContext);
@@ -206,6 +213,7 @@ public class WorldTests
         StartRace(folder);
         cockpit = Assert.IsType<CockpitCamera>(CameraSwitch.instance.FindActiveCamera());
         Assert.Equal(raised, cockpit.offset.y, 3);
+        Assert.Equal(64f, Camera.main.fieldOfView);
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.customization_cameras.Localized());
         screen = (UICameraCustomizationContext)MenuOwner.topContext;
@@ -214,16 +222,18 @@ public class WorldTests
         Assert.Equal(ScriptableSingleton<CameraCustomizerLimits>.instance.GetCockpitLimits(cockpit.identifier).offsetMax.y, cockpit.offset.y, 3);
     }
 
-    // J28: a trackside camera point added in free cam mode (once per place) is watched from, and is there again
-    // after a restart
+    // J28: in free cam mode (the race HUD hidden) a trackside camera point added (once per place) is watched from; the
+    // driving keys move the camera, not the car, to a place for another point; the points are there again after a restart
     [Fact]
     public void FreeCameraPointIsKeptAfterRestart()
     {
         string folder = GameSession.NewDataFolder();
         BaseRaceModeState race = StartRace(folder);
+        var hud = GameSession.owner.Get<UIRaceDriftModeContext>();
         Press(KeyboardKeyCode.Z);
         var screen = GameSession.owner.Get<UIFreeCamContext>();
         Assert.True(screen.isActive);
+        Assert.False(hud.isActive);
         Assert.Equal(CameraSwitch.ECameraType.Free, CameraSwitch.instance.cameraType);
         Vector3 point = CameraSwitch.instance.transform.position;
         screen.AddCameraPoint();
@@ -231,14 +241,25 @@ public class WorldTests
         Assert.Equal(1, screen.cameraList.GetCount());
         Drive(race.userCar, 15f, 60);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.DownArrow, true);
+        PlayerLoop.RunFrames(30);
+        Assert.Equal(0f, race.userCar.pelvaLix.brake);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.DownArrow, false);
+        PlayerLoop.RunFrames(2);
+        Assert.InRange(Vector3.Distance(point, CameraSwitch.instance.transform.position), 3f, 10f);
+        screen.AddCameraPoint();
+        Assert.Equal(2, screen.cameraList.GetCount());
         screen.NavCancel();
         Assert.False(screen.isActive);
+        Assert.True(hud.isActive);
         Assert.Equal(CameraSwitch.ECameraType.Race, CameraSwitch.instance.cameraType);
         ExitToTheMainMenu();
 
         StartRace(folder);
         Press(KeyboardKeyCode.Z);
         screen = GameSession.owner.Get<UIFreeCamContext>();
+        Assert.Equal(2, screen.cameraList.GetCount());
         Assert.Equal(point, screen.cameraList[0].position);
         PlayerLoop.RunFrames(2);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
@@ -255,6 +276,9 @@ public class WorldTests
         Assert.Equal(CameraSwitch.ECameraType.PhotoSession, CameraSwitch.instance.cameraType);
         PlayerLoop.RunFrames(2);
         Vector3 car = race.userCar.transform.position;
+        var probe = SceneLoadController.current.reflectionProbe;
+        Assert.Equal(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Realtime, probe.mode);
+        Assert.InRange(Vector3.Distance(probe.transform.position, car), 0f, 2f);
         Vector3 before = CameraSwitch.instance.transform.position - car;
 
         Input.SetMousePosition(new Vector3(100f, 100f, 0f));
@@ -279,6 +303,13 @@ public class WorldTests
         PlayerLoop.RunFrames(2);
         Assert.Equal(1080, Steamworks.SteamScreenshots.Taken.Last().Height);
         Assert.True(bottomPanel.gameObject.activeSelf);
+
+        // back to the pause menu and on with the race: the chase camera and the baked reflections again
+        ClickHint(LocalizationKeys.nav_hint_goto_back.Localized());
+        MenuOwner.Get<UIInGameMenuContext>().OnResumeClick();
+        Assert.Same(race, States.current);
+        Assert.IsType<RearCamera>(CameraSwitch.instance.FindActiveCamera());
+        Assert.Equal(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Custom, probe.mode);
     }
 
     // J27: the drone camera from the pause menu flies forward on its key while the car stays, and closing it goes back
@@ -302,6 +333,8 @@ public class WorldTests
         PlayerLoop.RunFrames(2);
         Assert.InRange(Vector3.Dot(view.position - start, view.forward), 1f, 1000f);
         Assert.Equal(car, race.userCar.transform.position);
+        Assert.Equal(view.position, Camera.main.transform.position);
+        Assert.Equal(view.rotation, Camera.main.transform.rotation);
 
         MenuOwner.Get<UIFreeDroneCameraContext>().NavCancel();
         Assert.IsType<UIInGameMenuContext>(MenuOwner.topContext);
@@ -309,10 +342,13 @@ public class WorldTests
         MenuOwner.Get<UIInGameMenuContext>().OnResumeClick();
         Assert.Same(race, States.current);
         Assert.False(GameManager.instance.gamePaused);
+        PlayerLoop.RunFrames(2);
+        Assert.True(Vector3.Dot(Camera.main.transform.position - car, race.userCar.transform.forward) < -3f);
     }
 
-    // J30: the rear-view mirror renders the view behind the car into its panel; its resize handle grows the panel
-    // (kept inside the window), and its size and place are kept after a restart
+    // J30: the rear-view mirror renders the view behind the car into its panel; dragging its resize handle grows the
+    // panel (kept inside the window) and its picture, and the size and place are kept after a restart (training's HUD
+    // has the mirror too)
     [Fact]
     public void RearviewMirrorIsResizedAndKeptAfterRestart()
     {
@@ -329,22 +365,20 @@ public class WorldTests
         var handle = mirror.GetComponentInChildren<ResizePanel>();
         handle.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(500f, 500f) });
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(600f, 450f) });
-        mirror.OnResizeOrMoveMirror();
         Assert.Equal(size + new Vector2(100f, 50f), panel.sizeDelta);
         Assert.Equal((int)panel.rect.width, view.targetTexture.width);
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(90000f, -90000f) });
-        mirror.OnResizeOrMoveMirror();
         Rect window = ((RectTransform)panel.parent).rect;
         Assert.Equal(window.size, panel.sizeDelta);
         handle.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(700f, 400f) });
-        mirror.OnResizeOrMoveMirror();
-        mirror.SaveInfo();
+        handle.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(700f, 400f) });
         size = panel.sizeDelta;
         Vector3 place = panel.localPosition;
         ExitToTheMainMenu();
 
-        StartRace(folder);
-        panel = (RectTransform)GameSession.owner.Get<UIRaceDriftModeContext>().rearviewMirror.transform;
+        StartRace(folder, true);
+        PlayerLoop.RunFrames(1);
+        panel = (RectTransform)GameSession.owner.Get<UIRaceFreerideModeContext>().rearviewMirror.transform;
         Assert.Equal(size, panel.sizeDelta);
         Assert.Equal(place, panel.localPosition);
     }
