@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using Binding;
 using DB;
 using GameInput;
 using Rewired;
@@ -70,8 +72,8 @@ public class RaceTests
     }
 
     // J17: the countdown counts 3-2-1-go with its sounds, the race HUD comes with its widgets on the player's car,
-    // the pedal overlay follows the car's pedals (what the player holds with r_input 11), and driving back along the
-    // track shows the wrong-way warning
+    // the pedal overlay and the rev gauge follow the car's pedals and revs (what the player holds with r_input 11),
+    // and driving back along the track shows the wrong-way warning
     [Fact]
     public void RaceHudCountsDownAndFollowsTheCar()
     {
@@ -93,6 +95,7 @@ public class RaceTests
         keys.SetKey(KeyboardKeyCode.UpArrow, true);
         PlayerLoop.RunFrames(30);
         Assert.Equal(1f, overlay.accel.value);
+        Assert.InRange(Private<FloatProperty>(hud.speedometr, "m_speedFill").value, 0.1f, 0.75f);
         keys.SetKey(KeyboardKeyCode.UpArrow, false);
         keys.SetKey(KeyboardKeyCode.DownArrow, true);
         PlayerLoop.RunFrames(60);
@@ -296,6 +299,11 @@ public class RaceTests
         Assert.True(GameSession.RunUntil(() => States.current is GarageGUIState && GameSession.owner.topContext is UIMainMenuContext));
         Assert.Null(race.userCar);
         Assert.Null(SceneLoadController.current);
+    }
+
+    private static T Private<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
     private static void Buy()

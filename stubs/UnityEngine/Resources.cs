@@ -92,6 +92,8 @@ namespace UnityEngine
                     AddCompanions(path, prefab);
                     ApplyPrefabData(path, prefab);
                 }
+                else if (asset is Component component)
+                    ApplyPrefabData(path, component.gameObject);
                 s_placeholders[key] = asset;
             }
             return asset;
