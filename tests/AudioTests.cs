@@ -35,8 +35,8 @@ public class AudioTests
         Assert.Equal(physics.rpm, Parameter(EventOf(car, engine), "RPM"), 1);
     }
 
-    // J36: a click plays the UI click event at the sound volume of the settings (volume 0 mutes it); the menu
-    // music plays at the music volume
+    // J36: a click plays the UI click event at the sound volume of the settings (volume 0 mutes it), and so does
+    // the car's engine in a race; the menu music plays at the music volume
     [Fact]
     public void ClickAndMusicPlayAtTheSettingsVolumes()
     {
@@ -61,6 +61,13 @@ public class AudioTests
         PlayerLoop.RunFrames(1);
         music.getVolume(out volume);
         Assert.Equal(0f, volume, 5);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, true);
+        PlayerLoop.RunFrames(2);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, false);
+        RaceCar car = StartTraining();
+        EventOf(car, "event:/GameEvents/Cars/" + car.metaInfo.name + "/Engine").getVolume(out volume, out float engineVolume);
+        Assert.Equal(0f, engineVolume, 5);
     }
 
     // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint

@@ -185,7 +185,12 @@ namespace FMOD.Studio
         private readonly Dictionary<string, EventDescriptionState> m_events = new Dictionary<string, EventDescriptionState>(global::System.StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, BusState> m_buses = new Dictionary<string, BusState>(global::System.StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<global::System.Guid, string> m_pathsById = new Dictionary<global::System.Guid, string>();
-        private readonly Dictionary<string, string> m_routes = new Dictionary<string, string>(global::System.StringComparer.OrdinalIgnoreCase);
+        // the game's banks route the car and surface events into the FX bus
+        private readonly Dictionary<string, string> m_routes = new Dictionary<string, string>(global::System.StringComparer.OrdinalIgnoreCase)
+        {
+            { "event:/GameEvents/", "bus:/FX" },
+            { "event:/Surfaces/", "bus:/FX" },
+        };
         private HashSet<string> m_knownEvents;
         private uint m_nextParameterId;
 
