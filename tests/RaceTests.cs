@@ -227,10 +227,13 @@ public class RaceTests
         loading.OnContinueClick();
         Assert.True(GameSession.RunUntil(() => race.contextOwner.IsActive<UIXDSPreCombatContext>()));
         PlayerLoop.RunFrames(5);
-        race.contextOwner.Get<UICarsCatalogContext>().SelectFocusedCar();
         race.contextOwner.Get<UIXDSPreCombatContext>().OnContinueClick();
         var wheels = race.contextOwner.Get<UIXDSPreCombatWheelsContext>();
         Assert.True(wheels.isActive);
+        wheels.rearWheelsSlider.slider.value = 150000f;
+        var desc = new PelvaLix.CarDesc();
+        race.userCar.pelvaLix.GetCarDesc(ref desc);
+        Assert.Equal(150000f, desc.rearTyre.pressure);
         ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.UpArrow, true);
         wheels.OnContinueClick();
         Assert.True(race.userCar.lockState);
