@@ -238,6 +238,17 @@ public class PlayerCarFactory
 			UnityEngine.Object.Instantiate(prefab, car.transform, false).name = type.Name;
 		}
 		car.GetComponentInChildren<TireSmokeGpuEmitter>().Init(car);
+		// the exhaust smokes at the pipe under the rear bumper
+		car.GetComponentInChildren<ExhaustSmoke>().transform.localPosition = new Vector3(0.4f, 0.3f, -car.lengthRear);
+		// the headlights' flares, left and right at the front, shine while the headlights are on
+		var flareData = Resources.Load<SingleFlareData>(string.Format(EFFECT_PREFAB_TEMPLATE, nameof(Flare)));
+		foreach (float x in new[] { -0.65f, 0.65f })
+		{
+			var flare = new GameObject(nameof(Flare)).AddComponent<Flare>();
+			flare.transform.SetParent(car.flares.flares.transform, false);
+			flare.transform.localPosition = new Vector3(x, 0.65f, car.lengthFront);
+			flare.FlareData = flareData;
+		}
 	}
 
 	// the car's object: physics, model with wheels, engine root, driver, headlights

@@ -70,7 +70,8 @@ public class AudioTests
         Assert.Equal(0f, engineVolume, 5);
     }
 
-    // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint
+    // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint; the
+    // exhaust smokes more with the throttle; the headlights key lights the headlights' flares
     [Fact]
     public void TyreSmokeFollowsWheelSlipInTheSmokeColour()
     {
@@ -83,13 +84,22 @@ public class AudioTests
 
         PlayerLoop.RunFrames(30);
         Assert.Empty(WheelSmokeGpuSimulation.particles);
+        ParticleSystem exhaust = car.GetComponentInChildren<ExhaustSmoke>().GetComponentInChildren<ParticleSystem>();
+        float idle = exhaust.emission.rateOverTime.constant;
         SetPedals(true, brake: false);
         PlayerLoop.RunFrames(40);
+        Assert.True(exhaust.emission.rateOverTime.constant > idle && car.transform.InverseTransformPoint(exhaust.transform.position).z < -1f);
         SetPedals(false);
         Assert.NotEmpty(WheelSmokeGpuSimulation.particles);
         Assert.All(WheelSmokeGpuSimulation.particles, p => Assert.Equal(0x0000FFu, p.color & 0xFFFFFFu));
         PlayerLoop.RunFrames(400);
         Assert.Empty(WheelSmokeGpuSimulation.particles);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.R, true);
+        PlayerLoop.RunFrames(2);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.R, false);
+        Flare[] flares = car.GetComponentsInChildren<Flare>();
+        Assert.Equal(2, flares.Count(f => f.FlareData != null && f.GetComponent<MeshRenderer>().enabled));
     }
 
     // the shortest way into a race: Training from the main menu, its first track, past the loading screen
