@@ -35,8 +35,8 @@ public class AudioTests
         Assert.Equal(physics.rpm, Parameter(EventOf(car, engine), "RPM"), 1);
     }
 
-    // J36: a click plays the UI click event at the sound volume of the settings (volume 0 mutes it); the menu
-    // music plays at the music volume
+    // J36: a click plays the UI click event at the sound volume of the settings (volume 0 mutes it), and so does
+    // the car's engine in a race; the menu music plays at the music volume
     [Fact]
     public void ClickAndMusicPlayAtTheSettingsVolumes()
     {
@@ -61,9 +61,17 @@ public class AudioTests
         PlayerLoop.RunFrames(1);
         music.getVolume(out volume);
         Assert.Equal(0f, volume, 5);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, true);
+        PlayerLoop.RunFrames(2);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, false);
+        RaceCar car = StartTraining();
+        EventOf(car, "event:/GameEvents/Cars/" + car.metaInfo.name + "/Engine").getVolume(out volume, out float engineVolume);
+        Assert.Equal(0f, engineVolume, 5);
     }
 
-    // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint
+    // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint; the
+    // exhaust smokes more with the throttle; the headlights key lights the headlights' flares
     [Fact]
     public void TyreSmokeFollowsWheelSlipInTheSmokeColour()
     {
@@ -76,13 +84,22 @@ public class AudioTests
 
         PlayerLoop.RunFrames(30);
         Assert.Empty(WheelSmokeGpuSimulation.particles);
+        ParticleSystem exhaust = car.GetComponentInChildren<ExhaustSmoke>().GetComponentInChildren<ParticleSystem>();
+        float idle = exhaust.emission.rateOverTime.constant;
         SetPedals(true, brake: false);
         PlayerLoop.RunFrames(40);
+        Assert.True(exhaust.emission.rateOverTime.constant > idle && car.transform.InverseTransformPoint(exhaust.transform.position).z < -1f);
         SetPedals(false);
         Assert.NotEmpty(WheelSmokeGpuSimulation.particles);
         Assert.All(WheelSmokeGpuSimulation.particles, p => Assert.Equal(0x0000FFu, p.color & 0xFFFFFFu));
         PlayerLoop.RunFrames(400);
         Assert.Empty(WheelSmokeGpuSimulation.particles);
+
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.R, true);
+        PlayerLoop.RunFrames(2);
+        ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.R, false);
+        Flare[] flares = car.GetComponentsInChildren<Flare>();
+        Assert.Equal(2, flares.Count(f => f.FlareData != null && f.GetComponent<MeshRenderer>().enabled));
     }
 
     // the shortest way into a race: Training from the main menu, its first track, past the loading screen
