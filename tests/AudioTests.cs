@@ -62,6 +62,7 @@ public class AudioTests
         music.getVolume(out volume);
         Assert.Equal(0f, volume, 5);
 
+        GameSession.WaitForStartScreen();
         ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, true);
         PlayerLoop.RunFrames(2);
         ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.Escape, false);
