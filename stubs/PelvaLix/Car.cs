@@ -2,7 +2,8 @@
 // and its inputs, moves its transform (and its Rigidbody's velocities) by the velocity and angular velocity it has
 // each fixed step, and a plain deterministic rule turns the inputs into the next velocities (engine torque through
 // the gear pushes it forward up to what the tyres take, brakes slow it, steering yaws it in proportion to speed,
-// grip pulls the sideways slide back). Rpm, wheel spin, slip, ground contact and drift angle follow from that.
+// grip pulls the sideways slide back, counter-steer holds it). Rpm, wheel spin, slip, ground contact and drift angle
+// follow from that.
 using UnityEngine;
 
 namespace PelvaLix
@@ -28,6 +29,10 @@ namespace PelvaLix
         const float kCrankRPM = 250f;
         // speed below which the car has no drift angle or slip angles, m/s
         const float kMinSlipSpeed = 0.5f;
+        // slide angle (degrees) beyond which counter-steered front wheels roll on their own line, and how far past
+        // the motion they may point before they turn the car back
+        const float kCounterSteerSlide = 5f;
+        const float kCounterSteerSlack = 10f;
 
         static readonly WheelIndex[] s_wheelOrder = { WheelIndex.FrontLeft, WheelIndex.FrontRight, WheelIndex.RearLeft, WheelIndex.RearRight };
 
@@ -761,14 +766,22 @@ namespace PelvaLix
 
             float latGripFront = gripFront * kGravity;
             float latGripRear = gripRear * kGravity * (1f - 0.7f * m_handbrake) * (m_wheelsSpinning && m_desc.gearType != GearType.FRONT ? 0.5f : 1f);
-            float vlNew = Mathf.MoveTowards(vl, 0f, (latGripFront + latGripRear) * 0.5f * dt);
+            // a slide counter-steered (the front wheels turned to the side the car slides to): the front wheels roll
+            // on their own line, so they carry the car where they point (the rear still pulls the slide back) and turn
+            // it back only when they point well past the motion
+            float steerAngle = m_steer * m_desc.maxSteerAngle;
+            float slideAngle = Mathf.Atan2(vl, Mathf.Max(Mathf.Abs(vfNew), kMinSlipSpeed)) * Mathf.Rad2Deg;
+            bool counterSteer = vl * steerAngle > 0f && Mathf.Abs(slideAngle) > kCounterSteerSlide;
+            float vlNew = counterSteer
+                ? Mathf.MoveTowards(Mathf.MoveTowards(vl, 0f, latGripRear * 0.5f * dt), vfNew * Mathf.Tan(steerAngle * Mathf.Deg2Rad), latGripFront * 0.5f * dt)
+                : Mathf.MoveTowards(vl, 0f, (latGripFront + latGripRear) * 0.5f * dt);
             float vuNew = Mathf.MoveTowards(vu, 0f, kGravity * dt);
 
             // yaw: what the steering geometry asks, no more than the front tyres can turn the car (more when the
             // rear lets go)
-            float steerAngle = m_steer * m_desc.maxSteerAngle;
             float rearLoss = Mathf.Clamp01(1f - latGripRear / Mathf.Max(0.01f, latGripFront));
-            float geometricYaw = vfNew * Mathf.Tan(steerAngle * Mathf.Deg2Rad) / WheelBase();
+            float frontAngle = counterSteer ? Mathf.Sign(steerAngle) * Mathf.Max(0f, Mathf.Abs(steerAngle) - Mathf.Abs(slideAngle) - kCounterSteerSlack) : steerAngle;
+            float geometricYaw = vfNew * Mathf.Tan(frontAngle * Mathf.Deg2Rad) / WheelBase();
             float yawLimit = latGripFront / Mathf.Max(Mathf.Abs(vfNew), 3f) * (1f + 2f * rearLoss);
             float targetYaw = Mathf.Clamp(geometricYaw, -yawLimit, yawLimit);
             float yawNew = Mathf.MoveTowards(yaw, targetYaw, 6f * Mathf.Max(gripFront, 0.2f) * dt);
