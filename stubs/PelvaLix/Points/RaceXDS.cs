@@ -15,7 +15,7 @@ namespace PelvaLix.Points
         // the points the sector is worth, and the weight of its side changes
         public float max_scores;
         public float side_change_factor;
-        // time-averaged quality 0..1, and the points it gives (mid_score * max_scores)
+        // time-averaged quality 0..FullQuality, and the points it gives (mid_score * max_scores)
         public float mid_score;
         public float scores;
         // time spent in the sector, and of it, time spent drifting
@@ -64,6 +64,8 @@ namespace PelvaLix.Points
         // below this angle (degrees) the car is not drifting; quality is full at FullQualityAngle
         public const float MinDriftAngle = 10f;
         public const float FullQualityAngle = 40f;
+        // the quality of a perfect drift: the judge's full mark (DriftControllerXDS.MaxDist)
+        public const float FullQuality = 100f;
         // the first sector needs a drift of at least this angle to count as initiated
         public const float InitiationAngle = 20f;
         // a side change is counted when the angle goes past this on the other side
@@ -192,7 +194,7 @@ namespace PelvaLix.Points
                 if (inSector)
                 {
                     sRaceXDS_DriftSector sector = m_sectors[current];
-                    float quality = drifting ? Mathf.Clamp01(absAngle / FullQualityAngle) * m_factor : 0f;
+                    float quality = drifting ? Mathf.Clamp01(absAngle / FullQualityAngle) * FullQuality * m_factor : 0f;
                     float total = sector.total_time + dt;
                     sector.mid_score = (sector.mid_score * sector.total_time + quality * dt) / total;
                     sector.total_time = total;
