@@ -211,9 +211,11 @@ public class RaceTests
 
     // J21: XDS from the main menu: the judged configuration of the track, the car and its tyre pressures before the
     // run, the launch after the countdown; a run that does not drift loses its sector and is disqualified, the banner
-    // gives the reason and the results follow
+    // gives the reason and the results follow; the retried run, held in a slide from the first sector to the last, is
+    // judged in every sector, its results go on to the second run behind the first one's ghost, and the pair pays
+    // the configuration's reward
     [Fact]
-    public void XdsRunWithoutDriftLosesItsSectorAndShowsTheResults()
+    public void XdsRunsAreJudgedAndACleanPairPaysTheReward()
     {
         OpenTracks(menu => menu.GoToXDS()).OnSelect();
         PlayerLoop.RunFrames(2);
@@ -225,11 +227,7 @@ public class RaceTests
         var loading = race.contextOwner.Get<UILoadingScreenContext>();
         Assert.True(GameSession.RunUntil(() => loading.loaded.value));
         loading.OnContinueClick();
-        Assert.True(GameSession.RunUntil(() => race.contextOwner.IsActive<UIXDSPreCombatContext>()));
-        PlayerLoop.RunFrames(5);
-        race.contextOwner.Get<UIXDSPreCombatContext>().OnContinueClick();
-        var wheels = race.contextOwner.Get<UIXDSPreCombatWheelsContext>();
-        Assert.True(wheels.isActive);
+        UIXDSPreCombatWheelsContext wheels = ChooseXdsCar(race);
         wheels.rearWheelsSlider.slider.value = 150000f;
         var desc = new PelvaLix.CarDesc();
         race.userCar.pelvaLix.GetCarDesc(ref desc);
@@ -247,6 +245,27 @@ public class RaceTests
         var results = (UIXDSPostCombatContext)race.contextOwner.topContext;
         Assert.False(results.isContinueAllowed.value);
         Assert.Equal("75.00", results.totalResult.value);
+
+        results.OnRetryClick();
+        ChooseXdsCar(race).OnContinueClick();
+        Assert.True(GameSession.RunUntil(() => !race.userCar.lockState, 300));
+        DriftLeft(race, 60f);
+        DriftControllerXDS judge = UIXDSInfoContext.instance.controller;
+        Assert.Equal(SyncMultiplayer.DisqualifyReason.Unknown, race.disqualifyReason);
+        Assert.All(judge.sectors.Take(4), s => Assert.InRange(s.GetFinalScores(), 5f, 25f));
+        Assert.True(GameSession.RunUntil(() => race.contextOwner.topContext is UIXDSPostCombatContext, 400));
+        GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+        int coins = prefs.money.coins;
+        ((UIXDSPostCombatContext)race.contextOwner.topContext).OnContinueClick();
+        ChooseXdsCar(race).OnContinueClick();
+        Assert.True(GameSession.RunUntil(() => !race.userCar.lockState, 300));
+        Assert.NotNull(judge.tandemLeader);
+        DriftLeft(race, 56f);
+        Assert.Equal(SyncMultiplayer.DisqualifyReason.Unknown, race.disqualifyReason);
+        Assert.True(GameSession.RunUntil(() => race.contextOwner.topContext is UIXDSPostCombatContext, 400));
+        int reward = prefs.globals.lastMetaConfig.GetRewardFor(RaceMode.XDS, race.firstResult + judge.score).coinsReward;
+        Assert.True(reward > 0);
+        Assert.Equal(coins + reward, prefs.money.coins);
     }
 
     // J23: finishing the laps shows the results, pays the coins and the experience of the race, and the best
@@ -344,6 +363,57 @@ public class RaceTests
         loading.OnContinueClick();
         Assert.True(GameSession.RunUntil(() => race.isRaceRunning));
         return race;
+    }
+
+    // the car choice before an XDS run, then the tyre screen once the car is there
+    private static UIXDSPreCombatWheelsContext ChooseXdsCar(XDSRaceModeState race)
+    {
+        Assert.True(GameSession.RunUntil(() => race.contextOwner.IsActive<UIXDSPreCombatContext>()));
+        PlayerLoop.RunFrames(5);
+        race.contextOwner.Get<UIXDSPreCombatContext>().OnContinueClick();
+        var wheels = race.contextOwner.Get<UIXDSPreCombatWheelsContext>();
+        Assert.True(wheels.isActive);
+        Assert.True(GameSession.RunUntil(() => race.userCar.IsVisualLoaded));
+        return wheels;
+    }
+
+    // holds the keys a drifter would to slide the car to the left round the track, towards a line 2 m right of the
+    // centre line, at about the given speed: Left swings the tail out and turns the car, counter-steer (Right, a little
+    // past the slide) opens the slide and letting go closes it, which steers the slide's path; the start and the
+    // finish are driven on the line
+    private static void DriftLeft(BaseRaceModeState race, float kmh)
+    {
+        Keyboard keys = ReInput.controllers.Keyboard;
+        var line = TrackLayout.Track.instance.centerLine;
+        for (int i = 0; i < 4000 && !race.isRaceEnded; i += 2)
+        {
+            PelvaLix.Car car = race.userCar.pelvaLix;
+            Transform transform = car.transform;
+            line.ProjectPoint(transform.position, out float along, out float _);
+            line.SamplePoint(Mathf.Repeat(along + 18f, line.length), out Vector3 target, out Vector3 direction);
+            target += Vector3.Cross(Vector3.up, direction.normalized) * 2f;
+            if (along < 20f || along > 440f)
+            {
+                float side = transform.InverseTransformPoint(target).x;
+                keys.SetKey(KeyboardKeyCode.RightArrow, side > 0.5f);
+                keys.SetKey(KeyboardKeyCode.LeftArrow, side < -0.5f);
+                keys.SetKey(KeyboardKeyCode.UpArrow, car.speedKMH < 50f);
+            }
+            else
+            {
+                // the slide angle that would carry the car towards the target
+                Vector3 toTarget = target - transform.position;
+                float wanted = Mathf.DeltaAngle(transform.eulerAngles.y, Mathf.Atan2(toTarget.x, toTarget.z) * Mathf.Rad2Deg);
+                bool left = wanted < 24f;
+                keys.SetKey(KeyboardKeyCode.LeftArrow, left);
+                keys.SetKey(KeyboardKeyCode.RightArrow, !left && car.driftAngle < wanted && car.GetSteer() * 35f < car.driftAngle + 6f);
+                keys.SetKey(KeyboardKeyCode.UpArrow, car.speedKMH < kmh);
+            }
+            PlayerLoop.RunFrames(2);
+        }
+        keys.SetKey(KeyboardKeyCode.RightArrow, false);
+        keys.SetKey(KeyboardKeyCode.LeftArrow, false);
+        keys.SetKey(KeyboardKeyCode.UpArrow, false);
     }
 
     // holds the keys a player would to follow the track's centre line at about the given speed
