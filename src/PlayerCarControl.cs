@@ -199,8 +199,13 @@ public class PlayerCarControl : MonoBehaviour
 		}
 	}
 
+	// the car's pedals and steering, and the wheel's pull on the player's hands
 	private void ReleaseInputs()
 	{
+		if (m_forceFeedback != null)
+		{
+			m_forceFeedback.SetConstantForce(0f);
+		}
 		if (car == null || car.pelvaLix == null)
 		{
 			return;

@@ -199,7 +199,7 @@ public class SettingsTests
     }
 
     // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it;
-    // leaving the race stops it
+    // the pause menu and leaving the race stop it
     [Fact]
     public void ForceFeedbackReachesTheWheelWhileDriving()
     {
@@ -234,6 +234,8 @@ public class SettingsTests
             Assert.InRange(feedback.forceOutput / align, 0.5f * InputManager.settings.Params.wheelParams.forceFeedback, 1f);
 
             Tap(KeyboardKeyCode.Escape);
+            PlayerLoop.RunFrames(10);
+            Assert.Equal(0f, feedback.forceOutput);
             ((UIInGameMenuContext)GameSession.owner.topContext).OnExitToTheGarageClick();
             Assert.True(GameSession.RunUntil(() => States.current is GarageGUIState));
             PlayerLoop.RunFrames(10);
