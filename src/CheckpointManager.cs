@@ -227,8 +227,8 @@ public class CheckpointManager : MonoBehaviour
 
 		if (!progress.started)
 		{
-			// the start line is crossed forwards
-			if (before < 0f && before + step >= 0f && step < MAX_STEP_DISTANCE)
+			// the start line is crossed forwards (a car exactly on the line is still before it)
+			if (before <= 0f && before + step > 0f && step < MAX_STEP_DISTANCE)
 			{
 				progress.started = true;
 				progress.startTime = Time.time;

@@ -243,7 +243,12 @@ public class RaceTests
     [Fact]
     public void XdsRunsAreJudgedAndACleanPairPaysTheReward()
     {
-        OpenTracks(menu => menu.GoToXDS()).OnSelect();
+        // Red Ring, bought: its start line sits on a corner point of the closed centre line
+        TrackSubItem redRing = OpenTracks(menu => menu.GoToXDS()).tracksList.items.SelectMany(i => i.subItems).First(s => s != null && s.track.scene == "RedRing");
+        redRing.OnDoubleClick();
+        Buy();
+        redRing.OnClick();
+        redRing.OnDoubleClick();
         PlayerLoop.RunFrames(2);
         var configs = (UISelectorTrackMetaConfigContext)GameSession.owner.topContext;
         Assert.Equal("Judged", configs.configName.value);
@@ -266,11 +271,11 @@ public class RaceTests
         Drive(race, 1200, 60);
         Assert.True(race.isRaceEnded);
         Assert.Equal(SyncMultiplayer.DisqualifyReason.NoDrift, race.disqualifyReason);
-        Assert.Equal(75f, UIXDSInfoContext.instance.scores);
+        Assert.Equal(600f / 7f, UIXDSInfoContext.instance.scores, 3);
         Assert.True(GameSession.RunUntil(() => race.contextOwner.topContext is UIXDSPostCombatContext, 400));
         var results = (UIXDSPostCombatContext)race.contextOwner.topContext;
         Assert.False(results.isContinueAllowed.value);
-        Assert.Equal("75.00", results.totalResult.value);
+        Assert.Equal("85.71", results.totalResult.value);
 
         results.OnRetryClick();
         ChooseXdsCar(race).OnContinueClick();
@@ -278,7 +283,7 @@ public class RaceTests
         DriftLeft(race, 60f);
         DriftControllerXDS judge = UIXDSInfoContext.instance.controller;
         Assert.Equal(SyncMultiplayer.DisqualifyReason.Unknown, race.disqualifyReason);
-        Assert.All(judge.sectors.Take(4), s => Assert.InRange(s.GetFinalScores(), 5f, 25f));
+        Assert.All(judge.sectors.Take(5), s => Assert.InRange(s.GetFinalScores(), 5f, 30f));
         Assert.True(GameSession.RunUntil(() => race.contextOwner.topContext is UIXDSPostCombatContext, 400));
         GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
         int coins = prefs.money.coins;
@@ -418,7 +423,7 @@ public class RaceTests
             line.ProjectPoint(transform.position, out float along, out float _);
             line.SamplePoint(Mathf.Repeat(along + 18f, line.length), out Vector3 target, out Vector3 direction);
             target += Vector3.Cross(Vector3.up, direction.normalized) * 2f;
-            if (along < 20f || along > 440f)
+            if (along < 20f || along > line.length - 8f)
             {
                 float side = transform.InverseTransformPoint(target).x;
                 keys.SetKey(KeyboardKeyCode.RightArrow, side > 0.5f);
@@ -430,7 +435,7 @@ public class RaceTests
                 // the slide angle that would carry the car towards the target
                 Vector3 toTarget = target - transform.position;
                 float wanted = Mathf.DeltaAngle(transform.eulerAngles.y, Mathf.Atan2(toTarget.x, toTarget.z) * Mathf.Rad2Deg);
-                bool left = wanted < 24f;
+                bool left = wanted < 35f;
                 keys.SetKey(KeyboardKeyCode.LeftArrow, left);
                 keys.SetKey(KeyboardKeyCode.RightArrow, !left && car.driftAngle < wanted && car.GetSteer() * 35f < car.driftAngle + 6f);
                 keys.SetKey(KeyboardKeyCode.UpArrow, car.speedKMH < kmh);
