@@ -12,6 +12,16 @@ public class DirectInputFeedback : WheelFeedbackBase
 		return true;
 	}
 
+	// the console's "ffb_force" is the force's strength in percent; 0 leaves the settings' force
+	protected override float gain
+	{
+		get
+		{
+			int force = GameConsole.Int["ffb_force"];
+			return force > 0 ? force / 100f : base.gain;
+		}
+	}
+
 	// false when the wheel's rotation range must be set in its own driver (the game asks for a calibration)
 	public bool IsWheelAngleRangeSupported()
 	{

@@ -77,7 +77,7 @@ public abstract class WheelFeedbackBase : IForceFeedbackSystem
 		m_enabled = false;
 	}
 
-	private static float gain
+	protected virtual float gain
 	{
 		get { return InputManager.settings.Params.wheelParams.forceFeedback; }
 	}

@@ -206,13 +206,15 @@ public class SettingsTests
         GameSession.Boot(GameSession.NewDataFolder());
         var support = Object.FindObjectOfType<WheelForceFeedbackSupport>();
         string[] axes = { "Wheel", "Accelerator", "Brake", "Clutch" };
-        var thrustmaster = ReInput.AddJoystick("Thrustmaster T300 Racing Wheel", new[] { "Button 1" }, axes, "044f-b66e");
-        Assert.IsType<DirectInputFeedback>(support.currentFeedbackSystem);
-        ReInput.RemoveJoystick(thrustmaster);
-        var wheel = ReInput.AddJoystick("Logitech G29 Driving Force Racing Wheel", new[] { "Button 1" }, axes, "046d-c24f");
+        var logitech = ReInput.AddJoystick("Logitech G29 Driving Force Racing Wheel", new[] { "Button 1" }, axes, "046d-c24f");
+        Assert.IsType<LogitechFeedback>(support.currentFeedbackSystem);
+        ReInput.RemoveJoystick(logitech);
+        var wheel = ReInput.AddJoystick("Thrustmaster T300 Racing Wheel", new[] { "Button 1" }, axes, "044f-b66e");
         try
         {
-            var feedback = Assert.IsType<LogitechFeedback>(support.currentFeedbackSystem);
+            // the DirectInput force's strength in percent, from the console (the settings' force is 0.8)
+            GameConsole.UserCommand("ffb_force 30");
+            var feedback = Assert.IsType<DirectInputFeedback>(support.currentFeedbackSystem);
             Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
             ((UIMainMenuContext)GameSession.owner.topContext).GoToDriftRaces();
             PlayerLoop.RunFrames(2);
@@ -231,7 +233,7 @@ public class SettingsTests
 
             float align = race.userCar.pelvaLix.steerAlignMom;
             Assert.NotEqual(0f, align);
-            Assert.InRange(feedback.forceOutput / align, 0.5f * InputManager.settings.Params.wheelParams.forceFeedback, 1f);
+            Assert.InRange(feedback.forceOutput / align, 0.15f, 0.3f);
 
             Tap(KeyboardKeyCode.Escape);
             PlayerLoop.RunFrames(10);
@@ -243,6 +245,7 @@ public class SettingsTests
         }
         finally
         {
+            GameConsole.UserCommand("ffb_force 0");
             ReInput.RemoveJoystick(wheel);
         }
     }
