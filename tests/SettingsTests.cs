@@ -198,8 +198,8 @@ public class SettingsTests
         Assert.Equal(held, list.selectedIndex);
     }
 
-    // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it;
-    // the pause menu and leaving the race stop it
+    // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it,
+    // at the console's ffb_force strength on DirectInput; the pause menu and leaving the race stop it
     [Fact]
     public void ForceFeedbackReachesTheWheelWhileDriving()
     {
