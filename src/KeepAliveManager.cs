@@ -69,13 +69,14 @@ public class KeepAliveManager : MonoBehaviour
 		m_instance = this;
 		DontDestroyOnLoad(gameObject);
 
-		// the console vars kept in game.cfg, before the game reads them (its commands run at the engine start)
-		GameConsole.PreLoad();
-
 		// the overlay starts with the game (again when a quit has shut it down)
 		if (!Overlay.IsReady() || !SteamClient.IsValid)
 			Overlay.Create();
 		BasePrefsModel.InitSaveSystem();
+
+		// the console vars kept in game.cfg, the save system's (RestoreBackup) among them, before the game reads them
+		// (its commands run at the engine start)
+		GameConsole.PreLoad();
 	}
 
 	private void Update()

@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DI;
@@ -50,11 +52,13 @@ public class SaveTests
         Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
     }
 
-    // J45: the backups made from the console are listed, and restoring one by its name brings back the values it holds
+    // J45: the backups made from the console are listed, and restoring one by its name brings back the values it holds;
+    // the console keeps the restore at quit, and the next start of the game restores that backup again
     [Fact]
     public void ConsoleBackupRestoresItsValues()
     {
-        GameSession.Boot(GameSession.NewDataFolder());
+        string folder = GameSession.NewDataFolder();
+        GameSession.Boot(folder);
         GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
         int coins = prefs.money.coins + 100;
         prefs.money.coins = coins;
@@ -73,5 +77,31 @@ public class SaveTests
         Assert.Equal(coins, prefs.money.coins);
         GameConsole.UserCommand("RestoreBackup after");
         Assert.Equal(coins + 400, prefs.money.coins);
+
+        GameConsole.UserCommand("Quit");
+        PlayerLoop.RunFrames(1);
+        StartGameProcess(folder);
+        GameSession.Boot(folder);
+        Assert.Equal(coins + 400, DependencyInjector.Resolve<GamePrefs>().money.coins);
+    }
+
+    // the game started again as a new process on the data folder, as the player starts it; its input ends (it quits)
+    // once it has started, when the console's saved commands have run
+    static void StartGameProcess(string folder)
+    {
+        var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true
+        };
+        info.Environment["GAME_DATA_DIR"] = folder;
+        using Process game = Process.Start(info);
+        string line;
+        while ((line = game.StandardOutput.ReadLine()) != null && !line.Contains("Game data:"))
+        {
+        }
+        game.StandardInput.Close();
+        game.StandardOutput.ReadToEnd();
+        Assert.True(game.WaitForExit(60000));
     }
 }
