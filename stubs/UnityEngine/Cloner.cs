@@ -175,6 +175,12 @@ namespace UnityEngine
                 copy = result;
                 return true;
             }
+            if (value is KeyValuePair<Object, string> binding)
+            {
+                // a slider's bound property (a component and its field's name) is the clone's component's own
+                copy = new KeyValuePair<Object, string>(binding.Key != null && map.TryGetValue(binding.Key, out object mapped) ? (Object)mapped : binding.Key, binding.Value);
+                return true;
+            }
             if (type.IsValueType)
                 return true;
             if (typeof(Events.UnityEventBase).IsAssignableFrom(type))

@@ -148,7 +148,7 @@ namespace UnityEngine
                             field.SetValue(target, value);
                         }
                         if (value is Events.UnityEventBase unityEvent && target is Component owner)
-                            ConnectCalls(unityEvent, field.DeclaringType.FullName + "." + field.Name, owner);
+                            unityEvent.persistentCalls.AddRange(Connections(field.DeclaringType.FullName + "." + field.Name, owner));
                         else if (value != null)
                             FillBlanks(value, parent, nesting, true);
                         continue;
@@ -162,6 +162,8 @@ namespace UnityEngine
                     if (holder != null)
                         AddCompanions(field.DeclaringType.FullName + "." + field.Name, holder);
                     field.SetValue(target, blank);
+                    if (blank is UI.Slider slider)
+                        slider.m_binding = Connections(field.DeclaringType.FullName + "." + field.Name + ".value", slider).FirstOrDefault();
                     // a link to another of its own kind (a neighbour) stays a plain blank: no chain of them
                     if (blank is Component component && !(component is Transform) && nesting < MaxNesting && !component.GetType().IsInstanceOfType(target))
                         FillBlanks(component, component.transform, nesting + 1);
@@ -169,20 +171,17 @@ namespace UnityEngine
             }
         }
 
-        // the calls the prefab connects to an event of a component ("Type.field = Type.Method"): the public method of the
-        // component of that type on the object or a parent
-        static void ConnectCalls(Events.UnityEventBase unityEvent, string key, Component owner)
+        // what the prefab connects to an event or a slider's value of a component ("Type.field = Type.Method" or
+        // "Type.field.value = Type.property"): that member of the component of that type on the object or a parent
+        static IEnumerable<KeyValuePair<Object, string>> Connections(string key, Component owner)
         {
-            string[] names = Companions(key);
-            if (names == null)
-                return;
-            foreach (string name in names)
+            foreach (string name in Companions(key) ?? new string[0])
             {
                 int dot = name.LastIndexOf('.');
                 Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name.Substring(0, dot))).FirstOrDefault(t => t != null);
                 Component target = owner.GetComponentsInParent<Component>(true).FirstOrDefault(c => type != null && type.IsInstanceOfType(c));
                 if (target != null)
-                    unityEvent.persistentCalls.Add(new KeyValuePair<Object, string>(target, name.Substring(dot + 1)));
+                    yield return new KeyValuePair<Object, string>(target, name.Substring(dot + 1));
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity UI (UnityEngine.UI) controls: Selectable, Button, Toggle, ToggleGroup, Slider and Scrollbar hold their values and raise their events as a click or an edit would; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -265,6 +266,22 @@ namespace UnityEngine.UI
         [SerializeField] bool m_wholeNumbers;
         [SerializeField] float m_value;
         [SerializeField] SliderEvent m_onValueChanged = new SliderEvent();
+        // the float property the prefab binds the value to both ways (a component and the name of its property field)
+        [SerializeField] internal KeyValuePair<Object, string> m_binding;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            if (!m_binding.Key)
+                return;
+            object property = m_binding.Key.GetType().GetField(m_binding.Value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(m_binding.Key);
+            PropertyInfo propertyValue = property.GetType().GetProperty("value");
+            // the slider follows the property without raising its event, so the two never set each other back and forth
+            Action follow = () => Set((float)propertyValue.GetValue(property), false);
+            property.GetType().GetEvent("OnValueChanged").AddEventHandler(property, follow);
+            m_onValueChanged.AddListener(v => propertyValue.SetValue(property, v));
+            follow();
+        }
 
         public float minValue
         {
