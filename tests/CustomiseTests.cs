@@ -10,9 +10,9 @@ using Object = UnityEngine.Object;
 
 public class CustomiseTests
 {
-    // J07: on the customise screen a free body kit mounts on the stock wheels, with a wheel size, and leaving saves
-    // it; back on the screen a bonnet mounts and locked wheels are bought with coins, refused when the coins are
-    // short; the car comes back with all of it after a restart
+    // J07: on the customise screen a free body kit mounts on the stock wheels, with wheel sizes set by the arrows (the
+    // sliders show the sizes), and leaving saves it; back on the screen a bonnet mounts and locked wheels are bought
+    // with coins, refused when the coins are short; the car comes back with all of it after a restart
     [Fact]
     public void BodyKitAndBoughtWheelsAreKeptAfterRestart()
     {
@@ -21,7 +21,9 @@ public class CustomiseTests
         Category("chassis");
         Part(body, 1002);
         Assert.True(body.isDiskResizable.value);
-        body.frontSizeCaption.value = 18f;
+        Assert.Equal((17f, 17f), (body.frontSlider.value, body.rearSlider.value));
+        body.NextFrontWheelSize();
+        body.PrevRearWheelSize();
         body.GoToBack();
         Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UIGarageContext));
         Assert.Contains(1002, prefs.carSettings.GetVisualForCar(1).parts);
@@ -55,7 +57,7 @@ public class CustomiseTests
         Assert.Contains(1011, visual.parts);
         Assert.Equal((5, 5), (visual.frontWheels, visual.rearWheels));
         Assert.True(Shows("vented") && Shows("rim_mesh"));
-        Assert.Equal((18f, 17f), (garageCar.pelvaLix.frontTyreDiscDiam, garageCar.pelvaLix.rearTyreDiscDiam));
+        Assert.Equal((18f, 16f), (garageCar.pelvaLix.frontTyreDiscDiam, garageCar.pelvaLix.rearTyreDiscDiam));
     }
 
     // J08: a car's parts come from the shipped database and from a car package in the data folder: the customise
