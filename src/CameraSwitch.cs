@@ -84,7 +84,10 @@ public class CameraSwitch : MonoBehaviour
 		var rigs = new GameObject("CameraRigs");
 		rigs.transform.SetParent(transform.parent, false);
 		m_rigs = rigs.transform;
-		m_raceCameras.Add(NewRig<RearCamera>("RearCamera"));
+		RearCamera chase = NewRig<RearCamera>("RearCamera");
+		// the chase camera's lens is its virtual camera's (SetFOV)
+		chase.gameObject.AddComponent<Cinemachine.CinemachineVirtualCamera>();
+		m_raceCameras.Add(chase);
 		m_raceCameras.Add(NewRig<CockpitCamera>("CockpitCamera"));
 		m_photoSession = NewRig<CameraPhotoSession>("PhotoSessionCamera");
 		GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
@@ -520,7 +523,8 @@ public class CameraSwitch : MonoBehaviour
 			}
 			if (rig != null)
 			{
-				fov = rig.GetComponent<Camera>().fieldOfView;
+				Cinemachine.CinemachineVirtualCamera lens = rig.GetComponent<Cinemachine.CinemachineVirtualCamera>();
+				fov = lens != null ? lens.m_Lens.FieldOfView : rig.GetComponent<Camera>().fieldOfView;
 			}
 		}
 		if (rig != null)
