@@ -94,6 +94,13 @@ public class CameraSwitch : MonoBehaviour
 		if (prefs != null)
 		{
 			m_raceIndex = Mathf.Clamp(prefs.globals.lastCameraId, 0, m_raceCameras.Count - 1);
+			// the settings' fields of view (and camera effects) reach the race cameras as they are made: the settings
+			// find the active cameras only
+			foreach (BaseCamera camera in m_raceCameras)
+			{
+				camera.gameObject.SetActive(true);
+			}
+			prefs.globals.Apply();
 		}
 		ApplyActive();
 		// the sound's camera view follows the cameras
