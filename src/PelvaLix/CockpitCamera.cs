@@ -1,4 +1,4 @@
-// The game's camera in the driver's seat: it sits at an offset from the driver's head (or the car) with a pitch,
+// The game's camera in the driver's seat: it sits at an offset from the car's base with a pitch,
 // and in a dynamic mode turns toward where the car goes and leans against its acceleration.
 using PrefsModels;
 using UnityEngine;
@@ -17,7 +17,6 @@ namespace PelvaLix
         GlobalModel.DynamicCockpitCamMode m_defaultDynamic = GlobalModel.DynamicCockpitCamMode.OFF;
 
         RaceCar m_target;
-        Transform m_head;
         bool m_defaultsTaken;
         Vector3 m_defaultOffset;
         Vector3 m_defaultEulerAngles;
@@ -105,7 +104,6 @@ namespace PelvaLix
         {
             base.SetTarget(target);
             m_target = target;
-            m_head = null;
             ResetInterpolation();
         }
 
@@ -121,20 +119,10 @@ namespace PelvaLix
             m_snap = true;
         }
 
-        // the driver's head: the camera sits at its offset from the first marker there is
+        // the driver's head markers: the camera's offset counts from the car (its limits are heights above the car's
+        // base), not from the head, so they don't move it
         public void SetHeadOnCockpit(CameraPartMarker[] markers)
         {
-            m_head = null;
-            if (markers == null)
-                return;
-            foreach (CameraPartMarker marker in markers)
-            {
-                if (marker != null)
-                {
-                    m_head = marker.transform;
-                    return;
-                }
-            }
         }
 
         void LateUpdate()
@@ -143,7 +131,6 @@ namespace PelvaLix
                 return;
             Car car = m_target.pelvaLix;
             Transform carTransform = car.getTransform;
-            Transform anchor = m_head != null ? m_head : carTransform;
             float dt = Time.deltaTime;
 
             float wantedYaw = 0f;
@@ -176,7 +163,7 @@ namespace PelvaLix
                 m_accelShift = Vector3.SmoothDamp(m_accelShift, wantedShift, ref m_accelShiftSpeed, Mathf.Max(0.0001f, accelSmooth), float.PositiveInfinity, dt);
             }
 
-            Vector3 position = anchor.TransformPoint(m_offset + m_accelShift);
+            Vector3 position = carTransform.TransformPoint(m_offset + m_accelShift);
             Quaternion body = carTransform.rotation;
             if (!updUp)
                 body = Quaternion.LookRotation(Vector3.ProjectOnPlane(carTransform.forward, Vector3.up).normalized, Vector3.up);
