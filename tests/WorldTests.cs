@@ -12,9 +12,10 @@ using Xunit;
 public class WorldTests
 {
     // a race from the main menu: the track selector's start (drift races or training), past the loading screen
-    static BaseRaceModeState StartRace(string dataFolder = null, bool training = false, bool night = false)
+    static BaseRaceModeState StartRace(string dataFolder = null, bool training = false, bool night = false, bool boot = true)
     {
-        GameSession.Boot(dataFolder ?? GameSession.NewDataFolder());
+        if (boot)
+            GameSession.Boot(dataFolder ?? GameSession.NewDataFolder());
         Assert.True(GameSession.RunUntil(() => Object.FindObjectOfType<GarageCar3dViewContext>().allCarLoaded));
         var menu = (UIMainMenuContext)GameSession.owner.topContext;
         if (training)
@@ -176,19 +177,38 @@ public class WorldTests
         Assert.False(visible.value);
     }
 
-    // J29: the camera the player switches to and the cockpit height and field of view set on the camera customization
-    // screen are kept after a restart, and the height stays within the camera's limits
+    // J29: the Graphics settings' vertical FOV reaches the chase view and their cockpit FOV the cockpit at the next
+    // race start; the camera the player switches to and the cockpit height (above the car) and field of view set on
+    // the camera customization screen are kept after a restart, and the height stays within the camera's limits
     [Fact]
     public void CameraChoiceAndCustomHeightAreKeptAfterRestart()
     {
         string folder = GameSession.NewDataFolder();
-        BaseRaceModeState race = StartRace(folder);
+        // on the main menu's Graphics settings: the vertical FOV 60 to 65, the cockpit's 60 to 48
+        GameSession.Boot(folder);
+        var menu = (UIMainMenuContext)GameSession.owner.topContext;
+        menu.OnSwitchToSettings();
+        PlayerLoop.RunFrames(2);
+        menu.settingsBtnsPanel.GoToGraphicsSettings();
+        PlayerLoop.RunFrames(2);
+        var graphics = (UIGeneralSettingsContext)GameSession.owner.topContext;
+        graphics.gameSettingsList.selectedIndex = graphics.gameSettingsList.items.FindIndex(i => i.title == LocalizationKeys.settings_graphics_vfov.Localized());
+        for (int i = 0; i < 5; i++)
+            graphics.NavigationRight();
+        graphics.gameSettingsList.selectedIndex++;
+        for (int i = 0; i < 12; i++)
+            graphics.NavigationLeft();
+        graphics.NavCancel();
+
+        BaseRaceModeState race = StartRace(folder, boot: false);
         Assert.IsType<RearCamera>(CameraSwitch.instance.FindActiveCamera());
         Vector3 chase = CameraSwitch.instance.transform.position - race.userCar.transform.position;
         Assert.True(Vector3.Dot(chase, race.userCar.transform.forward) < -3f);
+        Assert.Equal(65f, Camera.main.fieldOfView);
         Press(KeyboardKeyCode.C);
         var cockpit = Assert.IsType<CockpitCamera>(CameraSwitch.instance.FindActiveCamera());
-        Assert.InRange(Vector3.Distance(CameraSwitch.instance.transform.position, race.userCar.transform.position), 0f, 4f);
+        Assert.Equal(48f, Camera.main.fieldOfView);
+        Assert.Equal(cockpit.offset.y, Camera.main.transform.position.y - race.userCar.transform.position.y, 2);
 
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.customization_cameras.Localized());
@@ -198,13 +218,13 @@ public class WorldTests
         screen.NavigationRight();
         float raised = cockpit.offset.y;
         Assert.Equal(height + 0.1f, raised, 3);
-        // down past the offsets and the pitch to the cockpit field of view, 60 to 64
+        // down past the offsets and the pitch to the cockpit field of view, 48 to 52
         for (int i = 0; i < 4; i++)
             screen.NavDown();
         for (int i = 0; i < 4; i++)
             screen.NavigationRight();
         PlayerLoop.RunFrames(1);
-        Assert.Equal(64f, Camera.main.fieldOfView);
+        Assert.Equal(52f, Camera.main.fieldOfView);
         screen.NavCancel();
         ClickDialogButton(LocalizationKeys.Yes.Localized());
         Assert.IsType<UIInGameMenuContext>(MenuOwner.topContext);
@@ -213,7 +233,7 @@ public class WorldTests
         StartRace(folder);
         cockpit = Assert.IsType<CockpitCamera>(CameraSwitch.instance.FindActiveCamera());
         Assert.Equal(raised, cockpit.offset.y, 3);
-        Assert.Equal(64f, Camera.main.fieldOfView);
+        Assert.Equal(52f, Camera.main.fieldOfView);
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.customization_cameras.Localized());
         screen = (UICameraCustomizationContext)MenuOwner.topContext;
