@@ -84,13 +84,23 @@ public class CameraSwitch : MonoBehaviour
 		var rigs = new GameObject("CameraRigs");
 		rigs.transform.SetParent(transform.parent, false);
 		m_rigs = rigs.transform;
-		m_raceCameras.Add(NewRig<RearCamera>("RearCamera"));
+		RearCamera chase = NewRig<RearCamera>("RearCamera");
+		// the chase camera's lens is its virtual camera's (SetFOV)
+		chase.gameObject.AddComponent<Cinemachine.CinemachineVirtualCamera>();
+		m_raceCameras.Add(chase);
 		m_raceCameras.Add(NewRig<CockpitCamera>("CockpitCamera"));
 		m_photoSession = NewRig<CameraPhotoSession>("PhotoSessionCamera");
 		GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
 		if (prefs != null)
 		{
 			m_raceIndex = Mathf.Clamp(prefs.globals.lastCameraId, 0, m_raceCameras.Count - 1);
+			// the settings' fields of view (and camera effects) reach the race cameras as they are made: the settings
+			// find the active cameras only
+			foreach (BaseCamera camera in m_raceCameras)
+			{
+				camera.gameObject.SetActive(true);
+			}
+			prefs.globals.Apply();
 		}
 		ApplyActive();
 		// the sound's camera view follows the cameras
@@ -520,7 +530,8 @@ public class CameraSwitch : MonoBehaviour
 			}
 			if (rig != null)
 			{
-				fov = rig.GetComponent<Camera>().fieldOfView;
+				Cinemachine.CinemachineVirtualCamera lens = rig.GetComponent<Cinemachine.CinemachineVirtualCamera>();
+				fov = lens != null ? lens.m_Lens.FieldOfView : rig.GetComponent<Camera>().fieldOfView;
 			}
 		}
 		if (rig != null)
