@@ -466,7 +466,7 @@ public class CameraSwitch : MonoBehaviour
 	}
 
 	// free cam mode: the driving keys move the view over the ground (Shift: faster) while it keeps looking at the car;
-	// once moved it flies from where it is instead of watching from the player's points, until the mode is left
+	// once moved it flies from where it is instead of watching from the player's points, until the view key or the mode's end
 	private void MoveFreeCamera()
 	{
 		GameInput.InputManager input = GameInput.InputManager.instance;
@@ -486,6 +486,26 @@ public class CameraSwitch : MonoBehaviour
 		float speed = FREE_CAM_SPEED * (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? FREE_CAM_FAST : 1f);
 		Vector3 position = transform.position + Vector3.ClampMagnitude(move, 1f) * speed * Time.unscaledDeltaTime;
 		transform.SetPositionAndRotation(position, Quaternion.LookRotation(m_car.transform.position - position, Vector3.up));
+	}
+
+	// free cam mode: the handbrake key places a trackside camera where the view is; the view key flies the camera
+	// from where it is, or watches from the player's points again
+	private void FixedUpdate()
+	{
+		if (m_type != ECameraType.Free)
+		{
+			return;
+		}
+		GameInput.InputManager input = GameInput.InputManager.instance;
+		if (input.IsActionPressed(GameInput.ActionType.HandBrake))
+		{
+			m_freeCamUI.AddCameraPoint();
+		}
+		if (input.IsActionPressed(GameInput.ActionType.FreeCamView))
+		{
+			m_freeFlying = !m_freeFlying;
+			m_follow.enabled = !m_freeFlying;
+		}
 	}
 
 	// the main camera takes the pose and the field of view of the active rig (the follow camera moves this object
