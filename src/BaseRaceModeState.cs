@@ -926,6 +926,8 @@ public class BaseRaceModeState : BaseRaceState
 		}
 		DestroyLoadingContext();
 		contextOwner.HideAll();
+		// the free cam screen holds the track's points: the next race makes its own
+		contextOwner.ClearFromCache(nameof(UIFreeCamContext));
 		if (userCar != null)
 		{
 			Destroy(userCar.gameObject);
