@@ -26,6 +26,12 @@ public class WorldTests
         if (night)
             selector.OnChangeNightMode();
         selector.DoLoadRace(DI.DependencyInjector.Resolve<GamePrefs>().globals.lastTrackId);
+        return ContinueToRace();
+    }
+
+    // the loaded race started from its loading screen
+    static BaseRaceModeState ContinueToRace()
+    {
         Assert.True(GameSession.RunUntil(() => GameSession.owner.topContext is UILoadingScreenContext l && l.loaded.value));
         ((UILoadingScreenContext)GameSession.owner.topContext).OnContinueClick();
         var race = (BaseRaceModeState)States.current;
@@ -222,8 +228,9 @@ public class WorldTests
         Assert.Equal(ScriptableSingleton<CameraCustomizerLimits>.instance.GetCockpitLimits(cockpit.identifier).offsetMax.y, cockpit.offset.y, 3);
     }
 
-    // J28: in free cam mode (the race HUD hidden) a trackside camera point added (once per place) is watched from; the
-    // driving keys move the camera, not the car, to a place for another point; the points are there again after a restart
+    // J28: in free cam mode (the race HUD hidden) Space adds a trackside camera point (once per place) that is watched
+    // from; the driving keys move the camera, not the car, to a place for another point, and the view key watches from
+    // the points again; the points are there again after a restart, and not on another track
     [Fact]
     public void FreeCameraPointIsKeptAfterRestart()
     {
@@ -236,8 +243,8 @@ public class WorldTests
         Assert.False(hud.isActive);
         Assert.Equal(CameraSwitch.ECameraType.Free, CameraSwitch.instance.cameraType);
         Vector3 point = CameraSwitch.instance.transform.position;
-        screen.AddCameraPoint();
-        screen.AddCameraPoint();
+        Press(KeyboardKeyCode.Space);
+        Press(KeyboardKeyCode.Space);
         Assert.Equal(1, screen.cameraList.GetCount());
         Drive(race.userCar, 15f, 60);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
@@ -248,8 +255,10 @@ public class WorldTests
         ReInput.controllers.Keyboard.SetKey(KeyboardKeyCode.DownArrow, false);
         PlayerLoop.RunFrames(2);
         Assert.InRange(Vector3.Distance(point, CameraSwitch.instance.transform.position), 3f, 10f);
-        screen.AddCameraPoint();
+        Press(KeyboardKeyCode.Space);
         Assert.Equal(2, screen.cameraList.GetCount());
+        Press(KeyboardKeyCode.X);
+        Assert.Equal(point, CameraSwitch.instance.transform.position);
         screen.NavCancel();
         Assert.False(screen.isActive);
         Assert.True(hud.isActive);
@@ -263,6 +272,19 @@ public class WorldTests
         Assert.Equal(point, screen.cameraList[0].position);
         PlayerLoop.RunFrames(2);
         Assert.Equal(point, CameraSwitch.instance.transform.position);
+        Press(KeyboardKeyCode.Z);
+        ExitToTheMainMenu();
+
+        ((UIMainMenuContext)GameSession.owner.topContext).GoToDriftRaces();
+        PlayerLoop.RunFrames(2);
+        var tracks = (UISelectorTrackContext)GameSession.owner.topContext;
+        TrackSubItem redRing = tracks.tracksList.items.SelectMany(i => i.subItems).Single(s => s?.track.scene == "RedRing");
+        redRing.OnDoubleClick();
+        ClickDialogButton(LocalizationKeys.ShopBuy.Localized());
+        redRing.OnDoubleClick();
+        ContinueToRace();
+        Press(KeyboardKeyCode.Z);
+        Assert.Equal(0, GameSession.owner.Get<UIFreeCamContext>().cameraList.GetCount());
     }
 
     // J26: photo mode orbits the car with a mouse drag, and a shot goes to Steam's screenshots with the UI hidden
