@@ -143,14 +143,6 @@ public class CameraSwitch : MonoBehaviour
 		}
 		m_follow.SetTarget(car);
 		ApplySavedSettings();
-		if (car != null && car.driverCamSwitchHandler != null)
-		{
-			CockpitCamera cockpit = FindCamera<CockpitCamera>();
-			if (cockpit != null)
-			{
-				cockpit.SetHeadOnCockpit(car.driverCamSwitchHandler.cameraPlaceObjects);
-			}
-		}
 		if (resetInterpolation)
 		{
 			ResetCamera();

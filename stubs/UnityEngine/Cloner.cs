@@ -178,7 +178,7 @@ namespace UnityEngine
             if (value is KeyValuePair<Object, string> binding)
             {
                 // a slider's bound property (a component and its field's name) is the clone's component's own
-                copy = new KeyValuePair<Object, string>(binding.Key != null && map.TryGetValue(binding.Key, out object mapped) ? (Object)mapped : binding.Key, binding.Value);
+                copy = Relink(binding, map);
                 return true;
             }
             if (type.IsValueType)
@@ -189,7 +189,7 @@ namespace UnityEngine
                 // are not copied
                 var unityEvent = (Events.UnityEventBase)Activator.CreateInstance(type, true);
                 foreach (KeyValuePair<Object, string> call in ((Events.UnityEventBase)value).persistentCalls)
-                    unityEvent.persistentCalls.Add(new KeyValuePair<Object, string>(map.TryGetValue(call.Key, out object mapped) ? (Object)mapped : call.Key, call.Value));
+                    unityEvent.persistentCalls.Add(Relink(call, map));
                 copy = unityEvent;
                 return true;
             }
@@ -201,6 +201,12 @@ namespace UnityEngine
             CopyFields(value, instance, map, depth + 1);
             copy = instance;
             return true;
+        }
+
+        // a prefab's object and the name of its member, pointing at the clone's own object
+        static KeyValuePair<Object, string> Relink(KeyValuePair<Object, string> link, Dictionary<object, object> map)
+        {
+            return new KeyValuePair<Object, string>(link.Key != null && map.TryGetValue(link.Key, out object mapped) ? (Object)mapped : link.Key, link.Value);
         }
     }
 }
