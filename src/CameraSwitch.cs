@@ -49,6 +49,9 @@ public class CameraSwitch : MonoBehaviour
 	private bool m_freeFlying;
 	private Camera m_restingCamera;
 	private Camera m_view;
+	// the settings' fields of view the race cameras took last
+	private int m_appliedFov;
+	private int m_appliedCockpitFov;
 
 	// the player may orbit the car (off while a screen holds the view)
 	public bool rotateMode { get; set; } = true;
@@ -94,13 +97,7 @@ public class CameraSwitch : MonoBehaviour
 		if (prefs != null)
 		{
 			m_raceIndex = Mathf.Clamp(prefs.globals.lastCameraId, 0, m_raceCameras.Count - 1);
-			// the settings' fields of view (and camera effects) reach the race cameras as they are made: the settings
-			// find the active cameras only
-			foreach (BaseCamera camera in m_raceCameras)
-			{
-				camera.gameObject.SetActive(true);
-			}
-			prefs.globals.Apply();
+			ApplySettings(prefs);
 		}
 		ApplyActive();
 		// the sound's camera view follows the cameras
@@ -120,6 +117,24 @@ public class CameraSwitch : MonoBehaviour
 		if (m_rigs != null)
 		{
 			Destroy(m_rigs.gameObject);
+		}
+	}
+
+	// the settings' fields of view (and camera effects) reach every race camera, whichever is on screen: the settings
+	// find the active cameras only
+	private void ApplySettings(GamePrefs prefs)
+	{
+		foreach (BaseCamera camera in m_raceCameras)
+		{
+			camera.gameObject.SetActive(true);
+		}
+		prefs.globals.Apply();
+		m_appliedFov = prefs.globals.fov;
+		m_appliedCockpitFov = prefs.globals.cockpitFov;
+		BaseCamera active = FindActiveCamera();
+		foreach (BaseCamera camera in m_raceCameras)
+		{
+			camera.gameObject.SetActive(camera == active);
 		}
 	}
 
@@ -514,6 +529,14 @@ public class CameraSwitch : MonoBehaviour
 	// itself); while a drone camera flies, its virtual camera is the view
 	private void LateUpdate()
 	{
+		// the settings' fields of view changed (the settings screen): every race camera takes them, and the car's saved
+		// cockpit placement keeps its precedence
+		GamePrefs prefs = DI.DependencyInjector.Resolve<GamePrefs>();
+		if (prefs != null && (prefs.globals.fov != m_appliedFov || prefs.globals.cockpitFov != m_appliedCockpitFov))
+		{
+			ApplySettings(prefs);
+			ApplySavedSettings();
+		}
 		if (m_type == ECameraType.Free)
 		{
 			MoveFreeCamera();

@@ -216,6 +216,26 @@ public class WorldTests
         Assert.Equal(48f, Camera.main.fieldOfView);
         Assert.Equal(cockpit.offset.y, Camera.main.transform.position.y - race.userCar.transform.position.y, 2);
 
+        // J38 in a race: pause menu, Settings, Graphics; the vertical FOV 65 to 70 reaches the chase view off screen
+        GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
+        ClickHint(LocalizationKeys.screen_title_settings.Localized());
+        MenuOwner.topContext.GetComponentInChildren<UISettingsButtonsPanelContext>().GoToGraphicsSettings();
+        PlayerLoop.RunFrames(2);
+        graphics = Assert.IsType<UIGeneralSettingsContext>(MenuOwner.topContext);
+        graphics.gameSettingsList.selectedIndex = graphics.gameSettingsList.items.FindIndex(i => i.title == LocalizationKeys.settings_graphics_vfov.Localized());
+        for (int i = 0; i < 5; i++)
+            graphics.NavigationRight();
+        graphics.NavCancel();
+        PlayerLoop.RunFrames(2);
+        ClickHint(LocalizationKeys.nav_hint_goto_back.Localized());
+        MenuOwner.Get<UIInGameMenuContext>().OnResumeClick();
+        Assert.True(GameSession.RunUntil(() => race.isRaceRunning && States.current == race));
+        Assert.Equal(48f, Camera.main.fieldOfView);
+        Press(KeyboardKeyCode.C);
+        Assert.Equal(70f, Camera.main.fieldOfView);
+        Press(KeyboardKeyCode.C);
+        Assert.Equal(48f, Camera.main.fieldOfView);
+
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.customization_cameras.Localized());
         var screen = Assert.IsType<UICameraCustomizationContext>(MenuOwner.topContext);
