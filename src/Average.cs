@@ -17,8 +17,8 @@ public class Average
 	{
 		last = value;
 		average = (average * count + value) / ++count;
-		max = Mathf.Max(max, value);
-		min = Mathf.Min(min, value);
+		max = count == 1 ? value : Mathf.Max(max, value);
+		min = count == 1 ? value : Mathf.Min(min, value);
 	}
 
 	public float GetValue(bool average)
