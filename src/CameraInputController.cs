@@ -19,7 +19,7 @@ public class CameraInputController
 
     public CameraInputController()
     {
-        m_invertedDPI = 0f;
+        m_invertedDPI = Screen.dpi > 0f ? 1f / Screen.dpi : 1f;
     }
 
     public void CalcStandalone(float dT, ref float deltaXRotation, ref float deltaYRotation, ref float deltaDistance)

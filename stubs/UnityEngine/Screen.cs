@@ -41,6 +41,7 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static float dpi => 96f;
         public static Resolution[] resolutions => (Resolution[])s_resolutions.Clone();
         public static Resolution currentResolution => s_resolutions[s_resolutions.Length - 1];
 
