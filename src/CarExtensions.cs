@@ -91,9 +91,16 @@ public static class CarExtensions
             }
             catch (InvalidOperationException)
             {
-                StringReader textReader2 = new StringReader(data);
-                CarDesc carDesc = (CarDesc)new XmlSerializer(typeof(CarDesc)).Deserialize(textReader2);
-                desc = car.GetDesc(carDesc);
+                try
+                {
+                    StringReader textReader2 = new StringReader(data);
+                    CarDesc carDesc = (CarDesc)new XmlSerializer(typeof(CarDesc)).Deserialize(textReader2);
+                    desc = car.GetDesc(carDesc);
+                }
+                catch (Exception ex)
+                {
+                    GameLog.Print(AlertLevel.FatalError, "System", "ParseDesc failed: " + ex.Message);
+                }
             }
             catch (Exception ex)
             {
