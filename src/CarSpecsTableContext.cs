@@ -161,7 +161,8 @@ public class CarSpecsTableContext : BaseBindingBehaviourTarget
 
         if (m_prefs.globals.speedKmh)
         {
-            profile.RecalculateAll(car.pelvaLix, LocalCaching.Model.CarProfileProxy.InternationalUnits.KmH);
+            if (car != null)
+                profile.RecalculateAll(car.pelvaLix, LocalCaching.Model.CarProfileProxy.InternationalUnits.KmH);
             speedUnit = LocalizationKeys.settings_game_speed_unit_kmh.Localized().ToLower();
             rangeMeasure = string.Format("(0-{0} {1})", 100, speedUnit);
             speed = profile.topSpeedKmH;
@@ -169,7 +170,8 @@ public class CarSpecsTableContext : BaseBindingBehaviourTarget
         }
         else
         {
-            profile.RecalculateAll(car.pelvaLix, LocalCaching.Model.CarProfileProxy.InternationalUnits.MpH);
+            if (car != null)
+                profile.RecalculateAll(car.pelvaLix, LocalCaching.Model.CarProfileProxy.InternationalUnits.MpH);
             speedUnit = LocalizationKeys.settings_game_speed_unit_mph.Localized().ToLower();
             speed = profile.topSpeedMpH;
             accel = profile.accelMpH;
