@@ -6,6 +6,7 @@ using System;
 using PrefsModels;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using SyncMultiplayer;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -97,6 +98,12 @@ public class CarVisualManager {
 		public TireVisualSettings Copy()
 		{
 			return MemberwiseClone() as TireVisualSettings;
+		}
+
+		public static bool Same(TireVisualSettings a, TireVisualSettings b)
+		{
+			return a == b || (a != null && b != null && a.ProtectorGrip == b.ProtectorGrip && a.logo == b.logo &&
+				a.stripes == b.stripes && a.visibleLogo == b.visibleLogo && a.visibleStripes == b.visibleStripes);
 		}
 	}
 	
@@ -439,7 +446,7 @@ public class CarVisualManager {
 			    lockChangeWheels  == otherSetting.lockChangeWheels &&
 			    useKitWheels == otherSetting.useKitWheels && 
 			    winterTires == otherSetting.winterTires &&
-			    frontTire == otherSetting.frontTire && rearTire == otherSetting.rearTire);
+			    TireVisualSettings.Same(frontTire, otherSetting.frontTire) && TireVisualSettings.Same(rearTire, otherSetting.rearTire));
 		}
 
 		public void ResetColors(DB.Meta.PlayerCar car = null, bool oldFormat = false) {
@@ -526,6 +533,9 @@ public class CarVisualManager {
 		public VisualSettings Copy() {
 			VisualSettings visualSettings = MemberwiseClone() as VisualSettings;
 			visualSettings.parts = new HashSet<int>(parts);
+			visualSettings.networkparts = new Dictionary<ulong, HashSet<int>>(networkparts);
+			visualSettings.frontTire = frontTire?.Copy();
+			visualSettings.rearTire = rearTire?.Copy();
 			visualSettings.vinylLayers = new List<VinylSystem.VinylLayer>(vinylLayers);
 			visualSettings.colors = new List<CarPaintHolder>(colors.Count);
 
@@ -1776,8 +1786,8 @@ public class CarVisualManager {
 		layer.angle = UnityEngine.Random.Range(0, 360);
 		layer.scale = Vector2.one * UnityEngine.Random.Range(0.2f, 1.4f);
 		layer.groupMask = UnityEngine.Random.Range(1, 4);
-		layer.colors = randomVinyl.defaultColors;
-		layer.materialProps = randomVinyl.defaultMaterialProps;
+		layer.colors = randomVinyl.defaultColors.ToArray();
+		layer.materialProps = randomVinyl.defaultMaterialProps.ToArray();
 		for (int i = 0; i < layer.colors.Length; i++)
 		{
 			layer.colors[i] = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
