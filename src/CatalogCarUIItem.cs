@@ -124,6 +124,8 @@ public class CatalogCarUIItem : BaseBindingBehaviourTarget
 
         var dlcCode = car.dlcCode;
         var eventCode = car.eventCode;
+        isLockedDLC.value = false;
+        isLockedEvent.value = false;
         if (eventCode != GameEventCode.NONE)
         {
             isLocked.value = !Singleton<GameplayEvents>.instance.IsContentAvailable(eventCode);
