@@ -99,7 +99,8 @@ public class CustomCameraPresets : Singleton<CustomCameraPresets>
             }
         }
 
-        cameraPreset.customCamSetting?.SetTarget((m_car3dView.GetRaceCar().pelvaLix));
+        if (m_car3dView != null)
+            cameraPreset.customCamSetting?.SetTarget((m_car3dView.GetRaceCar().pelvaLix));
     }
     
     public void ResetToRotation()
