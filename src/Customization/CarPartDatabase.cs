@@ -1437,7 +1437,7 @@ namespace Customization
 				{
 					foreach (var forcePartId in part.force)
 					{
-						Equip(forcePartId, false);
+						Equip(GetPartById(forcePartId), false, ref reqursionGuard);
 					}
 				}
 
@@ -1457,7 +1457,7 @@ namespace Customization
 				if (blackList.Count > 0)
 				{
 
-					foreach (var currentPartData in slotMap)
+					foreach (var currentPartData in slotMap.ToList())
 					{
 						if (currentPartData.Value.enabled && currentPartData.Value.value != null)
 						{
@@ -1480,7 +1480,7 @@ namespace Customization
 								}
 								else
 								{
-									foreach (var baseListPart in baseList)
+									foreach (var baseListPart in baseList.ToList())
 									{
 										var partObject = GetPartById(baseListPart);
 										if (partObject.type == currentPart.type && !partObject.exclude.Contains(part.id))
@@ -1499,7 +1499,7 @@ namespace Customization
 			{
 				if (blackList.Count > 0)
 				{
-					foreach (var currentPartData in slotMap)
+					foreach (var currentPartData in slotMap.ToList())
 					{
 						if (currentPartData.Value.enabled && currentPartData.Value.value != null &&
 							blackList.Contains(currentPartData.Value.value.id))
