@@ -172,7 +172,7 @@ namespace Customization
 				basepath = externalPath + Path.DirectorySeparatorChar.ToString(),
 				fileNames = doc.GetAttribDef("files", "map.obj").Split(','),
 
-				packageID = (workshopID == 0) ? (UInt64)doc.GetAttribDef("id", (float)externalBaseId) : workshopID,
+				packageID = (workshopID == 0) ? doc.GetAttribDef("id", externalBaseId) : workshopID,
 			};
 
 			if (map.packageID == 0)
