@@ -77,6 +77,10 @@ public class ExhaustSmoke : PelvaLix.BaseScript
         Color startColor = Color.Lerp(lowPowerSmokeColor, highPowerSmokeColor, t);
         float emissionRate = Mathf.Lerp(lowPowerEmissionRate, highPowerEmissionRate, t);
         float startSpeed = Mathf.Lerp(lowPowerStartSpeed, highPowerStartSpeed, t);
+        if (m_particles == null)
+        {
+            return;
+        }
         for (int i = 0; i < m_particles.Length; i++)
         {
             ParticleSystem particle = m_particles[i];
