@@ -24,9 +24,9 @@ public class FMODCarTurbo : FMODBaseScript
             else if (targetValue > value)
             {
                 // increasing turbo boost nonlinearly
-                float diff = targetValue - m_lastPositive;
+                float diff = targetValue - value;
                 float speed = (diff > 0f) ? 2f : DROP_SPEED;
-                value += speed * diff;
+                value += speed * diff * dt;
                 value = Mathf.Clamp(value, value, targetValue);
             }
             else if (targetValue < value)
