@@ -164,7 +164,7 @@ public class FreeDroneCameraMovement : MonoBehaviour
         var heightValue = m_inputData.heightUp - m_inputData.heightDown;
         accelerationLerp.y = Mathf.Lerp(accelerationLerp.y, heightValue, speedDamping * 2f * Time.unscaledDeltaTime);
         var heightDelta = accelerationLerp.y * speedMultiplier * 0.3f;
-        if (Mathf.Abs(to.y) >= MAX_CAMERA_HEIGHT)
+        if (Mathf.Abs(to.y) >= MAX_CAMERA_HEIGHT && Mathf.Sign(heightDelta) == Mathf.Sign(to.y))
         {
             heightDelta = -heightDelta;
         }
