@@ -22,7 +22,7 @@ public class FreeDroneCameraTargetAnchor : MonoBehaviour
 
     private void OnCollisionEnter(Collision other)
     {
-        if (other.collider != null)
+        if (other.collider == null)
         {
             return;
         }
