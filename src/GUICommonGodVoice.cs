@@ -13,7 +13,7 @@ public class GUICommonGodVoice : MonoBehaviour
 	private static float m_HideTime = 0f;
 	private static PhaseTimeController m_AlphaController = new PhaseTimeController(PhaseControllerTimerMode.UnscaledTime, PhaseControllerWorkMode.Once, .3f, true);
 
-	public static int CurrentLabelHash { get { return m_label.GetHashCode(); } }
+	public static int CurrentLabelHash { get { return m_label.text.GetHashCode(); } }
 
 	void Awake()
 	{
