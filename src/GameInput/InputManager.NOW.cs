@@ -204,7 +204,7 @@ namespace GameInput
             BindElement goodRewireTypeBind = null;
             BindElement goodDeviceTypeBind = null;
 
-            var deviceType = ControllerMetaInfoManager.GetMetaInfo(controller).deviceType;
+            var deviceType = controller != null ? ControllerMetaInfoManager.GetMetaInfo(controller).deviceType : DeviceType.Unknown;
 
             Action actionInfo = GetActionInfo(typeAction);
             if (actionInfo == null)
@@ -482,8 +482,7 @@ namespace GameInput
                 var devName = activeControllers[controller];
                 var dev = settings.devices[devName];
                 if (elementType == ControllerElementType.Button)
-                    dev.buttons.RemoveAll(e => e.bindedAction == action.actionType && e.bindType == bType &&
-                                               InputManager.CompareControlElementName(e.elementName, elementIdentifier));
+                    dev.buttons.RemoveAll(e => e.bindedAction == action.actionType && e.bindType == bType);
                 else
                     dev.axises.RemoveAll(e => e.bindedAction == action.actionType);
                 UpdateBinds();
