@@ -14,6 +14,7 @@ namespace GameOverlay
         private static byte[] m_defaultAvatarRAW;
         private static byte[] m_defaultAvatarRAW_normal;
         private static byte[] m_defaultAvatarRAW_small;
+        private static AsyncOperationHandle<Texture2D> m_defaultAvatarHandle;
         private readonly SteamId m_steamId;
         private readonly AvatarSize m_avatarSize;
 
@@ -67,9 +68,12 @@ namespace GameOverlay
 
         private static void GetDefault(out Texture2D tex)
         {
-            AsyncOperationHandle<Texture2D> asyncOperationHandle = Addressables.LoadAssetAsync<Texture2D>("avatarDefault");
+            if (!m_defaultAvatarHandle.IsValid())
+            {
+                m_defaultAvatarHandle = Addressables.LoadAssetAsync<Texture2D>("avatarDefault");
+            }
+            AsyncOperationHandle<Texture2D> asyncOperationHandle = m_defaultAvatarHandle;
             tex = asyncOperationHandle.WaitForCompletion();
-            Addressables.Release(asyncOperationHandle);
         }
 
         private static async Task<Image?> GetAvatar(SteamId steamId, AvatarSize avatarSize)
