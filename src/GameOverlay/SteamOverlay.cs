@@ -500,17 +500,17 @@ namespace GameOverlay
 
             if (IsSupported(id))
             {
-                if (SteamFriends.RequestUserInformation(m_player.steamId, false))
+                if (SteamFriends.RequestUserInformation(id.uid, false))
                 {
                     uint avatarCallback = 0;
 
 					avatarCallback = Overlay.OnUserAvatarUpdate.Subscribe(GameEventFlag.Global, e =>
                     {
-                        if (e.userId.uid == m_player.steamId)
+                        if (e.userId.uid == id.uid)
                         {
                             Overlay.OnUserAvatarUpdate.Unsubscribe(avatarCallback);
 
-                            var avatar = new SteamAvatar(m_player.steamId, avatarSize);
+                            var avatar = new SteamAvatar(id.uid, avatarSize);
                             avatar.Load(ActionCallback);
                         }
 					});
@@ -779,10 +779,12 @@ namespace GameOverlay
 				return;
 			}
 
-            SetUserName(userId, player.nickName);
-            friendPresenceChangedAction.SafeCall(player.id, player.state); 
+            player.nickName = persona.Name;
+            SetUserName(userId, persona.Name);
 
 			player.state = ConvertPersonaState(persona.State);
+
+            friendPresenceChangedAction.SafeCall(player.id, player.state); 
 
 			if (persona.Relationship != Relationship.Friend)
 			{
