@@ -232,7 +232,7 @@ namespace HUD
         {
             if (m_subroomModeSwitcher.item == SubroomMode.TandemXDS || m_subroomModeSwitcher.item == SubroomMode.Tandem)
             {
-                UpdateXDSOptions(SubroomMode.TandemXDS);
+                UpdateXDSOptions(m_subroomModeSwitcher.item);
             }
         }
 
