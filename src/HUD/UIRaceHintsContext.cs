@@ -39,7 +39,7 @@ namespace HUD
             
             if (m_hintsContainer.childCount > 0)
             {
-                UIUtils.DestroyChildren(transform);
+                UIUtils.DestroyChildren(m_hintsContainer);
             }
         }
 
