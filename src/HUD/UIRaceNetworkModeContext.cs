@@ -494,7 +494,7 @@ namespace HUD
 			{
 				var expList = model.GetSingle<DB.Meta.GlobalGameSettings>().expSettings.mp_challengeList;
 
-				int ll = Mathf.Min(expList.Count, results.Count - 1);
+				int ll = Mathf.Min(expList.Count - 1, results.Count - 1);
 				int tt = Mathf.Max(0, Mathf.Min(expList.Count, info.resultsCount) - (info.resultsCount - timedout));
 
 				for (int l = 0, t = tt + ll; l <= ll; ++l, --t)
