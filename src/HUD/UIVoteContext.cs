@@ -42,7 +42,7 @@ namespace HUD {
 			set { 
 				m_changedNavOptionsSet = m_mode.value != (int)value && navElements != null && navElements.Count > 0;
 				if (m_changedNavOptionsSet) {
-					var hoveredElementIndex = navElements.FindIndex(el => el.selected);
+					var hoveredElementIndex = navElements.FindAll(el => el.gameObject.activeSelf).FindIndex(el => el.selected);
 					if (hoveredElementIndex == -1) {
 						hoveredElementIndex = 0;
 					}
