@@ -213,9 +213,10 @@ public class ListView<T, TS> : MonoBehaviour, IListView<T> where T : BaseListIte
 				val.SetItem(val2);
 			}
 			val.SetSelected(num == selectedIndex);
-			if (val2.GetType() == typeof(HeaderListSettingsItem))
+			ElementNavigate elementNavigate = val.GetComponent<ElementNavigate>();
+			if (elementNavigate != null)
 			{
-				val.GetComponent<ElementNavigate>().enabled = false;
+				elementNavigate.enabled = val2.GetType() != typeof(HeaderListSettingsItem);
 			}
 		}
 		else
@@ -321,7 +322,15 @@ public class ListView<T, TS> : MonoBehaviour, IListView<T> where T : BaseListIte
 	{
 		if (orientation != EListViewOrientation.Vertical)
 		{
+			if (m_scrollRect.horizontalScrollbar == null)
+			{
+				return m_scrollRect.horizontalNormalizedPosition;
+			}
 			return m_scrollRect.horizontalScrollbar.value;
+		}
+		if (m_scrollRect.verticalScrollbar == null)
+		{
+			return m_scrollRect.verticalNormalizedPosition;
 		}
 		return m_scrollRect.verticalScrollbar.value;
 	}
@@ -720,7 +729,7 @@ public class ListView<T, TS> : MonoBehaviour, IListView<T> where T : BaseListIte
 			m_scrollContainer.sizeDelta = new Vector2(m_totalWidth, m_scrollContainer.sizeDelta.y);
 			break;
 		}
-		m_scrollContainer.sizeDelta = m_contentContainer.sizeDelta;
+		m_contentContainer.sizeDelta = m_viewport.sizeDelta;
 		onChangeList.SafeCall();
 		if (shouldScroll)
 		{
