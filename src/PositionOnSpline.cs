@@ -206,9 +206,16 @@ public class PositionOnSpline : MonoBehaviour
 			int lbCurrPosSI = m_lbCurrPosSI;
 			int rbCurrPosSI = m_rbCurrPosSI;
 			int num = Mathf.Max(rbCurrPosSI, lbCurrPosSI, clCurrPosSI);
+			float distanceAlong = 0f, distanceAcross = 0f, distanceAlong2 = 0f, distanceAcross2 = 0f;
 			m_track.centerLine.ProjectPoint(position, ref m_clCurrPosSI, out m_distanceAlongCenterLine, out m_distanceAcrossCenterLine, -1);
-			m_track.leftBorderLine.ProjectPoint(position, ref m_lbCurrPosSI, out var distanceAlong, out var distanceAcross, -1);
-			m_track.rightBorderLine.ProjectPoint(position, ref m_rbCurrPosSI, out var distanceAlong2, out var distanceAcross2, -1);
+			if (m_track.leftBorderLine != null)
+			{
+				m_track.leftBorderLine.ProjectPoint(position, ref m_lbCurrPosSI, out distanceAlong, out distanceAcross, -1);
+			}
+			if (m_track.rightBorderLine != null)
+			{
+				m_track.rightBorderLine.ProjectPoint(position, ref m_rbCurrPosSI, out distanceAlong2, out distanceAcross2, -1);
+			}
 			if (m_nextCheckpointIndex != -1 || num != -1)
 			{
 				int num2 = Mathf.Max(m_nextCheckpointIndex, num) + 5;
@@ -220,12 +227,18 @@ public class PositionOnSpline : MonoBehaviour
 				if (m_lbCurrPosSI > num2 && ((lbCurrPosSI <= num2 && lbCurrPosSI >= 0) || m_clCurrPosSI <= num2 || m_rbCurrPosSI <= num2))
 				{
 					m_lbCurrPosSI = Mathf.Min(m_clCurrPosSI, m_rbCurrPosSI, lbCurrPosSI) - 5;
-					m_track.leftBorderLine.ProjectPoint(position, ref m_lbCurrPosSI, out distanceAlong, out distanceAcross, num2);
+					if (m_track.leftBorderLine != null)
+					{
+						m_track.leftBorderLine.ProjectPoint(position, ref m_lbCurrPosSI, out distanceAlong, out distanceAcross, num2);
+					}
 				}
 				if (m_rbCurrPosSI > num2 && ((rbCurrPosSI <= num2 && rbCurrPosSI >= 0) || m_clCurrPosSI <= num2 || m_lbCurrPosSI <= num2))
 				{
 					m_rbCurrPosSI = Mathf.Min(m_clCurrPosSI, m_lbCurrPosSI, rbCurrPosSI) - 5;
-					m_track.rightBorderLine.ProjectPoint(position, ref m_rbCurrPosSI, out distanceAlong2, out distanceAcross2, num2);
+					if (m_track.rightBorderLine != null)
+					{
+						m_track.rightBorderLine.ProjectPoint(position, ref m_rbCurrPosSI, out distanceAlong2, out distanceAcross2, num2);
+					}
 				}
 			}
 			m_isInsideTrack = distanceAcross > -2f && distanceAcross2 < 2f;
