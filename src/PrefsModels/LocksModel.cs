@@ -139,12 +139,27 @@ namespace PrefsModels
             if (prevModel == null)
                 return true;
 
-            bool curFlag = availableCars == prevModel.availableCars;
-            curFlag &= availableProfiles == prevModel.availableProfiles;
-            curFlag &= availableTracks == prevModel.availableTracks;
-            curFlag &= carLocks == prevModel.carLocks;
+            bool curFlag = availableCars.SetEquals(prevModel.availableCars);
+            curFlag &= availableProfiles.SetEquals(prevModel.availableProfiles);
+            curFlag &= availableTracks.SetEquals(prevModel.availableTracks);
+            curFlag &= SameCarLocks(carLocks, prevModel.carLocks);
 
             return curFlag;
+        }
+
+        static bool SameCarLocks(Dictionary<int, CarLocksDescriptor> a, Dictionary<int, CarLocksDescriptor> b)
+        {
+            if (a.Count != b.Count)
+                return false;
+
+            foreach (var kv in a)
+            {
+                CarLocksDescriptor other;
+                if (!b.TryGetValue(kv.Key, out other) || !kv.Value.parts.SetEquals(other.parts))
+                    return false;
+            }
+
+            return true;
         }
 
         public void ApplyStylishDriftAchievements()
