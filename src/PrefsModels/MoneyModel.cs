@@ -90,12 +90,19 @@ namespace PrefsModels
 
 		public int GetMoney(ECurrencyType type)
 		{
-			return m_moneyCoins;
+			return (type == ECurrencyType.RatingPoints) ? (int)m_ratingPoints : (int)m_moneyCoins;
 		}
 
 		public void SetMoney(ECurrencyType type, int money)
 		{
-			coins = money;
+			if (type == ECurrencyType.RatingPoints)
+			{
+				ratingPoints = money;
+			}
+			else
+			{
+				coins = money;
+			}
 		}
 	}
 }
