@@ -25,8 +25,22 @@ namespace PrefsModels
             if(!(reserveModel is PrefsEventsData reservedPrefs))
                 return true;
 
-            return (halloweenLocksTracks == reservedPrefs.halloweenLocksTracks)
+            return SameTracks(halloweenLocksTracks, reservedPrefs.halloweenLocksTracks)
                    && (halloweenComplete == reservedPrefs.halloweenComplete);
+        }
+
+        private static bool SameTracks(Dictionary<int, int> a, Dictionary<int, int> b)
+        {
+            if (a == b)
+                return true;
+            if (a == null || b == null || a.Count != b.Count)
+                return false;
+            foreach (var pair in a)
+            {
+                if (!b.TryGetValue(pair.Key, out var value) || value != pair.Value)
+                    return false;
+            }
+            return true;
         }
 
         public override void Reset()
