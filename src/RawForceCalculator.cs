@@ -113,6 +113,6 @@ public class RawForceCalculator
 	private static float CalcForce(float force, int time, int period)
 	{
 		int num = time % period;
-		return Mathf.Sin((float)num / (float)period);
+		return force * Mathf.Sin((float)num / (float)period);
 	}
 }
