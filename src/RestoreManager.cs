@@ -298,7 +298,7 @@ public class RestoreManager : MonoBehaviour
 
             Vector3 dst = cache.transform.localPosition;
             Vector3 src = cache.srcPosition;
-            if (Mathf.Abs(dst.x - src.x) < TEST_DELTA_G && Mathf.Abs(dst.y - src.y) < TEST_DELTA_G)
+            if (Mathf.Abs(dst.x - src.x) < TEST_DELTA_G && Mathf.Abs(dst.y - src.y) < TEST_DELTA_G && Mathf.Abs(dst.z - src.z) < TEST_DELTA_G)
                 continue;
 
             cache.timer = 0f;
