@@ -183,7 +183,7 @@ public class RoomData
             isLocked = false;
         }
 
-        flagsCount = BigInteger.BitCnt((int)flags);
+        flagsCount = roomOptions != null ? BigInteger.BitCnt((int)flags) : 0;
     }
 
     public bool Update()
