@@ -279,6 +279,8 @@ public class SoundController : MonoBehaviour
 	public static FMOD.Studio.EventInstance Play2DSound(string clip, float volume = 1f, float pitch = 1f, bool disableRelease = false)
 	{
 		FMOD.Studio.EventInstance result = PlayOneShot(clip);
+		result.setVolume(volume);
+		result.setPitch(pitch);
 		if (!disableRelease)
 		{
 			result.release();
