@@ -250,15 +250,13 @@ namespace SyncMultiplayer {
                 }
             }
 
-            if(m_game?.CurrentRoom == null) {
-                if(m_game.CurrentRoomOptions != null) {
-                    if(m_game.CurrentRoomOptions.RoomSettings.HasFlag(RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE)) {
-                        TrackLayoutController.instance.ResetPlacementOnAdditionalScene(true);
-                        return;
-                    }
+            if(m_game?.CurrentRoom != null && m_game.CurrentRoomOptions != null) {
+                if(m_game.CurrentRoomOptions.RoomSettings.HasFlag(RoomData.RoomSettingFlags.CHAMPIONSHIP_MODE)) {
+                    TrackLayoutController.instance.ResetPlacementOnAdditionalScene(true);
+                    return;
                 }
-                m_game.LocalPlayer.FlushMapToDefault();
             }
+            m_game.LocalPlayer.FlushMapToDefault();
         }
 
         private List<string> m_destroyRoomCtrls = new List<string>();
