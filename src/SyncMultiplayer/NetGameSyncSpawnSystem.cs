@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace SyncMultiplayer
@@ -11,6 +12,7 @@ namespace SyncMultiplayer
 		const float LOAD_VISUAL_TIMEOUT = 20;
 
 		Queue<NetworkPlayer> m_networkPlayersLoadQueue = new Queue<NetworkPlayer>();
+		HashSet<NetworkPlayer> m_loadingPlayers = new HashSet<NetworkPlayer>();
 
 		int m_spawnCounter = 0;
 		int m_visualLoadCounter = 0;
@@ -63,6 +65,7 @@ namespace SyncMultiplayer
 			m_spawnCounter++;
 
 			NetworkPlayer toSpawn = m_networkPlayersLoadQueue.Dequeue();
+			m_loadingPlayers.Add(toSpawn);
 
 			TimeController.StartNow(TrySubscribeVisualLoad(toSpawn));
 			toSpawn.NetworkSpawn();
@@ -79,14 +82,22 @@ namespace SyncMultiplayer
 					yield return null;
 					continue;
 				}
+				// a car that is handed over already loaded raises no load event
+				if(networkPlayer.userCar.IsVisualLoaded)
+				{
+					if(m_loadingPlayers.Remove(networkPlayer))
+						m_visualLoadCounter++;
+					yield break;
+				}
 				Action<RaceCar> onVisualLoadFinished = null;
 				onVisualLoadFinished = (car) =>
 				{
 					networkPlayer.userCar.OnCarVisualLoadFinishEvent -= onVisualLoadFinished;
-					m_visualLoadCounter++;
+					if(m_loadingPlayers.Remove(networkPlayer))
+						m_visualLoadCounter++;
 				};
 				networkPlayer.userCar.OnCarVisualLoadFinishEvent += onVisualLoadFinished;
-				break;
+				yield break;
 			}
 
 			ResetCounters();
@@ -94,11 +105,16 @@ namespace SyncMultiplayer
 		void ResetCounters()
 		{
 			m_visualLoadCounter = m_spawnCounter = 0;
+			m_loadingPlayers.Clear();
 		}
 
 		void HandleEarlyPlayerLeave(NetworkPlayer networkPlayer)
 		{
-			if(!m_networkPlayersLoadQueue.Contains(networkPlayer) && m_spawnCounter > m_visualLoadCounter)
+			if(m_networkPlayersLoadQueue.Contains(networkPlayer))
+			{
+				m_networkPlayersLoadQueue = new Queue<NetworkPlayer>(m_networkPlayersLoadQueue.Where(p => p != networkPlayer));
+			}
+			else if(m_loadingPlayers.Remove(networkPlayer) && m_spawnCounter > m_visualLoadCounter)
 			{
 				m_visualLoadCounter++;
 			}
