@@ -702,6 +702,11 @@ namespace SyncMultiplayer
             PlayerCarProfile carEditProfile = DependencyInjector.Resolve<BaseModel>()
                 .QueryRecordsByColumnValue<PlayerCarProfile>("carId", carId, (el) => el.carId == carId)
                 .Find(x => x.id == m_LocalInstance.m_currentCarProfile.id);
+            if (carEditProfile == null)
+            {
+                m_LocalInstance.m_currentCarProfile = null;
+                return;
+            }
             m_LocalInstance.m_canTuneCar = UIDynostandContext.IsCanDynoAdjust(carEditProfile.name, carEditProfile.dynoInfo);
 
             // Load tire adhesion data from the profile
