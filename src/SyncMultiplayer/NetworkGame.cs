@@ -848,6 +848,18 @@ namespace SyncMultiplayer
 			}
 			if (m_client != null)
 			{
+				m_client.InternalError -= OnInternalError;
+				m_client.AuthenticationError -= OnAuthenticationError;
+				m_client.JoinedRoom -= OnJoinedRoom;
+				m_client.RoomOptionsChanged -= OnRoomOptionsChanged;
+				m_client.UserVariablesUpdate -= OnUserVariablesUpdate;
+				m_client.JoinRoomError -= OnRoomJoinedError;
+				m_client.StateChanged -= OnStateChanged;
+				m_client.PlayerJoined -= OnPlayerJoined;
+				m_client.PlayerLeft -= OnPlayerLeft;
+				m_client.RoomMessage -= OnRoomMessage;
+				m_client.ServerCommand -= OnServerMessage;
+				m_client.SocketError -= OnSocketError;
 				m_client.InternalError += OnInternalError;
 				m_client.AuthenticationError += OnAuthenticationError;
 				m_client.JoinedRoom += OnJoinedRoom;
