@@ -435,6 +435,7 @@ namespace SyncMultiplayer
                                              }
 
                                              AttachCar(car);
+                                             m_ugcCar = null;
                                          }
                                      ));
         }
