@@ -493,7 +493,7 @@ namespace SyncMultiplayer
 			variable = GetVariable("x", changedProps);
 			if (variable != null)
 			{
-				CrossPlayMask = variable.GetIntValue();
+				CrossPlayMask = Mathf.Max(0, variable.GetIntValue());
 			}
 			variable = GetVariable("j", changedProps);
 			if (variable != null)
@@ -508,7 +508,7 @@ namespace SyncMultiplayer
 			variable = GetVariable("s", changedProps);
 			if (variable != null)
 			{
-				m_RoomSettings = (RoomData.RoomSettingFlags)variable.GetIntValue();
+				m_RoomSettings = (RoomData.RoomSettingFlags)Mathf.Max(0, variable.GetIntValue());
 			}
 			variable = GetVariable("o", changedProps);
 			if (variable != null)
@@ -605,7 +605,7 @@ namespace SyncMultiplayer
 		public SmartfoxRoomOptions Clone()
 		{
 			SmartfoxRoomOptions smartfoxRoomOptions = MemberwiseClone() as SmartfoxRoomOptions;
-			smartfoxRoomOptions.m_changedProps.Clear();
+			smartfoxRoomOptions.m_changedProps = new HashSet<string>();
 			return smartfoxRoomOptions;
 		}
 
