@@ -155,7 +155,9 @@ namespace SyncMultiplayer {
                         if (userCar != null) {
                             hideTimerLabel = userCar.lockedByCamera;
                         }
-                        this.raceState.ShowCountDown((this.raceState && !hideTimerLabel) ? timerDelta : -1);
+                        if (this.raceState) {
+                            this.raceState.ShowCountDown((this.raceState && !hideTimerLabel) ? timerDelta : -1);
+                        }
                     }
                     if (Time.unscaledTime > this.room.launchTime + this.room.raceTime) {
                         DisqualifyYourself(DisqualifyReason.TimedOut);
@@ -167,7 +169,9 @@ namespace SyncMultiplayer {
                             timerDelta = (int)Mathf.Max(0, this.room.launchTime - Time.unscaledTime) + 1;
 
                         }
-                        this.raceState.ShowCountDown((this.raceState) ? (timerDelta) : (-1));
+                        if (this.raceState) {
+                            this.raceState.ShowCountDown((this.raceState) ? (timerDelta) : (-1));
+                        }
                         if (timerDelta > 0) {
                             break;
                         }
@@ -283,6 +287,9 @@ namespace SyncMultiplayer {
         }
 
         protected void ShowRaceFinish(DisqualifyReason roomRsn) {
+            if (!raceState) {
+                return;
+            }
 
             if (!roomRsn.IsEmpty()) {
 
@@ -379,7 +386,7 @@ namespace SyncMultiplayer {
         }
 
         protected virtual void PrepareRoomBeforeStarting() {
-            if (iPlayInThisRoom) {
+            if (iPlayInThisRoom && this.raceState) {
                 this.raceState.SetupTandemLead(null);
             }
             room.tandemLeadId = PlayerId.Invalid;
