@@ -148,6 +148,7 @@ namespace SyncMultiplayer
             }
 
             totalResult.SetXDSResultDatails(rd);
+            totalResult.PostConstruction();
             return totalResult;
         }
 
