@@ -64,6 +64,7 @@ public class TMPOutput : MonoBehaviour
     {
 	    m_lines.Clear();
 	    m_stringBuilder.Clear();
+	    m_text.SetText(m_stringBuilder);
     }
     
     public void RemoveLines(string playerId)
