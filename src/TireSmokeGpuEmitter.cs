@@ -125,6 +125,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
 
     private void OnDestroy()
     {
+        bool registered = _wheelAccessors.IsCreated;
         if (_wheelAccessors.IsCreated)
         {
             _wheelAccessors.Dispose();
@@ -157,8 +158,11 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         {
             CameraSwitch.instance.onSwitchCar -= OnSwitchCar;
         }
-        FlushCarSmoke -= OnSmokeFlush;
-        FlushCarId(_carId);
+        if (registered)
+        {
+            FlushCarSmoke -= OnSmokeFlush;
+            FlushCarId(_carId);
+        }
     }
 
     private static void FillWheels(PelvaLix.Car car, PelvaLix.WheelAccessor[] components, out NativeArray<WheelIndex> wheelAccessors, out NativeArray<float3> wheelPositions)
@@ -182,7 +186,7 @@ public class TireSmokeGpuEmitter : BaseWheelSmoke
         int count = 0;
         for (int i = 0; i < templates.Count; i++)
         {
-            if (!(templates[i] == null) && templates[i].emitSmoke)
+            if (!(templates[i] == null) && templates[i].emitGpuSmoke)
             {
                 count++;
             }
