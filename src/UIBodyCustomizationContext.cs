@@ -98,9 +98,10 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 
         public static int CompareDescriptions(string desc0, string desc1)
         {
-            if (string.IsNullOrEmpty(desc0)) return -1;
-            if (desc0 == "Tune") return 1;
-            if (desc1 == "Tune") return -1;
+            if (string.IsNullOrEmpty(desc0) || string.IsNullOrEmpty(desc1))
+                return (string.IsNullOrEmpty(desc0) ? 0 : 1) - (string.IsNullOrEmpty(desc1) ? 0 : 1);
+            if (desc0 == "Tune" || desc1 == "Tune")
+                return (desc0 == "Tune" ? 1 : 0) - (desc1 == "Tune" ? 1 : 0);
             return string.Compare(desc0, desc1, StringComparison.Ordinal);
         }
     }
@@ -673,7 +674,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
                 var vendor0 = m_vendorsAsset.Find(p0.part.vendor);
                 var vendor1 = m_vendorsAsset.Find(p1.part.vendor);
 
-                if (vendor0 == null || vendor1 == null) return 1;
+                if (vendor0 == null || vendor1 == null) return (vendor0 == null ? 1 : 0) - (vendor1 == null ? 1 : 0);
 
                 if (vendor0.sortId > vendor1.sortId) return 1;
                 if (vendor0.sortId < vendor1.sortId) return -1;
