@@ -225,7 +225,7 @@ public class UICameraCustomizationContext : Binding.Base.BaseBindingBehaviourTar
                 SwitchTo(camera);
             }, LocalizationKeys.Yes.Localized(), () =>
             {
-                NavResetAll();
+                ResetToPreviousState();
                 Save();
                 SwitchTo(camera);
             }, LocalizationKeys.No.Localized());
