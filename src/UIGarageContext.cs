@@ -322,7 +322,11 @@ public class UIGarageContext : BaseBindingBehaviourTarget {
         return -1;
     }
 
-    void OnCarChangedHandler() => UpdateInfo();
+    void OnCarChangedHandler()
+    {
+        UpdateInfo();
+        UpdateLockedInfo();
+    }
 
     void OnOverlayStateChangedHander(GameEvents.OverlayStateInfo info) => OnCarChangedHandler();
 
