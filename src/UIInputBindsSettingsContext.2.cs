@@ -159,6 +159,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
     /// </remarks>
     protected override void OnDeactivate()
     {
+        ReInput.ControllerDisconnectedEvent -= OnControllerDisconnected;
         GameInput.InputManager.instance.Save();
         base.OnDeactivate();
     }
