@@ -42,7 +42,7 @@ public class UIInputDialogContext : UIBaseDialogContext
         }
     }
 
-    public InputField.ContentType contentType { get { return input.contentType; } set { input.contentType = value; } }
+    public InputField.ContentType contentType { get { return (InputField.ContentType)input.contentType; } set { input.contentType = (TMP_InputField.ContentType)value; } }
 
     protected override void OnActivate()
     {

@@ -9,6 +9,20 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable
     {
+        public enum ContentType
+        {
+            Standard,
+            Autocorrected,
+            IntegerNumber,
+            DecimalNumber,
+            Alphanumeric,
+            Name,
+            EmailAddress,
+            Password,
+            Pin,
+            Custom
+        }
+
         [Serializable]
         public class OnChangeEvent : UnityEvent<string>
         {
@@ -20,7 +34,7 @@ namespace TMPro
         }
 
         [SerializeField] string m_text = string.Empty;
-        [SerializeField] InputField.ContentType m_contentType = InputField.ContentType.Standard;
+        [SerializeField] ContentType m_contentType = ContentType.Standard;
         [SerializeField] int m_characterLimit;
         [SerializeField] TMP_Text m_textComponent;
         [SerializeField] OnChangeEvent m_onValueChanged = new OnChangeEvent();
@@ -35,8 +49,7 @@ namespace TMPro
             set => SetText(value, true);
         }
 
-        // the game's code shares UnityEngine.UI's content types with this field
-        public InputField.ContentType contentType
+        public ContentType contentType
         {
             get => m_contentType;
             set => m_contentType = value;
@@ -70,13 +83,13 @@ namespace TMPro
 
         void SetText(string input, bool sendCallback)
         {
-            string newText = InputValidation.Apply(input, m_contentType, m_characterLimit);
+            string newText = InputValidation.Apply(input, (InputField.ContentType)m_contentType, m_characterLimit);
             if (m_text == newText)
                 return;
             m_text = newText;
             m_caretPosition = Mathf.Min(m_caretPosition, m_text.Length);
             if (m_textComponent != null)
-                m_textComponent.text = m_contentType == InputField.ContentType.Password || m_contentType == InputField.ContentType.Pin ? new string('*', newText.Length) : newText;
+                m_textComponent.text = m_contentType == ContentType.Password || m_contentType == ContentType.Pin ? new string('*', newText.Length) : newText;
             if (sendCallback)
                 m_onValueChanged.Invoke(m_text);
         }
