@@ -1179,6 +1179,7 @@ public class UIInputSettingsContext : BaseBindingBehaviourTarget
 
     private void OnControllerTypeChange()
     {
+        m_customWheelPresetForceSelected = false;
         m_currentControllerDeviceType = (ControllerDeviceType)m_controllerType.index;
         LoadSetupsRefs();
         BuildAdvancedInputSettings();
