@@ -313,8 +313,8 @@ public class UILoadingScreenContext : BaseBindingBehaviourTarget
         if (minimapNode)
         {
             var loadState = States.State<LoadRaceState>();
-            minimapNode.transform.parent.gameObject.SetActive(loadState.currentTrackLayout != null);
-            if(loadState.currentTrackLayout != null)
+            minimapNode.transform.parent.gameObject.SetActive(loadState != null && loadState.currentTrackLayout != null);
+            if(loadState != null && loadState.currentTrackLayout != null)
             {
                 TrackLayoutController.instance.SetDataRAW(loadState.currentTrackLayout);
                 TrackLayoutController.instance.BindPreview(minimapNode.transform);
