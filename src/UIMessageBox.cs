@@ -49,13 +49,13 @@ public class UIMessageBox : MonoBehaviour
             return;
         }
         ctx = owner.Push<UIBaseDialogContext>();
-        ctx.title.value = title;
+        ctx.title.value = FormatTitleText(title, ": ", text);
         ctx.allowClose.value = allowClose;
         ctx.actionCancel = () => { ctx.Hide(); };
 
         DialogButtonData[] btn1 = new DialogButtonData[]
         {
-            new DialogButtonData() { text = closeBtnText, action = closeAction },
+            new DialogButtonData() { text = closeBtnText, action = () => { ctx.Hide(); closeAction.SafeCall(); } },
         };
         ctx.BuildDialog(btn1);
     }
@@ -68,7 +68,6 @@ public class UIMessageBox : MonoBehaviour
 
     public static void ShowMode1(string text1, string text2, string title, bool allowClose = true, Action closeAction = null, string closeBtnText = null, ContextOwner owner = null)
     {
-        GUICommonGodVoice.ShowText(title + ": " + text1 + "; " + text2);
         GUICommonGodVoice.ShowText(FormatTitleText(FormatTitleText(title, ": ", text1), "; ", text2));
     }
 
