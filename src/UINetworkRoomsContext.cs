@@ -382,6 +382,7 @@ public class UINetworkRoomsContext : BaseBindingBehaviourTarget
 		var tracks = m_model.QueryAll<Track>();
 		tracks.Sort(Track.Sort);
 
+		m_trackNameOptions.Clear();
 		m_trackNameOptions.Add(LocalizationKeys.lobby_all_tracks_filter.KeyValue);
 
 		foreach (var track in tracks)
