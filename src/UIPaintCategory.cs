@@ -32,10 +32,11 @@ public class UIPaintCategory : BaseBindingBehaviourTarget
         paintState = basePaintState;
         paintState.category = this;
 
+        stateType = paintState.type;
+
         UpdateLockedState();
 
         icon.value = paintState.spriteIcon;
-        stateType = paintState.type;
     }
 
     public void UpdateLockedState()
@@ -88,7 +89,7 @@ public class UIPaintCategory : BaseBindingBehaviourTarget
     {
         for (int i = 0; i < paintState.parts.Count; i++)
         {
-            if (paintState.parts[i].ableToPaint.value)
+            if (paintState.parts[i] != null && paintState.parts[i].ableToPaint.value)
             {
                 SelectPart(i);
                 return;
@@ -131,6 +132,9 @@ public class UIPaintCategory : BaseBindingBehaviourTarget
         if (parts.Count <= 0)
         {
             UIBodyPartPaintItem selectedPart = GetSelectedPart();
+
+            if (selectedPart == null)
+                return parts;
 
             if (selectedPart.partType == PartType.RrEverything)
             {
