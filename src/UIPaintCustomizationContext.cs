@@ -3018,6 +3018,7 @@ public class UIPaintCustomizationContext : BaseBindingBehaviourTarget
         public override void Activate()
         {
             base.Activate();
+            m_currentHoodId = -1;
             if (context.m_playerCar.emptyBonnetId == -1)
             {
                 m_emptyHoodId = -1;
