@@ -139,7 +139,7 @@ public class UIPlayerProfileContext : Binding.Base.BaseBindingBehaviourTarget
             float maxKm = carStats.Max(x => x.kilometers);
             foreach (var carStat in carStats)
             {
-                carStat.percent = carStat.kilometers / maxKm;
+                carStat.percent = maxKm > 0 ? carStat.kilometers / maxKm : 0;
                 m_carStatsController.AddItem(carStat);
 
                 // time
@@ -153,8 +153,9 @@ public class UIPlayerProfileContext : Binding.Base.BaseBindingBehaviourTarget
 
     protected override void OnDeactivate()
     {
-        foreach (var item in m_carStatsController.items)
-            item.Release();
+        if (m_carStatsController != null)
+            foreach (var item in m_carStatsController.items)
+                item.Release();
 
         owner.Hide<UIBackgroundContext>();
 
