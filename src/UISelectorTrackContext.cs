@@ -554,7 +554,8 @@ public class UISelectorTrackContext : BaseBindingBehaviourTarget
 		if (m_subconfigsMode)
 		{
 			var track = GetSelection();
-			owner.HideStackAndPush<UISelectorTrackMetaConfigContext>().Setup( LocalizationService.Localize(track.track.name), track.track.scene, raceMode.Value);
+			if (track != null)
+				owner.HideStackAndPush<UISelectorTrackMetaConfigContext>().Setup( LocalizationService.Localize(track.track.name), track.track.scene, raceMode.Value);
 		}
 		else 
 		{
