@@ -181,6 +181,7 @@ public class UISetupsContext : BaseBindingBehaviourTarget
             m_prevParts.Add(partId);
         
         var origBonnetId = car.metaInfo.emptyBonnetId;
+        m_currentHoodId = -1;
 
         if (origBonnetId == -1)
         {
