@@ -44,6 +44,7 @@ public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget
     const float CAMERA_ZOOM_MIN_IN_GARAGE = 4f;
     public const int MaxSlotsCount = 10;
     Coroutine m_renderPreviewCoroutine;
+    IEnumerator m_renderPreviewRoutine;
     protected override void OnActivate()
     {
         base.OnActivate();
@@ -65,6 +66,7 @@ public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget
         if (m_renderPreviewCoroutine != null)
         {
             StopCoroutine(m_renderPreviewCoroutine);
+            (m_renderPreviewRoutine as IDisposable)?.Dispose();
             m_renderPreviewCoroutine = null;
         }
         HideTopPanel();
@@ -173,7 +175,8 @@ public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget
         else if (index >= 0)
             m_cachePreview.Remove(vs.vinylPresetId);
 
-        m_renderPreviewCoroutine = StartCoroutine(RenderPreview());
+        m_renderPreviewRoutine = RenderPreview();
+        m_renderPreviewCoroutine = StartCoroutine(m_renderPreviewRoutine);
 
         m_lastCarId = currentCarId;
     }
@@ -352,6 +355,7 @@ public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget
         UnityEngine.Camera previewCamera = Singleton<CustomCameraPresets>.instance.vinylPreviewCamera;
         int lastPresetId = vs.vinylPresetId;
         bool lockIsSetted = false;
+        bool initialAsyncLoading = VinylSystemConfig.config.asyncLoading;
         try
         {
 
@@ -411,6 +415,7 @@ public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget
         }
         finally
         {
+            VinylSystemConfig.config.asyncLoading = initialAsyncLoading;
             if (lastPresetId != vs.vinylPresetId)
             {
                 carModel.livery.ReplaceLayers(vs.vinylLayers, false);
