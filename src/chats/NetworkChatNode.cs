@@ -181,7 +181,10 @@ namespace chats
                 ChatClientEndpointManager.Release(ref m_server);
 
                 if (onLeaveAction != null)
+                {
                     onLeaveAction();
+                    onLeaveAction = null;
+                }
             });
         }
 
