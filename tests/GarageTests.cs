@@ -57,8 +57,10 @@ public class GarageTests
         garage.SelectNextCar();
         Assert.Equal(2, View.GetCarId());
         Assert.True(GameSession.RunUntil(() => View.allCarLoaded));
+        Assert.True(garage.isShowUnlock.value);
         garage.SelectPrevCar();
         Assert.Equal(1, View.GetCarId());
+        Assert.False(garage.isShowUnlock.value);
 
         Prefs.money.coins = 50000;
         PickInCatalog(garage, 2);
