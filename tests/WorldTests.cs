@@ -469,6 +469,10 @@ public class WorldTests
         Assert.True(GameSession.RunUntil(() => (blinked |= !renderer.enabled) && Vector3.Distance(cone.transform.position, place) < 0.01f, 600));
         Assert.True(GameSession.RunUntil(() => cone.layer == 0 && renderer.enabled, 300));
         Assert.Equal(Quaternion.identity, cone.transform.rotation);
+
+        // pushed straight along the ground
+        cone.transform.position = place + new Vector3(0f, 0f, 2f);
+        Assert.True(GameSession.RunUntil(() => Vector3.Distance(cone.transform.position, place) < 0.01f, 900));
     }
 
     // J34: the track's light scene takes one of the track's light presets, and a change of preset swaps the sun's
