@@ -233,6 +233,9 @@ public class SetupTests
         Assert.Equal(0, Prefs.stats.cups1);
         Assert.Empty(Prefs.stats.carMileage);
         Assert.Equal("0", StatsManager.GetStatAsString(StatsManager.EStats.Travel, "N0"));
+        GameSession.owner.Get<UITopPanelContext>().GoToProfile();
+        PlayerLoop.RunFrames(3);
+        Assert.All(GameSession.owner.Get<UIPlayerProfileContext>().m_carStatsController.items, i => Assert.Equal(0f, i.percent));
     }
 
     static ContextOwner OpenGarage()
