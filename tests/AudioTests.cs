@@ -9,7 +9,7 @@ using Xunit;
 
 public class AudioTests
 {
-    // J35: in a race the engine event's RPM follows the car's revs; the skid event of the surface under the car
+    // in a race the engine event's RPM follows the car's revs; the skid event of the surface under the car
     // plays with the rear wheels' slip while they spin (a burnout: throttle and brake at a standstill) and stops
     // once they grip
     [Fact]
@@ -35,7 +35,7 @@ public class AudioTests
         Assert.Equal(physics.rpm, Parameter(EventOf(car, engine), "RPM"), 1);
     }
 
-    // J36: a click plays the UI click event at the sound volume of the settings (volume 0 mutes it), and so does
+    // a click plays the UI click event at the sound volume of the settings (volume 0 mutes it), and so does
     // the car's engine in a race; the menu music plays at the music volume
     [Fact]
     public void ClickAndMusicPlayAtTheSettingsVolumes()
@@ -71,7 +71,7 @@ public class AudioTests
         Assert.Equal(0f, engineVolume, 5);
     }
 
-    // J37: tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint; the
+    // tyre smoke comes from the wheels only while they slip, in the smoke colour of the car's paint; the
     // exhaust smokes more with the throttle; the headlights key lights the headlights' flares
     [Fact]
     public void TyreSmokeFollowsWheelSlipInTheSmokeColour()

@@ -7,7 +7,7 @@ using Xunit;
 
 public class BootTests
 {
-    // J01: the start-up chain runs in order, in the invariant culture, and ends in the garage's main menu; the start
+    // the start-up chain runs in order, in the invariant culture, and ends in the garage's main menu; the start
     // screen fades out once the garage car has loaded
     [Fact]
     public void BootRunsTheStartUpChainToTheMainMenu()

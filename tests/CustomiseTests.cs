@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 public class CustomiseTests
 {
-    // J07: on the customise screen a free body kit mounts on the stock wheels, with wheel sizes set by the arrows (the
+    // on the customise screen a free body kit mounts on the stock wheels, with wheel sizes set by the arrows (the
     // sliders show the sizes), and leaving saves it; back on the screen a bonnet mounts and locked wheels are bought
     // with coins, refused when the coins are short; the car comes back with all of it after a restart
     [Fact]
@@ -60,7 +60,7 @@ public class CustomiseTests
         Assert.Equal((18f, 16f), (garageCar.pelvaLix.frontTyreDiscDiam, garageCar.pelvaLix.rearTyreDiscDiam));
     }
 
-    // J08: a car's parts come from the shipped database and from a car package in the data folder: the customise
+    // a car's parts come from the shipped database and from a car package in the data folder: the customise
     // screen offers both for the car, and the package's body mounts on the garage car with its model and its own bonnet
     [Fact]
     public void PackagePartsJoinTheShippedPartsOfTheCar()
@@ -86,7 +86,7 @@ public class CustomiseTests
         Assert.Contains(Object.FindObjectOfType<BodyCategoriesList>().items, c => c.target == "kit");
     }
 
-    // J09: a body colour set with the paint screen's sliders or its hex code (shown on the car at once) is paid for
+    // a body colour set with the paint screen's sliders or its hex code (shown on the car at once) is paid for
     // when leaving the category (short of coins the old colour comes back); it is saved with a favourite colour and
     // the car wears it after a restart
     [Fact]
@@ -124,7 +124,7 @@ public class CustomiseTests
         Assert.Equal(gold, (Color32)garageCar.GetComponentsInChildren<Renderer>().First(r => r.name == "falcon").sharedMaterial.color);
     }
 
-    // J10: from the design menu a new livery gets a decal layer, moved and recoloured in the editor; leaving the
+    // from the design menu a new livery gets a decal layer, moved and recoloured in the editor; leaving the
     // layers saves it to the car's visual settings and a preset, and the car wears it after a restart
     [Fact]
     public void VinylLayerIsSavedToAPresetAndKeptAfterRestart()

@@ -28,7 +28,7 @@ public class GarageTests
         item.OnClick();
     }
 
-    // J02: the main menu's buttons wait for the garage car; then Garage opens the garage and a race mode the track selector
+    // the main menu's buttons wait for the garage car; then Garage opens the garage and a race mode the track selector
     [Fact]
     public void MainMenuOpensTheGarageAndTheTrackSelectorOnceTheCarIsLoaded()
     {
@@ -48,7 +48,7 @@ public class GarageTests
         Assert.False(menu.isActive);
     }
 
-    // J06: the garage cycles the cars, buys a locked one from the catalog with enough money, and keeps both after a restart
+    // the garage cycles the cars, buys a locked one from the catalog with enough money, and keeps both after a restart
     [Fact]
     public void GarageBuysALockedCarFromTheCatalogAndKeepsItAfterARestart()
     {
@@ -77,7 +77,7 @@ public class GarageTests
         Assert.Equal(2, View.GetCarId());
     }
 
-    // J06: a car is refused for too little money (a hint) and a DLC car stays locked (the DLC dialog, its DLC name in
+    // a car is refused for too little money (a hint) and a DLC car stays locked (the DLC dialog, its DLC name in
     // the catalog; the till refuses it)
     [Fact]
     public void GarageRefusesACarForTooLittleMoneyAndADlcCar()
@@ -104,7 +104,7 @@ public class GarageTests
         Assert.Equal(1, Prefs.globals.lastCarId);
     }
 
-    // J22: the Halloween event's car comes with the event: picking it says so until the event is complete (the
+    // the Halloween event's car comes with the event: picking it says so until the event is complete (the
     // WinHalloween console command: all the pumpkins, every event track), and ResetHalloween takes that back
     [Fact]
     public void EventCarOpensOnlyOnceTheHalloweenEventIsComplete()
@@ -131,7 +131,7 @@ public class GarageTests
         return car.carModel.GetPart(CarVisualManager.BonnetId).GetComponent<MeshRenderer>().sharedMaterials[0].color;
     }
 
-    // J11: the DI-resolved visual manager paints the player's car, saves the settings for that car only, and the car keeps them after a restart
+    // the DI-resolved visual manager paints the player's car, saves the settings for that car only, and the car keeps them after a restart
     [Fact]
     public void VisualManagerPaintsThePlayersCarAndSavesItPerCar()
     {
@@ -152,7 +152,7 @@ public class GarageTests
         Assert.Equal(Color.green, HoodPaint(View.currentCar));
     }
 
-    // J11: settings are mended for their car (an unknown paint, another car's part), no car is refused, and a null car or settings is logged
+    // settings are mended for their car (an unknown paint, another car's part), no car is refused, and a null car or settings is logged
     [Fact]
     public void VisualSettingsAreMendedForTheirCarAndBadInputIsLogged()
     {

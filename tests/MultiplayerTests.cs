@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 public class MultiplayerTests
 {
-    // J46: from the lobby a room is joined by its code and its race loads; the other player in it becomes a remote
+    // from the lobby a room is joined by its code and its race loads; the other player in it becomes a remote
     // car with his nickname, which goes when he leaves; ending the ride returns to the lobby, which reconnects when
     // its connection is lost
     [Fact]
@@ -45,7 +45,7 @@ public class MultiplayerTests
         Assert.Contains(GameConsole.display, line => line.Contains(LocalizationKeys.no_server_connection.Localized()));
     }
 
-    // J47: the room browser lists another player's room with its track and players and hides it under a filter of
+    // the room browser lists another player's room with its track and players and hides it under a filter of
     // another track; a wrong room code is refused (back to the garage); a listed room is joined from its line; the
     // chosen region is kept and the lobby reconnects to it
     [Fact]
@@ -83,7 +83,7 @@ public class MultiplayerTests
         Assert.Equal(2, NetworkController.InstanceGame.Players.Count);
     }
 
-    // J48: net_start on a new profile makes a room on a local map and loads that map; a room made on the
+    // net_start on a new profile makes a room on a local map and loads that map; a room made on the
     // create-room screen with a name, a light preset and a password (its code) is joined and its race loaded in
     // that light, the choices are kept for the next room
     [Fact]
@@ -136,7 +136,7 @@ public class MultiplayerTests
         Assert.Equal((sun.intensity, sun.color), (shown.intensity, shown.color));
     }
 
-    // J49: in a room each game sends the pose of its car; the remote car follows the poses received on the server
+    // in a room each game sends the pose of its car; the remote car follows the poses received on the server
     // clock and ignores one older than the last
     [Fact]
     public void PosesGoBothWaysAndMoveTheRemoteCar()

@@ -7,7 +7,7 @@ using Xunit;
 
 public class OverlayTests
 {
-    // J56: the game plays as the signed-in Steam user, owns no DLC and keeps its saves on the PC storage
+    // the game plays as the signed-in Steam user, owns no DLC and keeps its saves on the PC storage
     [Fact]
     public void GamePlaysAsTheSignedInSteamUser()
     {
@@ -21,7 +21,7 @@ public class OverlayTests
         Assert.IsType<PCStorageSystem>(BasePrefsModel.storageSystem);
     }
 
-    // J56: a DLC is owned only when Steam says so (free content always); typed texts lose their tags
+    // a DLC is owned only when Steam says so (free content always); typed texts lose their tags
     [Fact]
     public void DlcOwnershipAndTextFilterRules()
     {

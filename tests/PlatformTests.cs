@@ -5,7 +5,7 @@ using Xunit;
 
 public class PlatformTests
 {
-    // J57: on PC the pad light controller removes itself and the activity feed posts no story
+    // on PC the pad light controller removes itself and the activity feed posts no story
     [Fact]
     public void PcBuildDrivesNoPadLightAndPostsNoStory()
     {
@@ -19,7 +19,7 @@ public class PlatformTests
         Assert.Equal(0, posted);
     }
 
-    // J59: the maps under the data folder's Maps/ are listed by net_maplist; a broken map.xml stops nothing
+    // the maps under the data folder's Maps/ are listed by net_maplist; a broken map.xml stops nothing
     [Fact]
     public void LocalMapsAreListedByTheConsole()
     {

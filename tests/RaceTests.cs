@@ -11,7 +11,7 @@ using Xunit;
 
 public class RaceTests
 {
-    // J15: the grid holds the tracks with their locks: a level or DLC track is not raced (the DLC one shows the DLC
+    // the grid holds the tracks with their locks: a level or DLC track is not raced (the DLC one shows the DLC
     // dialog each time, its store page buys nothing), a priced one is bought with coins; picking a track loads the
     // race of its configuration for the mode
     [Fact]
@@ -53,7 +53,7 @@ public class RaceTests
         Assert.Equal(240f, ((DriftRaceModeState)States.current).timeLimit);
     }
 
-    // J16: the loading screen silences the music, shows the race, offers to continue once the car has loaded,
+    // the loading screen silences the music, shows the race, offers to continue once the car has loaded,
     // and its cancel key starts the race after the countdown
     [Fact]
     public void LoadingScreenShowsTheRaceAndContinuesToTheCountdown()
@@ -79,7 +79,7 @@ public class RaceTests
         Assert.Equal(JukeBox.MusicSignal.Race, JukeBox.Controller.ActiveSignal);
     }
 
-    // J17: the countdown counts 3-2-1-go with its sounds, the race HUD comes with its widgets on the player's car,
+    // the countdown counts 3-2-1-go with its sounds, the race HUD comes with its widgets on the player's car,
     // the pedal overlay and the rev gauge follow the car's pedals and revs (what the player holds with r_input 11),
     // and driving back along the track shows the wrong-way warning
     [Fact]
@@ -124,7 +124,7 @@ public class RaceTests
         Assert.True(hud.wrongWay);
     }
 
-    // J18: in training, driving straight earns nothing even fast; a handbrake turn at speed slides the car sideways,
+    // in training, driving straight earns nothing even fast; a handbrake turn at speed slides the car sideways,
     // which shows the drift popups at once and earns drift points when the slide ends
     [Fact]
     public void SlidingAboveTheDriftSpeedEarnsPointsAndAchievements()
@@ -153,7 +153,7 @@ public class RaceTests
         Assert.DoesNotContain(Object.FindObjectsOfType<HUD.UIDriftEvent>(true), e => e.typeAchiev == BaseDriftAchievement.AchievementType.KissTheWall);
     }
 
-    // J19: in training, a car sliding out of a clipping zone activates it and earns the zone's bonus; the zone it
+    // in training, a car sliding out of a clipping zone activates it and earns the zone's bonus; the zone it
     // does not reach stays idle; a restart and a new lap arm the zones again
     [Fact]
     public void SlidingOutOfAClippingZoneActivatesItAndEarnsItsBonus()
@@ -205,8 +205,8 @@ public class RaceTests
         Assert.All(zones, z => Assert.Equal(idle, z.state));
     }
 
-    // J20: a slide whose outer side passes near a wall shows the distance to it and, held for a second, earns the
-    // kiss-the-wall bonus (the same slide in the open earns none, J18)
+    // a slide whose outer side passes near a wall shows the distance to it and, held for a second, earns the
+    // kiss-the-wall bonus (the same slide in the open earns none)
     [Fact]
     public void SlidingAlongAWallEarnsTheKissTheWallBonus()
     {
@@ -235,7 +235,7 @@ public class RaceTests
         Assert.Contains(Object.FindObjectsOfType<HUD.UIDriftEvent>(true), e => e.typeAchiev == BaseDriftAchievement.AchievementType.KissTheWall);
     }
 
-    // J21: XDS from the main menu: the judged configuration of the track, the car and its tyre pressures before the
+    // XDS from the main menu: the judged configuration of the track, the car and its tyre pressures before the
     // run, the launch after the countdown; a run that does not drift loses its sector and is disqualified, the banner
     // gives the reason and the results follow; the retried run, held in a slide from the first sector to the last, is
     // judged in every sector, its results go on to the second run behind the first one's ghost, and the pair pays
@@ -299,7 +299,7 @@ public class RaceTests
         Assert.Equal(coins + reward, prefs.money.coins);
     }
 
-    // J23: finishing the laps shows the results, pays the coins and the experience of the race, and the best
+    // finishing the laps shows the results, pays the coins and the experience of the race, and the best
     // result is kept for the track after a restart
     [Fact]
     public void FinishedRaceShowsResultsPaysAndKeepsTheBest()
@@ -329,7 +329,7 @@ public class RaceTests
         Assert.Contains(UIUtils.DigitsWithSeparate(points), tracks.tracksList.items[0].subItems[0].bestResult);
     }
 
-    // J24: the back key pauses the race in the pause menu; resume drives on, exit to the garage ends the race
+    // the back key pauses the race in the pause menu; resume drives on, exit to the garage ends the race
     [Fact]
     public void PauseMenuResumesTheRaceOrExitsToTheGarage()
     {

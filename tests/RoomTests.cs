@@ -18,7 +18,7 @@ using Object = UnityEngine.Object;
 
 public class RoomTests
 {
-    // J50: a tandem made on the HUD's create screen waits for players, the other player joins, both runs are driven
+    // a tandem made on the HUD's create screen waits for players, the other player joins, both runs are driven
     // to the finish line and the results screen lists every player as the other player's results do; then a time
     // attack: the HUD's clock runs from the start and the local player's lap is timed as the other player's is
     [Fact]
@@ -59,7 +59,7 @@ public class RoomTests
         Assert.Equal(new[] { own.asString, "1:11.250" }, shown.Select(i => Private<StringProperty>(i, "m_result").value));
     }
 
-    // J51: the HUD's player list shows everyone in the room; a player chosen there is watched by the camera, the
+    // the HUD's player list shows everyone in the room; a player chosen there is watched by the camera, the
     // next one follows, and leaving the watch view gives the camera back to the own car
     [Fact]
     public void PlayerListWatchesTheChosenPlayersCar()
@@ -81,7 +81,7 @@ public class RoomTests
         Assert.False(watch.isActive);
     }
 
-    // J52: a kick vote started on the HUD's vote screen counts the votes as they come and fails without a majority,
+    // a kick vote started on the HUD's vote screen counts the votes as they come and fails without a majority,
     // passes with it; a map vote that passes changes the room's track and everyone's race reloads on it
     [Fact]
     public void RoomVotesNeedAMajorityAndAMapVoteReloadsTheRace()
@@ -114,7 +114,7 @@ public class RoomTests
         Assert.Equal("parking_default", SceneLoadController.current.layout.name);
     }
 
-    // J53: a player chosen on the HUD's player list is reported with a reason and a description; the web backend
+    // a player chosen on the HUD's player list is reported with a reason and a description; the web backend
     // keeps the report and he can't be reported again in this session; in the lobby his room is reported
     [Fact]
     public void ReportedPlayerReachesTheBackendOnce()
@@ -147,7 +147,7 @@ public class RoomTests
         Assert.True(((UIReportContext)GameSession.owner.topContext).isRoomReport.value);
     }
 
-    // J54: a line typed in the room's chat reaches the other player and his lines show; an empty line is not sent;
+    // a line typed in the room's chat reaches the other player and his lines show; an empty line is not sent;
     // a private line to him while he is off the chat server answers that he is offline; once ignored, his lines
     // leave the chat, new ones don't show and he is kept in the ignore list
     [Fact]
@@ -180,7 +180,7 @@ public class RoomTests
         bobsChat.LeaveRoom(null);
     }
 
-    // J55: the other player's name stands over his car on the screen, in full near the camera and fading out with
+    // the other player's name stands over his car on the screen, in full near the camera and fading out with
     // the distance until it is gone
     [Fact]
     public void NicknameOverTheOtherCarFadesWithDistance()

@@ -16,7 +16,7 @@ public class SaveTests
         return Path.Combine(Application.persistentDataPath, "Cache", Overlay.playerId.uid.ToString(), model.modelName + ".sav");
     }
 
-    // J44: a changed model is written some frames later, not at once, and loads again after a restart
+    // a changed model is written some frames later, not at once, and loads again after a restart
     [Fact]
     public void ChangedModelIsSavedLaterAndLoadedAfterARestart()
     {
@@ -35,7 +35,7 @@ public class SaveTests
         Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
     }
 
-    // J44: an unreadable save file fails the load, which drops the profile and its sync key: the backend's copy comes back
+    // an unreadable save file fails the load, which drops the profile and its sync key: the backend's copy comes back
     [Fact]
     public void UnreadableSaveFileTakesTheBackendCopy()
     {
@@ -52,7 +52,7 @@ public class SaveTests
         Assert.Equal(coins, DependencyInjector.Resolve<GamePrefs>().money.coins);
     }
 
-    // J45: the backups made from the console are listed, and restoring one by its name brings back the values it holds;
+    // the backups made from the console are listed, and restoring one by its name brings back the values it holds;
     // the console keeps the restore at quit, and the next start of the game restores that backup again
     [Fact]
     public void ConsoleBackupRestoresItsValues()

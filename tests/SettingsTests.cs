@@ -7,7 +7,7 @@ using Xunit;
 
 public class SettingsTests
 {
-    // J58: CmdList lists the player's commands; a var set from the console is saved to game.cfg and read at the next start
+    // CmdList lists the player's commands; a var set from the console is saved to game.cfg and read at the next start
     [Fact]
     public void ConsoleListsCommandsAndKeepsAVarAfterARestart()
     {
@@ -33,7 +33,7 @@ public class SettingsTests
         OpenSettings(null, panel => panel.GoToGameSettings());
     }
 
-    // J38: a game setting changed on its page is saved as the page closes, kept after a restart, and the confirmed reset restores it
+    // a game setting changed on its page is saved as the page closes, kept after a restart, and the confirmed reset restores it
     [Fact]
     public void GameSettingIsKeptAfterARestartAndResetRestoresIt()
     {
@@ -55,7 +55,7 @@ public class SettingsTests
         Assert.True(((ToggleListSettingsItem)Select(settings.gameSettingsList, LocalizationKeys.settings_game_sghost.Localized())).value);
     }
 
-    // J39: the devices are listed; a steering assist changed on the advanced page reaches the simulator, the next run
+    // the devices are listed; a steering assist changed on the advanced page reaches the simulator, the next run
     // drives with it, and the reset restores it; the wheel's own lines show when the wheel is chosen
     [Fact]
     public void SteeringAssistReachesTheSimulatorAndResets()
@@ -108,7 +108,7 @@ public class SettingsTests
         }
     }
 
-    // J40: a polled key becomes the action's bind and drives it; a key in use is refused once, then taken; binds survive a restart
+    // a polled key becomes the action's bind and drives it; a key in use is refused once, then taken; binds survive a restart
     [Fact]
     public void KeyBoundInTheBindsScreenDrivesItsActionAndIsKept()
     {
@@ -143,7 +143,7 @@ public class SettingsTests
         Assert.Equal("C", InputManager.instance.GetActionBinds(ActionType.HideUI));
     }
 
-    // J41: keys and a pad's stick drive actions through their binds: press, hold, release and value; the pad becomes the steering device
+    // keys and a pad's stick drive actions through their binds: press, hold, release and value; the pad becomes the steering device
     [Fact]
     public void DevicesDriveActionsThroughTheirBinds()
     {
@@ -174,7 +174,7 @@ public class SettingsTests
         }
     }
 
-    // J42: the top screen's hotkey fires on a press and repeats while held; under a blocking dialog it does not fire
+    // the top screen's hotkey fires on a press and repeats while held; under a blocking dialog it does not fire
     [Fact]
     public void TopScreenHotkeyFiresAndABlockerStopsIt()
     {
@@ -198,7 +198,7 @@ public class SettingsTests
         Assert.Equal(held, list.selectedIndex);
     }
 
-    // J43: a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it,
+    // a wheel picks its force-feedback backend by vendor, and while the player drives the steering force reaches it,
     // at the console's ffb_force strength on DirectInput; the pause menu and leaving the race stop it
     [Fact]
     public void ForceFeedbackReachesTheWheelWhileDriving()

@@ -10,7 +10,7 @@ public class SetupTests
 {
     static GamePrefs Prefs => DI.DependencyInjector.Resolve<GamePrefs>();
 
-    // J03: the first start of a version opens the main menu's "what's new" tab built from the patch-note texts, a restart
+    // the first start of a version opens the main menu's "what's new" tab built from the patch-note texts, a restart
     // does not; the credits open from the settings tab, scroll by themselves and go back to it
     [Fact]
     public void PatchNotesShowOncePerVersionAndCreditsScroll()
@@ -44,7 +44,7 @@ public class SetupTests
         Assert.False(GameSession.owner.IsActive<UIPatchNotesContext>());
     }
 
-    // J04: the top bar pages the main menu's tabs (stopping at the first) and shows the purse as it changes; a toast
+    // the top bar pages the main menu's tabs (stopping at the first) and shows the purse as it changes; a toast
     // shows its text and goes after its time
     [Fact]
     public void TopBarPagesTabsAndToastGoesAfterItsTime()
@@ -72,7 +72,7 @@ public class SetupTests
         Assert.True(GameSession.RunUntil(() => !toast.gameObject.activeSelf, 2 * 60));
     }
 
-    // J05: the dyno's input dialog sets the typed value (an empty field leaves it), its "reset all" question resets
+    // the dyno's input dialog sets the typed value (an empty field leaves it), its "reset all" question resets
     // only on OK; the input lock shuts itself after its safety time
     [Fact]
     public void DialogsRunTheirActions()
@@ -106,7 +106,7 @@ public class SetupTests
         Assert.Same(dyno, owner.topContext);
     }
 
-    // J12: the player steps with the arrow keys through the setups to the Ultimate one and buys it, a swap he has no
+    // the player steps with the arrow keys through the setups to the Ultimate one and buys it, a swap he has no
     // parts for is refused, the one he has parts for is installed (paid with them) and shown in the specs table, and
     // it is kept after a restart
     [Fact]
@@ -168,7 +168,7 @@ public class SetupTests
         Assert.Equal(1, GameSession.owner.Get<GarageCar3dViewContext>().currentCar.swap.engineId);
     }
 
-    // J13: on the dyno's engine tab the player raises the torque: the car and the engine figures follow; leaving
+    // on the dyno's engine tab the player raises the torque: the car and the engine figures follow; leaving
     // without saving puts the car back, saving keeps the tuning after a restart
     [Fact]
     public void DynoTuningIsDiscardedOrKept()
@@ -190,7 +190,7 @@ public class SetupTests
         Assert.Equal(raised, Torque(GameSession.owner));
     }
 
-    // J14: after a drift race (two laps, 0.9 km, a few metres of it in drift) the profile (from the top bar) shows the
+    // after a drift race (two laps, 0.9 km, a few metres of it in drift) the profile (from the top bar) shows the
     // player's numbers and mileage per car; "reset progress" asks for a code: an empty one asks again, the right one
     // wipes the progress and restarts the game
     [Fact]

@@ -89,7 +89,7 @@ public class WorldTests
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 
-    // J32: the race's track holds the start line, checkpoints and clip zones of its layout, on its centre line
+    // the race's track holds the start line, checkpoints and clip zones of its layout, on its centre line
     [Fact]
     public void RaceTrackIsBuiltFromItsLayout()
     {
@@ -116,7 +116,7 @@ public class WorldTests
         Assert.InRange(place.GetDistanceBetweenPositions(place.distanceAlongCenterLine, before), 9f, 11f);
     }
 
-    // J25: the finished run's replay plays, rewinds while held (and plays on when let go), scrubs to the slider's place,
+    // the finished run's replay plays, rewinds while held (and plays on when let go), scrubs to the slider's place,
     // and starts over at its end
     [Fact]
     public void ReplayOfTheFinishedRunPlaysAndScrubs()
@@ -159,7 +159,7 @@ public class WorldTests
         Assert.True(GameSession.RunUntil(() => ghost.progress == 0f, 200));
     }
 
-    // J31: the minimap scrolls with the car and draws it at its place, and hides when the setting is off
+    // the minimap scrolls with the car and draws it at its place, and hides when the setting is off
     [Fact]
     public void MinimapFollowsTheCarAndHidesByTheSetting()
     {
@@ -183,7 +183,7 @@ public class WorldTests
         Assert.False(visible.value);
     }
 
-    // J29: the Graphics settings' vertical FOV reaches the chase view and their cockpit FOV the cockpit at the next
+    // the Graphics settings' vertical FOV reaches the chase view and their cockpit FOV the cockpit at the next
     // race start; the camera the player switches to and the cockpit height (above the car) and field of view set on
     // the camera customization screen are kept after a restart, and the height stays within the camera's limits
     [Fact]
@@ -216,7 +216,7 @@ public class WorldTests
         Assert.Equal(48f, Camera.main.fieldOfView);
         Assert.Equal(cockpit.offset.y, Camera.main.transform.position.y - race.userCar.transform.position.y, 2);
 
-        // J38 in a race: pause menu, Settings, Graphics; the vertical FOV 65 to 70 reaches the chase view off screen
+        // in a race: pause menu, Settings, Graphics; the vertical FOV 65 to 70 reaches the chase view off screen
         GameSession.owner.Get<UIRaceDriftModeContext>().ShowPauseMenu();
         ClickHint(LocalizationKeys.screen_title_settings.Localized());
         MenuOwner.topContext.GetComponentInChildren<UISettingsButtonsPanelContext>().GoToGraphicsSettings();
@@ -268,7 +268,7 @@ public class WorldTests
         Assert.Equal(ScriptableSingleton<CameraCustomizerLimits>.instance.GetCockpitLimits(cockpit.identifier).offsetMax.y, cockpit.offset.y, 3);
     }
 
-    // J28: in free cam mode (the race HUD hidden) Space adds a trackside camera point (once per place) that is watched
+    // in free cam mode (the race HUD hidden) Space adds a trackside camera point (once per place) that is watched
     // from; the driving keys move the camera, not the car, to a place for another point, and the view key watches from
     // the points again; the points are there again after a restart, and not on another track
     [Fact]
@@ -327,7 +327,7 @@ public class WorldTests
         Assert.Equal(0, GameSession.owner.Get<UIFreeCamContext>().cameraList.GetCount());
     }
 
-    // J26: photo mode orbits the car with a mouse drag, and a shot goes to Steam's screenshots with the UI hidden
+    // photo mode orbits the car with a mouse drag, and a shot goes to Steam's screenshots with the UI hidden
     [Fact]
     public void PhotoModeOrbitsTheCarAndSharesAShot()
     {
@@ -374,7 +374,7 @@ public class WorldTests
         Assert.Equal(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Custom, probe.mode);
     }
 
-    // J27: the drone camera from the pause menu flies forward on its key while the car stays, and closing it goes back
+    // the drone camera from the pause menu flies forward on its key while the car stays, and closing it goes back
     // to the pause menu and then to the race
     [Fact]
     public void DroneCameraFliesAndReturnsToTheRace()
@@ -408,7 +408,7 @@ public class WorldTests
         Assert.True(Vector3.Dot(Camera.main.transform.position - car, race.userCar.transform.forward) < -3f);
     }
 
-    // J30: the rear-view mirror renders the view behind the car into its panel; dragging its resize handle grows the
+    // the rear-view mirror renders the view behind the car into its panel; dragging its resize handle grows the
     // panel (kept inside the window) and its picture, and the size and place are kept after a restart (training's HUD
     // has the mirror too)
     [Fact]
@@ -445,7 +445,7 @@ public class WorldTests
         Assert.Equal(place, panel.localPosition);
     }
 
-    // J33: a cone knocked by the player's car moves to the layer the car passes through, and after its wait it blinks
+    // a cone knocked by the player's car moves to the layer the car passes through, and after its wait it blinks
     // and is put back in its place
     [Fact]
     public void KnockedConeReturnsToItsPlaceAfterItsWait()
@@ -475,7 +475,7 @@ public class WorldTests
         Assert.True(GameSession.RunUntil(() => Vector3.Distance(cone.transform.position, place) < 0.01f, 900));
     }
 
-    // J34: the track's light scene takes one of the track's light presets, and a change of preset swaps the sun's
+    // the track's light scene takes one of the track's light presets, and a change of preset swaps the sun's
     // lighting and the baked reflections for the new preset's
     [Fact]
     public void LightPresetChangeSwapsTheLighting()
@@ -502,7 +502,7 @@ public class WorldTests
         Assert.Same(cubemap, scene.reflectionProbe.GetTexture(UnityEngine.Rendering.HighDefinition.ProbeSettings.Mode.Custom));
     }
 
-    // J34: at night the shadow quality sets the lighting budget: the sun's shadows, the volumetric fog, and how many
+    // at night the shadow quality sets the lighting budget: the sun's shadows, the volumetric fog, and how many
     // of the nearest lamps keep their shadows
     [Fact]
     public void NightLightingFollowsTheShadowQuality()
