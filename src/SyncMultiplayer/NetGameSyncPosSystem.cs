@@ -67,7 +67,7 @@ namespace SyncMultiplayer
 
 			public static SmartfoxDataPackage ConstructData(NetGameSyncPosSystem syncPos, NetworkPlayer player, RaceCar car)
 			{
-				SmartfoxDataPackage package = new SmartfoxDataPackage((PacketId)SYNC_INFO_HZ);
+				SmartfoxDataPackage package = new SmartfoxDataPackage(ID);
 
 				var posGeneration = player.spawnGeneration;
 

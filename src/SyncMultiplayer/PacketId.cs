@@ -8,7 +8,6 @@ namespace SyncMultiplayer
         // must stay 0: subroom packets are built as new SmartfoxDataPackage((byte)PacketId.Subroom)
         Subroom = 0,
         Headlights = 2,
-        // must stay 10: control packets are built as (PacketId)SYNC_INFO_HZ (NetGameSyncPosSystem)
         Controls = 10
     }
 }
