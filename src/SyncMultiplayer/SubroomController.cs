@@ -156,7 +156,7 @@ namespace SyncMultiplayer {
                             hideTimerLabel = userCar.lockedByCamera;
                         }
                         if (this.raceState) {
-                            this.raceState.ShowCountDown((this.raceState && !hideTimerLabel) ? timerDelta : -1);
+                            this.raceState.ShowCountDown(!hideTimerLabel ? timerDelta : -1);
                         }
                     }
                     if (Time.unscaledTime > this.room.launchTime + this.room.raceTime) {
@@ -170,7 +170,7 @@ namespace SyncMultiplayer {
 
                         }
                         if (this.raceState) {
-                            this.raceState.ShowCountDown((this.raceState) ? (timerDelta) : (-1));
+                            this.raceState.ShowCountDown(timerDelta);
                         }
                         if (timerDelta > 0) {
                             break;
