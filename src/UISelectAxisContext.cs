@@ -1,151 +1,98 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
-using Binding.Base;
-using GameInput;
-using GameplayUI.Core.Gameplay;
 using Rewired;
-using Utils.Extensions;
+using UnityEngine;
+using UnityEngine.UI;
 
-[RaycastBlocker]
-[GameHotkeyBlocker]
-public class UISelectAxisContext : BaseBindingBehaviourTarget
+public class AxisInputList : ListView<AxisListItem, AxisItemController>
 {
-    public AxisInputList list;
+}
 
-    public AxisListItem SelectedAxisList { get; private set; }
-    private Action<AxisListItem> m_closeAction;
-    private Rewired.Controller m_controller;
+public class AxisItemController : BaseItemController<AxisListItem>
+{
+    public Binding.Base.Property<string> number = new Binding.StringProperty();
+    public Binding.Base.Property<string> title = new Binding.StringProperty();
+    public Binding.Base.Property<int> currentAxis = new Binding.IntProperty();
+    public Binding.Base.Property<float> currentNormalizedAxis = new Binding.FloatProperty();
+    public Slider slider;
 
-    protected override void OnActivate()
+    private AxisListItem m_prevItem = null;
+
+    protected void InitSlider()
     {
-        base.OnActivate();
-        list.Clear();
-        ReInput.ControllerDisconnectedEvent += OnControllerDisconnected;
-    }
-    
-    public void InitList(ControllerMetaInfo device)
-    {
-        int itemIndex = 0;
-        foreach (var par in InputManager.instance.GetAxises())
+        if (slider != null && item != null)
         {
-            var controller = par.Key;
-            var metaInfo = ControllerMetaInfoManager.GetMetaInfo(controller);
-            if (metaInfo == device || (metaInfo.deviceType == GameInput.DeviceType.Mouse && device.deviceType == GameInput.DeviceType.Wheel))
+            if (item.device.type == ControllerType.Mouse)
             {
-                foreach (InputManager.AxisDescriptor desc in par.Value)
-                {
-                    itemIndex++;
-                    list.AddItem(new AxisListItem(this, itemIndex.ToString(), desc.name, desc.axis, controller), false);
-                }
+                slider.minValue = -10f;
+                slider.maxValue = 10f;
+            }
+            else
+            {
+                slider.minValue = -1f;
+                slider.maxValue = 1f;
             }
         }
-
-        StartCoroutine(BuildList());
-
-        ShowBottomPanel(new ActionHintData[]
-        {
-            new ActionHintData {hint = LocalizationKeys.nav_hint_exit.Localized(), type = ActionType.NavCancelBtnB, action = NavCancel}
-        });
-        BringForwardByDepth();
     }
 
-    protected override void OnDeactivate()
+
+    public override void OnClick()
     {
-        ReInput.ControllerDisconnectedEvent -= OnControllerDisconnected;
+        base.OnClick();
 
-        var closeAction = m_closeAction;
-        m_closeAction = null;
-        closeAction.Call(SelectedAxisList);
-
-        list.Clear();
-        base.OnDeactivate();
-    }
-
-    private void OnControllerDisconnected(ControllerStatusChangedEventArgs args)
-    {
-        if (m_controller.id == args.controllerId)
+        if (m_item != null)
         {
-            NavCancel();
-            owner.Hide<UIInputBindsSettingsContext>();
-            owner.Add<UIBackgroundContext>();
+            m_item.SelectAxis();
         }
     }
 
-    IEnumerator BuildList()
+    public override void SetItem(AxisListItem listItem)
     {
-        yield return new UnityEngine.WaitForEndOfFrame();
-        list.RecalcList();
-    }
+        base.SetItem(listItem);
 
-    private void Update()
-    {
-        foreach (var inputBindListItem in list.items)
+        if (m_prevItem != item)
         {
-            if (inputBindListItem.axis != null)
-            {
-                inputBindListItem.currentNormalizedAxis = inputBindListItem.axis.value;
-                inputBindListItem.currentAxis = (int)MathTools.Round(inputBindListItem.currentNormalizedAxis * 1000f, 0.1f, MathTools.RoundMode.HalfUp);
-            }
+            m_prevItem = item;
+            InitSlider();
         }
 
-        list.UpdateList();
-    }
-
-    public void NavCancel()
-    {
-        Hide();
-    }
-
-    [GameHotkey(ActionType.NavSelectBtnA)]
-    public void Ok()
-    {
-        if (list.selectedIndex >= 0 && list.selectedIndex < list.GetCount())
+        if (listItem != null)
         {
-            SelectAxis(list.items[list.selectedIndex]);
+            number.value = listItem.number;
+            title.value = listItem.title;
+            currentAxis.value = listItem.currentAxis;
+            currentNormalizedAxis.value = listItem.currentNormalizedAxis;
+            slider.value = listItem.currentNormalizedAxis;
         }
     }
+}
 
-    [GameHotkey(ActionType.NavDown)]
-    public void SelectedDown()
+public class AxisListItem : BaseListItem
+{
+    private UISelectAxisContext m_context;
+
+    public string number;
+    public string title;
+    public int currentAxis;
+    public float currentNormalizedAxis;
+
+    public Rewired.Controller device;
+    public Rewired.Controller.Axis axis;
+
+    public AxisListItem(UISelectAxisContext context, string number, string title, Rewired.Controller.Axis axis, Rewired.Controller device)
     {
-        list.selectedIndex++;
-        if (list.selectedIndex >= list.GetCount())
+        m_context = context;
+        this.axis = axis;
+        this.device = device;
+        this.number = number;
+        this.title = title;
+        width = 1280f;
+        height = 52f;
+    }
+
+    public void SelectAxis()
+    {
+        if (m_context != null)
         {
-            list.selectedIndex = list.GetCount() - 1;
+            m_context.SelectAxis(this);
         }
-    }
-
-    [GameHotkey(ActionType.NavUp)]
-    public void SelectedUp()
-    {
-        list.selectedIndex--;
-        if (list.selectedIndex < 0) list.selectedIndex = 0;
-    }
-
-    public void SelectAxis(AxisListItem axisList)
-    {
-        SelectedAxisList = axisList;
-        Hide();
-    }
-
-    public void OnClickClose()
-    {
-        Hide();
-    }
-
-    public static void Show(ContextOwner owner, Controller device, Action<AxisListItem> closeSelection)
-    {
-        if (owner == null)
-        {
-            UIUtils.LogNullReference(nameof(UISelectAxisContext) + "." + nameof(Show), nameof(owner));
-            return;
-        }
-
-        UISelectAxisContext context = owner.HideStackAndPush<UISelectAxisContext>();
-        context.InitList(ControllerMetaInfoManager.GetMetaInfo(device));
-        context.m_controller = device;
-        context.SelectedAxisList = null;
-        context.m_closeAction = closeSelection;
     }
 }
