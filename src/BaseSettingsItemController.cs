@@ -67,7 +67,6 @@ public class BaseSettingsItemController : BaseItemController<BaseListSettingsIte
 	}
 
 	public override void OnClick() {
-		m_item?.OnClick();
 		base.OnClick();
 	}
 
