@@ -15,7 +15,7 @@ namespace chats
         // the room of a user where his private phrases arrive: this prefix and his id
         public const string PRIVATE_ROOM_PREFIX = "private_";
 
-        private readonly ChatClientEndpoint m_endpoint;
+        private ChatClientEndpoint m_endpoint;
         private readonly string m_roomName;
         private readonly string m_userId;
         private readonly string m_nickName;
@@ -36,6 +36,12 @@ namespace chats
             m_roomName = roomName ?? string.Empty;
             m_userId = userId ?? string.Empty;
             m_nickName = nickName ?? string.Empty;
+            m_endpoint = endpoint;
+        }
+
+        // the connection taken again by the room's node after it gave the last one back
+        internal void SetEndpoint(ChatClientEndpoint endpoint)
+        {
             m_endpoint = endpoint;
         }
 

@@ -10,6 +10,8 @@ namespace chats
     {
         ChatClientEndpoint m_server;
 
+        string m_serverUrl;
+
         public Client client;
 
         float m_lastReconnectTime;
@@ -36,6 +38,7 @@ namespace chats
         {
             isLeaving = false;
 
+            m_serverUrl = serverUrl;
             m_server = ChatClientEndpointManager.Get(serverUrl);
 
             var player = Overlay.instance.player;
@@ -77,6 +80,13 @@ namespace chats
             TimeController.onUpdate -= Update;
             TimeController.onUpdate += Update;
             float time = Time.unscaledTime;
+
+            // a failed entry gave the connection back: it is taken again
+            if (m_server == null)
+            {
+                m_server = ChatClientEndpointManager.Get(m_serverUrl);
+                client.SetEndpoint(m_server);
+            }
 
             if (m_server == null)
             {
