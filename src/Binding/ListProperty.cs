@@ -33,10 +33,12 @@ namespace Binding
 			get { return m_items; }
 			set
 			{
+				// the new items are read first: they may come from a query over the old ones
+				var items = value != null ? new List<BaseListElementData>(value) : null;
 				Clear();
-				if (value != null)
+				if (items != null)
 				{
-					m_items.AddRange(value);
+					m_items.AddRange(items);
 				}
 			}
 		}
