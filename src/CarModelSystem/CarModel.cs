@@ -40,6 +40,8 @@ namespace CarModelSystem
 		private readonly Dictionary<TypeID, CarPaintColor> m_bodyPaints = new Dictionary<TypeID, CarPaintColor>();
 		private readonly Dictionary<TypeID, CarPaintColor> m_interiorPaints = new Dictionary<TypeID, CarPaintColor>();
 		private readonly Dictionary<GlassType, CarPaintColor> m_glassPaints = new Dictionary<GlassType, CarPaintColor>();
+		// the colours of the suspension's materials, by their index
+		private readonly Dictionary<int, Color> m_suspensionPaints = new Dictionary<int, Color>();
 
 		private Transform m_skeleton;
 		private CarWheelModel[] m_wheels = new CarWheelModel[0];
@@ -225,7 +227,9 @@ namespace CarModelSystem
 				SetWheelPaint(color, CarPaintType.Default, typeId, CarWheelID.F_AND_R);
 				return;
 			}
-			PaintObject(GetPart(typeId), s_suspensionMaterials[Mathf.Clamp(index, 0, s_suspensionMaterials.Length - 1)], HSBColor.ToColor(color));
+			index = Mathf.Clamp(index, 0, s_suspensionMaterials.Length - 1);
+			m_suspensionPaints[index] = HSBColor.ToColor(color);
+			PaintObject(GetPart(typeId), s_suspensionMaterials[index], m_suspensionPaints[index]);
 		}
 
 		public void SetGlassPaint(HSBColor color, CarPaintType type, TypeID typeId, GlassType glassType)
@@ -293,6 +297,13 @@ namespace CarModelSystem
 				if (GlassOwner(glass.Key) == type)
 				{
 					PaintObject(part, CarVisualManager.GlassColorMaterialNamePart, glass.Value.ToColor());
+				}
+			}
+			foreach (KeyValuePair<int, Color> suspension in m_suspensionPaints)
+			{
+				if (type == CarVisualManager.SuspensionId)
+				{
+					PaintObject(part, s_suspensionMaterials[suspension.Key], suspension.Value);
 				}
 			}
 			foreach (KeyValuePair<TypeID, CarPaintColor> interior in m_interiorPaints)
