@@ -231,10 +231,13 @@ public class CheckpointManager : MonoBehaviour
 			if (before <= 0f && before + step > 0f && step < MAX_STEP_DISTANCE)
 			{
 				progress.started = true;
-				progress.startTime = Time.time;
+				// on an open track the start line begins each lap: the race's clock and laps go on
+				if (progress.lap == 0)
+				{
+					progress.startTime = Time.time;
+				}
 				progress.lapStartTime = Time.time;
-				progress.progress = before + step;
-				progress.lap = 0;
+				progress.progress = progress.lap * GetTrackConfigurationLength(car) + before + step;
 				progress.nextCheckpoint = 0;
 				OnRaceStart?.Invoke(car);
 			}
