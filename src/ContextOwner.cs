@@ -152,10 +152,8 @@ public class ContextOwner
 			m_cache.Remove(name);
 			if (context != null)
 			{
-				if (context.isActive)
-				{
-					Hide(context);
-				}
+				// a screen of a hidden layer leaves its layer too
+				Hide(context);
 				UnityEngine.Object.Destroy(context.gameObject);
 			}
 		}
