@@ -481,7 +481,7 @@ public class RaceCar : BaseCar
 			float side = wheel.isLeft ? 1f : -1f;
 			float width = wheel.isFront ? desc.frontBaseWidth : desc.rearBaseWidth;
 			float z = wheel.isFront ? desc.frontBaseZ : desc.rearBaseZ;
-			CarDesc.Tyre tyre = wheel.isFront ? desc.pelvaLixDesc.frontTyre : desc.pelvaLixDesc.rearTyre;
+			CarDesc.Tyre tyre = wheel.isFront ? desc.pelvaLixDesc?.frontTyre : desc.pelvaLixDesc?.rearTyre;
 			float radius = tyre != null ? tyre.radius : 0.33f;
 			knuckle.localPosition = new Vector3(-side * width * 0.5f, desc.baseY + radius, z);
 
