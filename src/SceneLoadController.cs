@@ -98,8 +98,8 @@ public class SceneLoadController : MonoBehaviour
 			return;
 		}
 		lightScene = TrackLightVariantsBase.instance.GetSceneName(scene, BaseRaceState.NightModeActive);
-		SceneManager.LoadScene(lightScene, LoadSceneMode.Additive);
-		Scene loaded = SceneManager.GetSceneByName(lightScene);
+		// the scene is there once its load completes (the next frame): the objects are moved into it then
+		AsyncOperation loading = SceneManager.LoadSceneAsync(lightScene, LoadSceneMode.Additive);
 
 		var volume = new GameObject("SkyAndFogVolume");
 		lightVolume = volume.AddComponent<Volume>();
@@ -111,7 +111,7 @@ public class SceneLoadController : MonoBehaviour
 		var sky = new GameObject("SkyDome");
 		sky.transform.SetParent(volume.transform, false);
 		sky.AddComponent<SkyDome>();
-		SceneManager.MoveGameObjectToScene(volume, loaded);
+		loading.completed += _ => SceneManager.MoveGameObjectToScene(volume, SceneManager.GetSceneByName(lightScene));
 
 		// the spot lights' shadow budget (the night quality caps it); at night the track's lamps light the road
 		var passes = new GameObject("SpotLightSettings");
@@ -136,7 +136,7 @@ public class SceneLoadController : MonoBehaviour
 		var probe = new GameObject("ReflectionProbe");
 		probe.transform.position = TrackLightVariantsBase.instance.GetProbePositionOnTrack(scene);
 		reflectionProbe = probe.AddComponent<HDProbe>();
-		SceneManager.MoveGameObjectToScene(probe, loaded);
+		loading.completed += _ => SceneManager.MoveGameObjectToScene(probe, SceneManager.GetSceneByName(lightScene));
 	}
 
 	private void Build(string scene, TrackLayoutData trackLayout)

@@ -103,7 +103,7 @@ namespace UnityEngine
             {
                 m_isDone = value;
                 if (value)
-                    completed?.Invoke(this);
+                    m_completed?.Invoke(this);
             }
         }
 
@@ -121,7 +121,20 @@ namespace UnityEngine
         }
         bool m_allow = true;
 
-        public event Action<AsyncOperation> completed;
+        Action<AsyncOperation> m_completed;
+
+        // a handler added once the operation is done runs at once
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (m_isDone)
+                    value(this);
+                else
+                    m_completed += value;
+            }
+            remove => m_completed -= value;
+        }
     }
 
     public sealed class Coroutine : YieldInstruction
