@@ -15,21 +15,11 @@ public class TrackMetaConfigItemController : BaseItemController<TrackConfigMetaI
 
     public override void OnClick()
     {
-        if (m_item != null)
-        {
-            m_item.OnClick();
-        }
-        
         base.OnClick();
     }
 
     public override void OnDoubleClick()
     {
-        if (m_item != null)
-        {
-            m_item.OnDoubleClick();
-        }
-
         base.OnDoubleClick();
     }
 

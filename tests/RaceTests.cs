@@ -235,11 +235,11 @@ public class RaceTests
         Assert.Contains(Object.FindObjectsOfType<HUD.UIDriftEvent>(true), e => e.typeAchiev == BaseDriftAchievement.AchievementType.KissTheWall);
     }
 
-    // XDS from the main menu: the judged configuration of the track, the car and its tyre pressures before the
-    // run, the launch after the countdown; a run that does not drift loses its sector and is disqualified, the banner
-    // gives the reason and the results follow; the retried run, held in a slide from the first sector to the last, is
-    // judged in every sector, its results go on to the second run behind the first one's ghost, and the pair pays
-    // the configuration's reward
+    // XDS from the main menu: the judged configuration of the track (a double click on its row loads it once), the
+    // car and its tyre pressures before the run, the launch after the countdown; a run that does not drift loses its
+    // sector and is disqualified, the banner gives the reason and the results follow; the retried run, held in a slide
+    // from the first sector to the last, is judged in every sector, its results go on to the second run behind the
+    // first one's ghost, and the pair pays the configuration's reward
     [Fact]
     public void XdsRunsAreJudgedAndACleanPairPaysTheReward()
     {
@@ -252,7 +252,9 @@ public class RaceTests
         PlayerLoop.RunFrames(2);
         var configs = (UISelectorTrackMetaConfigContext)GameSession.owner.topContext;
         Assert.Equal("Judged", configs.configName.value);
-        configs.OnSelect();
+        int from = FMODUnity.RuntimeManager.startedEvents.Count;
+        Object.FindObjectsOfType<TrackMetaConfigItemController>().Single(c => c.item == configs.tracksList.GetSelectedItem()).OnDoubleClick();
+        Assert.Single(FMODUnity.RuntimeManager.startedEvents.Skip(from), e => e.path == "event:/FX/RaceStartSound");
         Assert.True(GameSession.RunUntil(() => States.current is XDSRaceModeState));
         var race = (XDSRaceModeState)States.current;
         var loading = race.contextOwner.Get<UILoadingScreenContext>();
