@@ -135,7 +135,7 @@ namespace chats
 
         public void Say(string message, RequestFinishedDelegate callback, PlayerId target)
         {
-			if (!m_server.isConnected)
+			if (m_server == null || !m_server.isConnected)
 			{
 				GUICommonGodVoice.ShowText(LocalizationKeys.god_voice_not_connect_chat_server.Localized(), 10, null, false);
 				TryConnect();
