@@ -299,9 +299,9 @@ namespace CarModelSystem
 					PaintObject(part, CarVisualManager.GlassColorMaterialNamePart, glass.Value.ToColor());
 				}
 			}
-			foreach (KeyValuePair<int, Color> suspension in m_suspensionPaints)
+			if (type == CarVisualManager.SuspensionId)
 			{
-				if (type == CarVisualManager.SuspensionId)
+				foreach (KeyValuePair<int, Color> suspension in m_suspensionPaints)
 				{
 					PaintObject(part, s_suspensionMaterials[suspension.Key], suspension.Value);
 				}
